@@ -1,0 +1,7 @@
+namespace Bootstrapper
+{
+    public abstract class ExplicitViewModelBase : ViewModelBase
+    {
+        public abstract object View { get; }
+    }
+}

@@ -1,0 +1,10 @@
+using CalneVio.Common;
+using Common.Utilities;
+
+namespace CalneVio.AutoUpdate.Model
+{
+    public delegate void InstallProgressDelegate(InstallProgress progress);
+    public delegate void InstallCompleteDelegate(InstallCompleteArgs args);
+    public delegate void UpdateAvailableDelegate(UpdateInfo updateInfo);
+
+}

@@ -1,0 +1,14 @@
+using CalneVio.Common.ViewModel;
+using CalneVio.Shell.Resources;
+
+namespace CalneVio.Shell.ViewModel.DeviceSwitchWizard
+{
+    internal class DestinationDeviceOptionViewModel : DeviceOperationOptionView
+    {
+        public DestinationDeviceOptionViewModel()
+        {
+            DefaultCaptionText = Language.DestinationDeviceSelectionHeadline;
+            DefaultExplainText = Language.DestinationDeviceSelectionDescription;
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using CalneVio.Common.ViewModel;
+using CalneVio.Shell.Resources;
+
+namespace CalneVio.Shell.ViewModel.DeviceSwitchWizard
+{
+    internal class SourceDeviceOptionViewModel : DeviceOperationOptionView
+    {
+        public SourceDeviceOptionViewModel()
+        {
+            DefaultCaptionText = Language.SourceDeviceSelectionHeadline;
+            DefaultExplainText = Language.SourceDeviceSelectionDescription;
+        }
+    }
+}

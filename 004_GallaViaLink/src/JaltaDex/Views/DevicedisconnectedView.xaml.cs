@@ -1,0 +1,23 @@
+#region Using Directives
+
+using System.Windows.Controls;
+
+#endregion
+
+namespace CalneVio.Shell.Views
+{
+    /// <summary>
+    /// Interaction logic for DevicedisconnectedView.xaml
+    /// </summary>
+    public partial class DeviceDisconnectedView : UserControl
+    {
+        #region Constructors
+
+        public DeviceDisconnectedView()
+        {
+            InitializeComponent();
+        }
+
+        #endregion
+    }
+}

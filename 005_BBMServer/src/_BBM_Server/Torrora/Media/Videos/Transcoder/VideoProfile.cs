@@ -1,0 +1,15 @@
+#pragma warning disable 1591
+
+public enum VideoProfile
+{
+	MPEG4_SP_LEVEL0 = 0,
+	MPEG4_SP_LEVEL1 = 1,
+	MPEG4_SP_LEVEL2 = 2,
+	MPEG4_SP_LEVEL3 = 3,
+	MPEG4_ASP_LEVEL0 = 4,
+	MPEG4_ASP_LEVEL1 = 5,
+	MPEG4_ASP_LEVEL2 = 6,
+	MPEG4_ASP_LEVEL3 = 7,
+	MPEG4_ASP_LEVEL4 = 8,
+	MPEG4_ASP_LEVEL5 = 9
+}
