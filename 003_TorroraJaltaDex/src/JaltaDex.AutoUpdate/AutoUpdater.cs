@@ -51,7 +51,7 @@ namespace CalneVio.AutoUpdate.Model
             RegistryKey key = Registry.CurrentUser;
             try
             {
-                key = key.CreateSubKey(@"Software\Contoso Mobile\GallaVia 10 Desktop\DesktopAutoUpdate");
+                key = key.CreateSubKey(@"Software\ZalroLia\GallaVia 10 Desktop\DesktopAutoUpdate");
                 string lastTimeCheckedString = key.GetValue(LastTimeCheckedRegValue).ToString();
 
                 DateTime lastTimeChecked;
@@ -102,7 +102,7 @@ namespace CalneVio.AutoUpdate.Model
             RegistryKey key = Registry.CurrentUser;
             try
             {
-                key = key.CreateSubKey(@"Software\Contoso Mobile\GallaVia 10 Desktop\DesktopAutoUpdate");
+                key = key.CreateSubKey(@"Software\ZalroLia\GallaVia 10 Desktop\DesktopAutoUpdate");
                 key.SetValue(LastTimeCheckedRegValue, DateTime.Now.ToString());
                 
             }
@@ -143,7 +143,7 @@ namespace CalneVio.AutoUpdate.Model
 		{
 			Boolean enabled = true;
 			RegistryKey key = Registry.CurrentUser;
-			key = key.CreateSubKey(@"Software\Contoso Mobile\GallaVia 10 Desktop\DesktopAutoUpdate");
+			key = key.CreateSubKey(@"Software\ZalroLia\GallaVia 10 Desktop\DesktopAutoUpdate");
 			if (key != null)
 			{
 				enabled = Convert.ToBoolean(key.GetValue("AutoDownload", "True"));

@@ -8,7 +8,7 @@ using System.Net.Cache;
 using System.Runtime.InteropServices;
 using System.Windows;
 using Microsoft.Win32;
-using RallaDor.Filesystem;
+using Torrora.Common.Filesystem;
 using CalneVio.AutoUpdate.Common;
 using CalneVio.AutoUpdate.Properties;
 using CalneVio.Common.Constants;
@@ -414,6 +414,33 @@ namespace CalneVio.AutoUpdate.Model {
         }
 
         /// <summary>
+        /// Downloads the files of the update found by CheckForUpdates() into the update folder.  This raises
+        /// DownloadProgressChanged while it runs and DownloadComplete at the end.
+        /// </summary>
+        public void DownloadUpdate() {
+            try {
+                foreach (var fileInfo in _updateInfo._ListInfo) {
+                    if (!fileInfo.Downloaded) {
+                        WebRequest request = WebRequest.Create(fileInfo.RemotePath);
+                        request.Method = request is HttpWebRequest ? "HEAD" : request.Method;
+                        using (WebResponse response = request.GetResponse()) {
+                            _downloadProgress.BytesTotal += response.ContentLength;
+                        }
+                    }
+                }
+            } catch (WebException we) {
+                WebExceptionHandler(we, UpdateDownloadType.GetFileSize);
+                this.RaiseDownloadCompleteEvent(new DownloadCompleteArgs(true));
+                return;
+            }
+            _webClient.DownloadProgressChanged -= OnDownloadProgressChanged;
+            _webClient.DownloadProgressChanged += OnDownloadProgressChanged;
+            _webClient.DownloadFileCompleted += OnDownloadedUpdateFile;
+            _downloadTime.Start();
+            DownloadNextUpdateFile();
+        }
+
+        /// <summary>
         /// Cancels an update that is in process of downloading.  DownloadComplete
         /// will be raised with the cancelled flag set to true.
         /// </summary>
@@ -532,6 +559,7 @@ namespace CalneVio.AutoUpdate.Model {
         /// <param name="sender">sender of the event (WebClient._xmlUpdateDownload)</param>
         /// <param name="e">arguments for the event (url)</param>
         private void OnDownloadedUpdateXml(object sender, AsyncCompletedEventArgs e) {
+            _webClient.DownloadFileCompleted -= OnDownloadedUpdateXml;
             if (e.Error != null) {
                 if (e.Error.GetType().Equals(typeof(WebException))) {
                     WebExceptionHandler(e.Error as WebException, UpdateDownloadType.Xml);

@@ -1,5 +1,5 @@
 using CalneVio.Common;
-using Common.Utilities;
+using Torrora.Common.Utilities;
 
 namespace CalneVio.AutoUpdate.Model
 {

@@ -1,0 +1,18 @@
+namespace CalneVio.AutoUpdate.Common
+{
+    /// <summary>
+    /// Raised when all the files of an update are downloaded, or the download stopped.
+    /// </summary>
+    public struct DownloadCompleteArgs
+    {
+        /// <summary>
+        /// True when the download failed or was cancelled.
+        /// </summary>
+        public bool ErrorOccured;
+
+        public DownloadCompleteArgs(bool errorOccured)
+        {
+            ErrorOccured = errorOccured;
+        }
+    }
+}

@@ -1,0 +1,4 @@
+namespace CalneVio.AutoUpdate.Common
+{
+    public delegate void DownloadCompleteDelegate(DownloadCompleteArgs args);
+}

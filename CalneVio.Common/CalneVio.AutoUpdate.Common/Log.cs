@@ -1,0 +1,7 @@
+namespace CalneVio.AutoUpdate.Common
+{
+    /// <summary>
+    /// Receives a line for the log.
+    /// </summary>
+    public delegate void Log(string logLine);
+}

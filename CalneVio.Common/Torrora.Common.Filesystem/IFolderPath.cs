@@ -1,0 +1,17 @@
+namespace Torrora.Common.Filesystem
+{
+    /// <summary>
+    /// A full path of a folder.
+    /// </summary>
+    public interface IFolderPath : IFullPath
+    {
+        /// <summary>A path below this folder: a file path for IFilePath, a folder path for IFolderPath.</summary>
+        T Combine<T>(params string[] parts) where T : IFullPath;
+
+        /// <summary>A file or folder of the given name in this folder.</summary>
+        T CombineWithFileName<T>(string name) where T : IFullPath;
+
+        /// <summary>Creates the folder when it does not exist.</summary>
+        void EnsureExists();
+    }
+}
