@@ -66,11 +66,11 @@ namespace CalneVioHelper
             LogExtensions.InfoFormat(LogService.Logger, LogId.Environment, "CalneVioHelper.exe Version: {0}", Assembly.GetExecutingAssembly().GetName().Version);
             LogExtensions.InfoFormat(LogService.Logger, LogId.Environment, "OS Version: {0} [{1}] {2}", SystemEnvironment.Instance.OsVersion, Environment.OSVersion.VersionString, Utilities.IsWow64Process ? "[x64]" : string.Empty);
             LogExtensions.InfoFormat(LogService.Logger, LogId.Environment, "CLR Version: {0}", Environment.Version);
-            LogExtensions.InfoFormat(LogService.Logger, LogId.Environment, "AppLoader Version: {0}", Utilities.GetFileInfo(Utilities.InstalledComponents.ApplicationLoader));
+            LogExtensions.InfoFormat(LogService.Logger, LogId.Environment, "AppLoader Version: {0}", Utilities.GetFileInfo(Utilities.InstalledComponents.Desktop));
             LogExtensions.InfoFormat(LogService.Logger, LogId.Environment, "Device Manager Version: {0}", Utilities.GetFileInfo(Utilities.InstalledComponents.DeviceManager));
-            LogExtensions.InfoFormat(LogService.Logger, LogId.Environment, "BBDevMgr Version: {0}", Utilities.GetFileInfo(Utilities.InstalledComponents.BbDevMgr));
-            LogExtensions.InfoFormat(LogService.Logger, LogId.Environment, "Serial USB Driver Version: {0}", Utilities.GetFileInfo(Utilities.InstalledComponents.GallaViaSerialUsbDriver));
-            LogExtensions.InfoFormat(LogService.Logger, LogId.Environment, "USB Driver Version: {0}", Utilities.GetFileInfo(Utilities.InstalledComponents.GallaViaUsbDriver));
+            LogExtensions.InfoFormat(LogService.Logger, LogId.Environment, "BBDevMgr Version: {0}", Utilities.GetFileInfo(Utilities.InstalledComponents.BBDevMgr));
+            LogExtensions.InfoFormat(LogService.Logger, LogId.Environment, "Serial USB Driver Version: {0}", Utilities.GetFileInfo(Utilities.InstalledComponents.SerialUsb));
+            LogExtensions.InfoFormat(LogService.Logger, LogId.Environment, "USB Driver Version: {0}", Utilities.GetFileInfo(Utilities.InstalledComponents.BBUSB));
         }
 
         [DllImport("kernel32.dll", SetLastError = true)]

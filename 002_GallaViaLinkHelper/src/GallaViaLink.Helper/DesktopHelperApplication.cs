@@ -40,6 +40,7 @@ namespace CalneVioHelper
         {
             var serviceUri = WcfUriBuilder.GenerateUri("CalneVioHelper.DesktopHelperApplication");
             _serviceHost = new ServiceHost(this, serviceUri);
+            _serviceHost.AddServiceEndpoint(typeof(IDesktopHelperChannel), WcfUriBuilder.CreateBinding(), string.Empty);
             _serviceHost.Open();
         }
 

@@ -18,13 +18,14 @@ namespace CalneVioHelper
     using CalneVio.Services.WindowState;
     using CalneVioHelper.Common;
     using CalneVioHelper.ViewModel;
+    using TrayIcon = CalneVio.Common.TrayIcon;
 
     /// <summary>
     /// Interaction logic for DesktopHelperHiddenWindow.xaml
     /// </summary>
     public partial class DesktopHelperHiddenWindow : Window, IDesktopHelperWindow
     {
-        private const string DesktopProcessName = "GallaViaLink";
+        private const string DesktopProcessName = "JaltaDex";
         private readonly IUnityContainer _unityContainer;
         private TrayIconService _trayIconService;
 
@@ -102,7 +103,7 @@ namespace CalneVioHelper
                 RequestWindowStateChange(DesktopWindowState.Main);
                 return;
             }
-            var processInvocationPath = new FilePath(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location), "GallaViaLink.exe"));
+            var processInvocationPath = new FilePath(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location), "JaltaDex.exe"));
             processInvocationPath.StartProcess();
         }
 
