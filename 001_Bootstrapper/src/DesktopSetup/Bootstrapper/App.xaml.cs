@@ -9,6 +9,7 @@ namespace Bootstrapper
     using System.Globalization;
     using System.IO;
     using Microsoft.Win32;
+    using StartupEventArgs = Microsoft.Tools.WindowsInstallerXml.Bootstrapper.StartupEventArgs;
 
     /// <summary>
     /// Interaction logic for App.xaml
@@ -20,6 +21,7 @@ namespace Bootstrapper
         private static MainWindow _appWindow = null;
         private static bool _cancelRequested = false;
         private static String _languageCodeIso;
+        private int _exitCode;
         #endregion
 
         #region Properties
@@ -101,6 +103,7 @@ namespace Bootstrapper
             Engine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.Standard, "Running silent installer for action '" + Command.Action + "'");
             PackageStateSet packageState = new PackageStateSet();
             packageState.AttachToEngine(this);
+            ApplyComplete += (s, e) => { _exitCode = e.Status; BootstrapperDispatcher.InvokeShutdown(); };
            
             packageState.PerformDetect(new Action(delegate()
             {
@@ -116,6 +119,7 @@ namespace Bootstrapper
                 if (packageState.InstallerOutOfDate)
                 {
                     Engine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.Standard, "Installer is out of date, aborting install.");
+                    BootstrapperDispatcher.InvokeShutdown();
                 }
                 else
                 {
@@ -236,7 +240,7 @@ namespace Bootstrapper
 
             if (true != bSuccess)
             {
-                Engine.Quit(0);
+                CancelRequested = true;
                 return String.Empty;
             }
            
@@ -414,16 +418,21 @@ namespace Bootstrapper
             bIsSilent = (Command.Display == Display.Passive) || (Command.Display == Display.None) || (Command.Display == Display.Embedded);
             HandleLanguage(bIsSilent);
             
-            if (bIsSilent)
+            if (CancelRequested)
+            {
+                // the language selection was cancelled
+            }
+            else if (bIsSilent)
             {
                 RunSilentInstaller();
+                Dispatcher.Run(); // until apply completes
             }
             else
             {               
                 RunUIInstaller();
             }
              
-            Engine.Quit(0);           
+            Engine.Quit(_exitCode);           
         }
 
         private void OnResolveSource(object sender, ResolveSourceEventArgs e)

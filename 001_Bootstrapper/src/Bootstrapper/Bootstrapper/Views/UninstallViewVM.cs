@@ -127,6 +127,7 @@ namespace Bootstrapper.Views
             }
 
             UninstallAppsListMessageItems = items;
+            m_owner.FinishView.SuccessItems = successItems;
             UninstallMessageReady = true;
         }
     }

@@ -74,7 +74,7 @@ namespace Bootstrapper
         {
             try
             {
-                WebRequest wrq = WebRequest.Create(IsDebug ? s_debugURL : s_releaseURL);
+                WebRequest wrq = WebRequest.Create(ReportURL ?? (IsDebug ? s_debugURL : s_releaseURL));
                 wrq.ContentType = "application/x-www-form-urlencoded";
                 wrq.Method = "POST";
 
@@ -444,6 +444,20 @@ namespace Bootstrapper
                 }
 
                 return debug != 0;
+            }
+        }
+
+        /// <summary>
+        /// Where the report goes instead of the reporting server, when the ReportURL value is set.
+        /// </summary>
+        public static string ReportURL
+        {
+            get
+            {
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey("Software\\ZalroLia"))
+                {
+                    return key == null ? null : key.GetValue("ReportURL") as string;
+                }
             }
         }
 

@@ -6,6 +6,7 @@ using System.Diagnostics;
 using System.IO;
 using Microsoft.Win32;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
+using ErrorEventArgs = Microsoft.Tools.WindowsInstallerXml.Bootstrapper.ErrorEventArgs;
 
 namespace Bootstrapper.Views
 {
