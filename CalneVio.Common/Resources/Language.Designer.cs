@@ -43,5 +43,85 @@ namespace CalneVio.Common.Resources
         {
             get { return ResourceManager.GetString("TrayClose", Culture); }
         }
+
+        public static string Ok
+        {
+            get { return ResourceManager.GetString("Ok", Culture); }
+        }
+
+        public static string Cancel
+        {
+            get { return ResourceManager.GetString("Cancel", Culture); }
+        }
+
+        public static string Close
+        {
+            get { return ResourceManager.GetString("Close", Culture); }
+        }
+
+        public static string Yes
+        {
+            get { return ResourceManager.GetString("Yes", Culture); }
+        }
+
+        public static string No
+        {
+            get { return ResourceManager.GetString("No", Culture); }
+        }
+
+        public static string Skip
+        {
+            get { return ResourceManager.GetString("Skip", Culture); }
+        }
+
+        public static string Update
+        {
+            get { return ResourceManager.GetString("Update", Culture); }
+        }
+
+        public static string Next
+        {
+            get { return ResourceManager.GetString("Next", Culture); }
+        }
+
+        public static string Back
+        {
+            get { return ResourceManager.GetString("Back", Culture); }
+        }
+
+        public static string Finish
+        {
+            get { return ResourceManager.GetString("Finish", Culture); }
+        }
+
+        public static string MyVideosFolder
+        {
+            get { return ResourceManager.GetString("MyVideosFolder", Culture); }
+        }
+
+        public static string TipConnectionNoBbid
+        {
+            get { return ResourceManager.GetString("TipConnectionNoBbid", Culture); }
+        }
+
+        public static string TipConnectionYesBbid
+        {
+            get { return ResourceManager.GetString("TipConnectionYesBbid", Culture); }
+        }
+
+        public static string ___ProgressProcessing
+        {
+            get { return ResourceManager.GetString("___ProgressProcessing", Culture); }
+        }
+
+        public static string ___SyncTo
+        {
+            get { return ResourceManager.GetString("___SyncTo", Culture); }
+        }
+
+        public static string PageNumbering
+        {
+            get { return ResourceManager.GetString("PageNumbering", Culture); }
+        }
     }
 }
