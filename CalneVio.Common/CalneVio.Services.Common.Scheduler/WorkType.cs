@@ -1,0 +1,8 @@
+namespace CalneVio.Services.Common.Scheduler
+{
+    public enum WorkType
+    {
+        Execute,
+        DeviceOperationMetadataRefresh
+    }
+}

@@ -1,0 +1,10 @@
+namespace CalneVio.Services.Device.Events
+{
+    /// <summary>Which attribute of a device changed.</summary>
+    public enum DeviceAttributeChangeItem
+    {
+        Cancelable,
+        ConnectionInfoAvailable,
+        GallaViaAppsVersion
+    }
+}

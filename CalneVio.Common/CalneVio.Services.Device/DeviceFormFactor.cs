@@ -1,0 +1,12 @@
+namespace CalneVio.Services.Device
+{
+    public enum DeviceFormFactor
+    {
+        Unknown,
+        Handheld,
+        GallaViaHandheld,
+        Phone,
+        PDA,
+        Tablet
+    }
+}

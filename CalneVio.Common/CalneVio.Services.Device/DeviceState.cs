@@ -1,0 +1,12 @@
+namespace CalneVio.Services.Device
+{
+    /// <summary>Where a device's connection stands.</summary>
+    public enum DeviceState
+    {
+        Disconnected,
+        Connecting,
+        HandshakeComplete,
+        PasswordRequired,
+        Connected
+    }
+}
