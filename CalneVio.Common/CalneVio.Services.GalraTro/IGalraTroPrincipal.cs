@@ -1,0 +1,11 @@
+namespace CalneVio.Services.GalraTro
+{
+    /// <summary>A signed-in account.</summary>
+    public interface IGalraTroPrincipal
+    {
+        string EmailAddress { get; }
+        string EcoIdHash { get; }
+        string FirstName { get; }
+        string LastName { get; }
+    }
+}
