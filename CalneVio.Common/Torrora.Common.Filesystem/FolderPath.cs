@@ -17,6 +17,29 @@ namespace Torrora.Common.Filesystem
             get { return Directory.Exists(NativePath); }
         }
 
+        public bool IsFolderExists
+        {
+            get { return Exists; }
+        }
+
+        public PathValidationResult ValidatePath()
+        {
+            string path = OriginalPath.Trim();
+            if (path.Length == 0)
+            {
+                return PathValidationResult.Empty;
+            }
+            if (path.IndexOfAny(Path.GetInvalidPathChars()) >= 0)
+            {
+                return PathValidationResult.InvalidCharacters;
+            }
+            if (!Path.IsPathRooted(path))
+            {
+                return PathValidationResult.NotRooted;
+            }
+            return path.Length >= 248 ? PathValidationResult.TooLong : PathValidationResult.Success;
+        }
+
         public T Combine<T>(params string[] parts) where T : IFullPath
         {
             string[] all = new string[parts.Length + 1];

@@ -11,6 +11,11 @@ namespace Torrora.Common.Filesystem
         /// <summary>A file or folder of the given name in this folder.</summary>
         T CombineWithFileName<T>(string name) where T : IFullPath;
 
+        bool IsFolderExists { get; }
+
+        /// <summary>Whether the path is one a folder can have.</summary>
+        PathValidationResult ValidatePath();
+
         /// <summary>Creates the folder when it does not exist.</summary>
         void EnsureExists();
     }

@@ -1,0 +1,11 @@
+namespace Torrora.Common.Filesystem
+{
+    public enum PathValidationResult
+    {
+        Success,
+        Empty,
+        InvalidCharacters,
+        NotRooted,
+        TooLong
+    }
+}
