@@ -17,6 +17,18 @@ namespace Torrora.Common.Filesystem
             get { return File.Exists(NativePath); }
         }
 
+        public void Delete()
+        {
+            File.Delete(NativePath);
+        }
+
+        public IFilePath RenameAncestor(IFolderPath ancestor, string newName)
+        {
+            string ancestorPath = ancestor.NativePath;
+            string relative = NativePath.Substring(ancestorPath.Length).TrimStart(Path.DirectorySeparatorChar);
+            return new FilePath(Path.Combine(Path.GetDirectoryName(ancestorPath), newName, relative));
+        }
+
         public void StartProcess()
         {
             Process.Start(new ProcessStartInfo(NativePath) { WorkingDirectory = Parent.NativePath });

@@ -54,6 +54,43 @@ namespace Torrora.Common.Filesystem
             return Combine<T>(name);
         }
 
+        public bool TryDelete(FolderDeleteOptions options)
+        {
+            try
+            {
+                if (Directory.Exists(NativePath))
+                {
+                    Directory.Delete(NativePath, options == FolderDeleteOptions.AllFilesAndFolders);
+                }
+                return true;
+            }
+            catch (IOException)
+            {
+                return false;
+            }
+            catch (UnauthorizedAccessException)
+            {
+                return false;
+            }
+        }
+
+        public bool TryMove(IFolderPath destination)
+        {
+            try
+            {
+                Directory.Move(NativePath, destination.NativePath);
+                return true;
+            }
+            catch (IOException)
+            {
+                return false;
+            }
+            catch (UnauthorizedAccessException)
+            {
+                return false;
+            }
+        }
+
         public void EnsureExists()
         {
             Directory.CreateDirectory(NativePath);

@@ -16,6 +16,12 @@ namespace Torrora.Common.Filesystem
         /// <summary>Whether the path is one a folder can have.</summary>
         PathValidationResult ValidatePath();
 
+        /// <summary>Deletes the folder; false when it could not.</summary>
+        bool TryDelete(FolderDeleteOptions options);
+
+        /// <summary>Moves the folder to the destination path; false when it could not.</summary>
+        bool TryMove(IFolderPath destination);
+
         /// <summary>Creates the folder when it does not exist.</summary>
         void EnsureExists();
     }

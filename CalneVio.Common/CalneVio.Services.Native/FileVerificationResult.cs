@@ -1,0 +1,11 @@
+namespace CalneVio.Services.Native
+{
+    public enum FileVerificationResult
+    {
+        Success,
+        FileNotFound,
+        NotSigned,
+        UntrustedSignature,
+        WrongPublisher
+    }
+}
