@@ -1,0 +1,111 @@
+// Stand-in for the device manager service: the phones are simulated (Device). The phones it attaches at
+// Start are those listed in SimulatedDevices.xml in the application data folder (none when there is none):
+// <Devices><Device PIN="2A3B4C5D" Name="Phone" Model="9900" OsType="Os7_9" FormFactor="Handheld" Platform="7.1.0.100"
+//   AppsVersion="1.0.0.10" Transport="USB" Attached="true" ConnectError="PasswordRequired" /></Devices>
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using CalneVio.Common.Constants;
+using CalneVio.Services.Device;
+using Microsoft.Practices.Prism.Events;
+
+namespace CalneVio.Services.DeviceManager
+{
+    public class DeviceManager : IDeviceManager
+    {
+        public const string SettingsFileName = "SimulatedDevices.xml";
+        private readonly IEventAggregator _eventAggregator;
+        private readonly List<Device> _devices = new List<Device>();
+        private bool _started;
+
+        public DeviceManager(IEventAggregator eventAggregator)
+        {
+            _eventAggregator = eventAggregator;
+            Load(Path.Combine(ConstantFolders.ApplicationData.NativePath, SettingsFileName));
+        }
+
+        public IEnumerable<IDevice> KnownDevices
+        {
+            get { lock (_devices) { return _devices.Cast<IDevice>().ToList(); } }
+        }
+
+        public IEnumerable<IDevice> GetDevices(Func<IDevice, bool> filter)
+        {
+            return KnownDevices.Where(filter).ToList();
+        }
+
+        /// <summary>Starts watching for devices: the attached ones are announced.</summary>
+        public void Start(IntPtr windowHandle)
+        {
+            _started = true;
+            foreach (Device device in KnownDevices.Cast<Device>().Where(d => d.IsAttached))
+            {
+                _eventAggregator.GetEvent<DeviceConnectedEvent>().Publish(device);
+            }
+        }
+
+        public void Stop()
+        {
+            _started = false;
+        }
+
+        /// <summary>A phone is plugged in: it becomes known and, once started, is announced.</summary>
+        public void Attach(Device device)
+        {
+            lock (_devices)
+            {
+                if (!_devices.Contains(device))
+                {
+                    _devices.Add(device);
+                }
+            }
+            device.SetAttached(true);
+            if (_started)
+            {
+                _eventAggregator.GetEvent<DeviceConnectedEvent>().Publish(device);
+            }
+        }
+
+        /// <summary>A phone is unplugged.</summary>
+        public void Detach(Device device)
+        {
+            device.SetAttached(false);
+            if (_started)
+            {
+                _eventAggregator.GetEvent<DeviceDisconnectedEvent>().Publish(device);
+            }
+        }
+
+        public void ForgetDevice(IDevice device)
+        {
+            lock (_devices)
+            {
+                _devices.RemoveAll(d => d.Equals(device));
+            }
+        }
+
+        /// <summary>Fetches the characteristics of the devices the database did not know; they become known.</summary>
+        public void UpdateDeviceCharacteristics()
+        {
+            foreach (Device device in KnownDevices.Cast<Device>())
+            {
+                device.MarkCharacteristicsKnown();
+                _eventAggregator.GetEvent<DeviceInoperativeUpdateEvent>().Publish(device);
+            }
+        }
+
+        private void Load(string settingsFile)
+        {
+            if (!File.Exists(settingsFile))
+            {
+                return;
+            }
+            foreach (XElement element in XDocument.Load(settingsFile).Root.Elements("Device"))
+            {
+                _devices.Add(Device.FromSettings(element));
+            }
+        }
+    }
+}
