@@ -7,10 +7,7 @@ using CalneVio.Common.Commands;
 using CalneVio.Common.Dialogs;
 using CalneVio.Common.ViewModel;
 using CalneVio.Services.Configuration;
-using CalneVio.Services.Device.Entities;
-using CalneVio.Services.Device.Interfaces;
 using CalneVio.Shell.Resources;
-using CalneVio.Shell.ViewModel.NewDeviceControl;
 
 namespace CalneVio.Shell.ViewModel.DeviceSwitchWizard
 {

@@ -24,10 +24,8 @@ using CalneVio.Common.Extensions;
 using CalneVio.Common.View;
 using CalneVio.Common.ViewModel;
 using CalneVio.Common.Commands;
-using CalneVio.Common.Configuration;
 using CalneVio.Common.Constants;
 using CalneVio.Common.Constants.LanguageCodes;
-using CalneVio.Common.Converters;
 using CalneVio.Common.Utils;
 using CalneVio.Services.Configuration;
 using CalneVio.Services.Logging;
@@ -69,6 +67,8 @@ namespace CalneVio.Shell
         private Mutex _mutexLocal;
 
         public static IUnityContainer Resolver { get; private set; }
+
+        public static bool IsExiting { get; private set; }
 
         public static string ProductVariantName
         {
@@ -510,6 +510,10 @@ namespace CalneVio.Shell
 
         private void MainWindowClosed(object sender, EventArgs e)
         {
+            IsExiting = true;
+            ApplicationCommands.ApplicationExiting.Execute(null);
+            ApplicationCommands.ApplicationDispose.Execute(null);
+
             if (_uiLagMonitor != null)
             {
                 _uiLagMonitor.Stop();

@@ -7,7 +7,6 @@ using System.Windows.Input;
 using Microsoft.Practices.Unity;
 using Torrora.Common.Filesystem;
 using Torrora.Common.Utilities;
-using Torrora.Common.Utilities.Collections;
 using Torrora.Common.Utilities.Events;
 using CalneVio.Common;
 using CalneVio.Common.ViewModel;
@@ -16,19 +15,12 @@ using CalneVio.Services.Tasks;
 using CalneVioHelper.Common;
 using Desktop.CaltaNo.ViewModel;
 using CalneVio.AutoUpdate;
-using Torrora.Common.Utilities.ExtensionMethods;
-using CalneVio.Common.UI;
 using CalneVio.Common.Constants;
-using CalneVio.Common.Device.CustomCommands;
 using CalneVio.Services.DeviceManager;
-using Desktop.CaltaNo.View;
 using CalneVio.Common.Dialogs;
-using CalneVio.Shell.Commands;
 using CalneVio.Shell.Model;
-using CalneVio.Shell.Properties;
 using CalneVio.Shell.Resources;
 using System.Windows.Controls;
-using CalneVio.Common.Device;
 
 namespace CalneVio.Shell.ViewModel
 {

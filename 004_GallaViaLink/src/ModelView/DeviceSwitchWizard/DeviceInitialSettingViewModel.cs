@@ -5,7 +5,7 @@ namespace CalneVio.Shell.ViewModel.DeviceSwitchWizard
    using System.Globalization;
    using Microsoft.Practices.Unity;
    using CalneVio.Common;
-   using CalneVio.Common.Commands.InternalCommands;
+   using CalneVio.Common.Commands;
    using CalneVio.Common.ViewModel;
    using CalneVio.Services.GalraTro;
    using CalneVio.Services.Configuration;
@@ -207,7 +207,7 @@ namespace CalneVio.Shell.ViewModel.DeviceSwitchWizard
       /// </summary>
       public DeviceInitialSettingViewModel(IDevice device)
       {
-         _bbidService = DesktopApplication.Resolver.Resolve<IGalraTroService>() as CalneVio.Services.GalraTro.GalraTroService;
+         _bbidService = App.Resolver.Resolve<IGalraTroService>() as CalneVio.Services.GalraTro.GalraTroService;
          this.Device = device;
 
          this.IsNewDevice = false;

@@ -7,7 +7,7 @@ namespace CalneVio.Shell.ViewModel.DeviceSwitchWizard
    using Torrora.Common.Utilities;
    using Torrora.Common.Utilities.Events;
    using CalneVio.Common;
-   using CalneVio.Common.Commands.InternalCommands;
+   using CalneVio.Common.Commands;
    using CalneVio.Common.ViewModel;
    using CalneVio.Services.Device;
    using CalneVio.Services.Device.Events;
@@ -109,7 +109,7 @@ namespace CalneVio.Shell.ViewModel.DeviceSwitchWizard
             System.Diagnostics.Process.Start("http://downloads.example/desktop");
          });
 
-         var eventAggregator = DesktopApplication.Resolver.Resolve<Microsoft.Practices.Prism.Events.IEventAggregator>();
+         var eventAggregator = App.Resolver.Resolve<Microsoft.Practices.Prism.Events.IEventAggregator>();
          eventAggregator.GetEvent<DeviceAttributesChangedEvent>().Subscribe(DeviceAttributeChangedEventHandler, Microsoft.Practices.Prism.Events.ThreadOption.UIThread);
       }
 

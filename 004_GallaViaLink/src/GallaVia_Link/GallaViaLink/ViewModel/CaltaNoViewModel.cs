@@ -35,14 +35,12 @@ namespace CalneVio.Shell.ViewModel
 	using CalneVio.Services.Configuration;
 	using CalneVio.Services.Device;
 	using CalneVio.Services.Interfaces;
-	using CalneVio.Shell.Commands;
 	using CalneVio.Shell.Interfaces;
 	using CalneVio.Shell.Model;
 	using CalneVio.Shell.Resources;
-	using CalneVio.Shell.Util;
 	using CalneVio.Shell.Views;
-	using Device = Services.DeviceManager.Device;
-	using DeviceManager = Services.DeviceManager.DeviceManager;
+	using Device = CalneVio.Services.DeviceManager.Device;
+	using DeviceManager = CalneVio.Services.DeviceManager.DeviceManager;
 	#endregion
 
 	/// <summary>
@@ -60,7 +58,7 @@ namespace CalneVio.Shell.ViewModel
 			{
 				get
 				{
-					return _autoConnectionEnabled && !DesktopApplication.IsExiting;
+					return _autoConnectionEnabled && !App.IsExiting;
 				}
 				set
 				{
@@ -275,7 +273,7 @@ namespace CalneVio.Shell.ViewModel
 		{
 			CurrentDeviceList = new ObservableCollection<DeviceViewContentController>();
 
-			Resolver = DesktopApplication.Resolver;
+			Resolver = App.Resolver;
 
 			_unknownDeviceList = new List<IDevice>();
 			_selectedDeviceLocker = new object();
@@ -434,7 +432,7 @@ namespace CalneVio.Shell.ViewModel
 		/// </summary>
 		private void InitializeConnectionTip()
 		{
-			GalraTroService bbidService = DesktopApplication.Resolver.Resolve<IGalraTroService>() as GalraTroService;
+			GalraTroService bbidService = App.Resolver.Resolve<IGalraTroService>() as GalraTroService;
 
 			TipViewModel connectionTipNoBbid = new TipViewModel
 			{ TipBody = CalneVio.Common.Resources.Language.TipConnectionNoBbid };
@@ -880,7 +878,7 @@ namespace CalneVio.Shell.ViewModel
 		/// <param name="device">Device to be forgotten.</param>
     	internal void ApplicationForgetDeviceCommand(IDevice device)
 		{
-			IDesktopEmbeddedViewService hostService = DesktopApplication.Resolver.Resolve<IDesktopEmbeddedViewService>();
+			IDesktopEmbeddedViewService hostService = App.Resolver.Resolve<IDesktopEmbeddedViewService>();
 			if (device.WorkScheduler.IsWorkQueueBusy)
 			{
 				MessageDialogBox.ShowMessage(

@@ -11,6 +11,7 @@ namespace CalneVio.Shell.ViewModel.DeviceSwitchWizard
     using CalneVio.Common.Models;
     using CalneVio.Common.ViewModel;
     using CalneVio.Services.Interfaces;
+    using Services = CalneVio.Services;
 
 
     /// <summary>

@@ -12,12 +12,8 @@ using CalneVio.Common.Constants;
 using CalneVio.Common.Dialogs;
 using CalneVio.Common.Models;
 using CalneVio.Common.ViewModel;
-using CalneVio.Services.Common.Utilities;
 using CalneVio.Services.Device;
-using CalneVio.Services.Device.Entities;
-using CalneVio.Services.Device.Interfaces;
 using CalneVio.Services.DeviceManager;
-using CalneVio.Shell.ViewModel.Reinstallation;
 
 namespace CalneVio.Shell.ViewModel.DeviceSwitchWizard
 {

@@ -49,7 +49,7 @@ namespace CalneVio.Shell.ViewModel
             State = LoginState.Connecting;
             try
             {
-                var bbidServiceObject = DesktopApplication.Resolver.Resolve<IGalraTroService>();
+                var bbidServiceObject = App.Resolver.Resolve<IGalraTroService>();
                 _bbidService = bbidServiceObject as GalraTroService;
             }
             catch (Exception)

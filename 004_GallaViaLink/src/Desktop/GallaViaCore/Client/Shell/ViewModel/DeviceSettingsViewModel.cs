@@ -12,12 +12,9 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using Microsoft.Practices.Prism.Events;
 using Microsoft.Practices.Unity;
-using Torrora.Common.Utilities.Navigation;
 using Torrora.Common.Utilities.Notification;
 using CalneVio.Common;
 using CalneVio.Common.Constants;
-using CalneVio.Common.Controllers;
-using CalneVio.Common.UI;
 using CalneVio.Common.ViewModel;
 using CalneVio.Services.Common.Scheduler;
 using CalneVio.Services.Device;
@@ -339,7 +336,7 @@ namespace CalneVio.Shell.ViewModel
                 return;
             }
 
-            INotifier notifier = DesktopApplication.Resolver.Resolve<INotifier>();
+            INotifier notifier = App.Resolver.Resolve<INotifier>();
             CancellationTokenSource eventTokenSource = new CancellationTokenSource();
             IWorkItem workItem = CurrentDevice.WorkFactory.CreateDeviceOperationWorkItem(
                                                             this,
@@ -534,7 +531,7 @@ namespace CalneVio.Shell.ViewModel
 
             LogService.Logger.InfoFormat("Get the device logs, save to ({0}).", logFileName);
 
-            var notificationService = DesktopApplication.Resolver.Resolve<Common.Notifications.INotificationsService>();
+            var notificationService = App.Resolver.Resolve<Common.Notifications.INotificationsService>();
             var progress = new ProgressViewModel
                 {
                     CancelEnabled = true,
@@ -553,7 +550,7 @@ namespace CalneVio.Shell.ViewModel
                                                                 WorkType.Execute,
                                                                 (device, token, result) =>
                 {
-                    INotifier notifier = DesktopApplication.Resolver.Resolve<INotifier>();
+                    INotifier notifier = App.Resolver.Resolve<INotifier>();
                     if (result != DeviceAcquireResult.Success)
                     {
                         notifier.Notify(new NotificationMessage
@@ -760,7 +757,7 @@ namespace CalneVio.Shell.ViewModel
             ApplicationContentActivated += DeviceStatusManagement_OnApplicationContentActivated;
             ApplicationContentDeactivated += DeviceStatusManagement_OnApplicationContentDeactivated;
 
-            var eventAggregator = DesktopApplication.Resolver.Resolve<IEventAggregator>();
+            var eventAggregator = App.Resolver.Resolve<IEventAggregator>();
             eventAggregator.GetEvent<DeviceAttributesChangedEvent>().Subscribe(DeviceAttributeChangedEventHandler, ThreadOption.UIThread);
 
             ((System.ComponentModel.INotifyPropertyChanged)CurrentDevice).PropertyChanged += OnDevicePropertyChanged;

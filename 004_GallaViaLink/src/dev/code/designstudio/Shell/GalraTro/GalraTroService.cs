@@ -12,7 +12,6 @@ using Torrora.Common.Utilities.Events;
 using log4net;
 using CalneVio.Shell;
 using CalneVio.Shell.Views;
-using CalneVio.Shell.Commands;
 
 namespace CalneVio.Services.GalraTro
 {
@@ -753,7 +752,7 @@ namespace CalneVio.Services.GalraTro
 
         public void HandleHwndRequest(out int hwnd)
         {
-            hwnd = DesktopApplication.Resolver.Resolve<MainWindow>().HWnd.ToInt32();
+            hwnd = App.Resolver.Resolve<MainWindow>().HWnd.ToInt32();
         }
 
         public void HandleBbidLoginEvent(string bbidEcoidHash)
