@@ -11,6 +11,8 @@ namespace CalneVio.Common.Dialogs
     /// </summary>
     public class DesktopDialogViewModel : ViewModelBase
     {
+        private bool _isValid = true;
+
         public DesktopDialogViewModel()
         {
             Buttons = new ObservableCollection<DialogButton>();
@@ -22,6 +24,23 @@ namespace CalneVio.Common.Dialogs
         public string ExplanationText { get; set; }
         public object CustomContent { get; set; }
         public ObservableCollection<DialogButton> Buttons { get; private set; }
+
+        /// <summary>The window shows that work is going on.</summary>
+        public bool ShowWaitSpinner { get; set; }
+
+        /// <summary>The dialog is shown as a banner rather than a box.</summary>
+        public bool IsBannerStyle { get; set; }
+
+        /// <summary>Set to false, it closes the window.</summary>
+        public bool IsValid
+        {
+            get { return _isValid; }
+            set
+            {
+                _isValid = value;
+                OnPropertyChanged("IsValid");
+            }
+        }
 
         /// <summary>The result of the button that closed the dialog.</summary>
         public object Result { get; set; }

@@ -23,7 +23,7 @@ namespace CalneVio.Common.ViewModel
             get { return Device.FriendlyName; }
         }
 
-        public string DeviceImage
+        public System.Windows.Media.ImageSource DeviceImage
         {
             get { return Device.Characteristics == null ? null : Device.Characteristics.DeviceImage; }
         }

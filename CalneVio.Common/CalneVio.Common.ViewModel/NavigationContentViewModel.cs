@@ -25,6 +25,7 @@ namespace CalneVio.Common.ViewModel
         private bool _canNavigateForward = true;
         private bool _canNavigateBackward = true;
         private bool _canCancel;
+        private bool _canFinish;
         private string _pageNumberText;
         private Func<NavigationContentViewModel> _navigateOntoHandler;
         private Func<NavigationContentViewModel> _navigateForwardHandler;
@@ -59,6 +60,13 @@ namespace CalneVio.Common.ViewModel
         {
             get { return _canNavigateBackward; }
             set { _canNavigateBackward = value; OnPropertyChanged("CanNavigateBackward"); }
+        }
+
+        /// <summary>The page may end the flow (a Finish button).</summary>
+        public bool CanFinish
+        {
+            get { return _canFinish; }
+            set { _canFinish = value; OnPropertyChanged("CanFinish"); }
         }
 
         public bool CanCancel

@@ -22,6 +22,7 @@ namespace CalneVio.Common.ViewModel
             NextCommand = new CommandBase(p => NavigateNextOrFinish(), p => _activeContent != null && _activeContent.CanNavigateForward && _activeContent.IsManualForwardNavigationAllowed);
             BackCommand = new CommandBase(p => NavigateBack(p), p => _activeContent != null && _activeContent.CanNavigateBackward && _history.Count > 0);
             CancelCommand = new CommandBase(p => Cancel(), p => _activeContent != null && _activeContent.CanCancel);
+            FinishCommand = new CommandBase(p => OnUiThread(Finish), p => _activeContent != null && _activeContent.CanFinish);
         }
 
         public event EventHandler OnFinished;
@@ -30,6 +31,7 @@ namespace CalneVio.Common.ViewModel
         public ICommand NextCommand { get; private set; }
         public ICommand BackCommand { get; private set; }
         public ICommand CancelCommand { get; private set; }
+        public ICommand FinishCommand { get; private set; }
 
         public bool IsFinished { get; private set; }
 

@@ -6,6 +6,6 @@ namespace CalneVio.Services.Device
         bool IsKnownDevice { get; }
 
         /// <summary>A pack URI or path of the device's picture.</summary>
-        string DeviceImage { get; }
+        System.Windows.Media.ImageSource DeviceImage { get; }
     }
 }

@@ -7,5 +7,6 @@ namespace CalneVio.Services.GalraTro
         string EcoIdHash { get; }
         string FirstName { get; }
         string LastName { get; }
+        string FullName { get; }
     }
 }

@@ -7,7 +7,7 @@ namespace Torrora.Common.Utilities.Events
     /// </summary>
     public static class Eventer
     {
-        public static void Raise(object sender, EventHandler handler)
+        public static void Raise(this object sender, EventHandler handler)
         {
             if (handler != null)
             {

@@ -12,7 +12,7 @@ namespace Torrora.Common.Utilities
 
         /// <param name="version">the dotted version</param>
         /// <param name="condensed">the version is written without dots between its last parts ("10.2.11883")</param>
-        public VersionInfo(string version, bool condensed)
+        public VersionInfo(string version, bool condensed = false)
         {
             Text = version ?? "";
             _parts = Text.Split(new[] { '.', ',' }, StringSplitOptions.RemoveEmptyEntries)
@@ -25,17 +25,14 @@ namespace Torrora.Common.Utilities
         public bool IsCondensed { get; private set; }
 
         /// <summary>The version with its trailing zero parts left out ("10.2.0.0" is "10.2").</summary>
-        public string CondensedVersion
+        public string CondensedVersion()
         {
-            get
+            int length = _parts.Length;
+            while (length > 1 && _parts[length - 1] == 0)
             {
-                int length = _parts.Length;
-                while (length > 1 && _parts[length - 1] == 0)
-                {
-                    length--;
-                }
-                return string.Join(".", _parts.Take(length));
+                length--;
             }
+            return string.Join(".", _parts.Take(length));
         }
 
         public int CompareTo(VersionInfo other)
@@ -67,7 +64,7 @@ namespace Torrora.Common.Utilities
 
         public override int GetHashCode()
         {
-            return CondensedVersion.GetHashCode();
+            return CondensedVersion().GetHashCode();
         }
 
         public override string ToString()

@@ -150,9 +150,9 @@ namespace CalneVio.Services.DeviceManager
             get { return _knownDevice; }
         }
 
-        public string DeviceImage
+        public System.Windows.Media.ImageSource DeviceImage
         {
-            get { return "pack://application:,,,/CalneVio.Common;component/Resources/Home.png"; }
+            get { return new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/CalneVio.Common;component/Resources/Home.png")); }
         }
 
         /// <summary>The folder of the device's data (what a backup takes and a restore replaces).</summary>

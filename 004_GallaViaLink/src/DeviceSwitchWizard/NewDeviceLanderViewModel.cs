@@ -7,6 +7,7 @@ using CalneVio.Common.Commands;
 using CalneVio.Common.Dialogs;
 using CalneVio.Common.ViewModel;
 using CalneVio.Services.Configuration;
+using CalneVio.Services.Device;
 using CalneVio.Shell.Resources;
 
 namespace CalneVio.Shell.ViewModel.DeviceSwitchWizard
@@ -46,7 +47,7 @@ namespace CalneVio.Shell.ViewModel.DeviceSwitchWizard
                 {
                     this.Finish(false);
 
-                    if (!_deviceVm.Device.TransportSupported(TransportType.Usb))
+                    if (!_deviceVm.Device.TransportSupported(TransportType.USB))
                     {
                         return;
                     }
@@ -70,7 +71,7 @@ namespace CalneVio.Shell.ViewModel.DeviceSwitchWizard
                 }, 
                 (a) =>
                 {
-                    return (_deviceVm.Device.State == DeviceState.HandshakeComplete);
+                    return (_deviceVm.Device.State == CalneVio.Services.Device.DeviceState.HandshakeComplete);
                 });
         }
 

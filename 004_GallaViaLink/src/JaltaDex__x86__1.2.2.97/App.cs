@@ -24,6 +24,7 @@ using CalneVio.Common.Extensions;
 using CalneVio.Common.View;
 using CalneVio.Common.ViewModel;
 using CalneVio.Common.Commands;
+using CalneVio.Common.Dialogs;
 using CalneVio.Common.Constants;
 using CalneVio.Common.Constants.LanguageCodes;
 using CalneVio.Common.Utils;

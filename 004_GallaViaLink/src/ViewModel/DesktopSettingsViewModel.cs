@@ -18,6 +18,7 @@ using CalneVio.AutoUpdate;
 using CalneVio.Common.Constants;
 using CalneVio.Services.DeviceManager;
 using CalneVio.Common.Dialogs;
+using ApplicationCommands = CalneVio.Common.Commands.ApplicationCommands;
 using CalneVio.Shell.Model;
 using CalneVio.Shell.Resources;
 using System.Windows.Controls;

@@ -191,7 +191,7 @@ namespace CalneVio.Shell.ViewModel
         {
             CurrentPrincipal = _bbidService.CurrentPrincipal;
 
-            if (CurrentPrincipal == null && !_inLogoutRequest && _bbidService.LastLogoutReason != BBIDLogoutReason.UserLogout)
+            if (CurrentPrincipal == null && !_inLogoutRequest && _bbidService.LastLogoutReason != BBIDLogoutReason.USER_REQUESTED)
             {
                 RaiseAutoDisconnectNotification();
             }

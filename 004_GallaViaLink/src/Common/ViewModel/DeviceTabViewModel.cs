@@ -7,6 +7,7 @@ using Torrora.Common.Utilities.Notification;
 using CalneVio.Common.Handlers;
 using CalneVio.Services.Device;
 using CalneVio.Shell.Model;
+using CalneVio.AutoUpdate.Common;
 using System.Windows.Input;
 using System.Windows;
 using CalneVio.Common.ViewModel;
@@ -195,7 +196,7 @@ namespace CalneVio.Shell.ViewModel
                     return _warningImage;
             }
 
-            if(state != DesktopState.Ready)
+            if(state != DesktopState.NoAvailable)
             {
                 return _splatDesktopIcon;
             }

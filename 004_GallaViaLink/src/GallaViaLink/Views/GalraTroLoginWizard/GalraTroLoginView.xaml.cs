@@ -99,7 +99,7 @@ namespace CalneVio.Shell.Views
                 return;
             }
 
-            if (_viewModel.BBIDLoginSession.LoginType != GalraTroLoginType.Outgoing)
+            if (_viewModel.BBIDLoginSession.LoginType != BbidLoginType.LT_OAUTH)
             {
                 LogService.Logger.ErrorFormat("Unexpected path for login type: {0}.  Url: {1}", _viewModel.BBIDLoginSession.LoginType.ToString(), url);
             }

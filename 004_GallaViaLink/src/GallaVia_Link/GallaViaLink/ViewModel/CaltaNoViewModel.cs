@@ -35,6 +35,7 @@ namespace CalneVio.Shell.ViewModel
 	using CalneVio.Services.Configuration;
 	using CalneVio.Services.Device;
 	using CalneVio.Services.Interfaces;
+	using ApplicationCommands = CalneVio.Common.Commands.ApplicationCommands;
 	using CalneVio.Shell.Interfaces;
 	using CalneVio.Shell.Model;
 	using CalneVio.Shell.Resources;
@@ -718,7 +719,7 @@ namespace CalneVio.Shell.ViewModel
 		private void DeviceConnectedEventHandler(IDevice device)
 		{
 			LogService.Logger.InfoFormat("DeviceConnectedEventHandler.  Device: {0} Transport: {1}", device, device.DefaultTransport);
-            bool isUsbTransportForDevice = device.TransportSupported(TransportType.TransportUsb);
+            bool isUsbTransportForDevice = device.TransportSupported(TransportType.USB);
 			if (isUsbTransportForDevice)
 			{
                 //does this device get forgotten on disconnect?
@@ -746,7 +747,7 @@ namespace CalneVio.Shell.ViewModel
 
                     DeviceViewContentController controller = GetDeviceViewModel(device);
                     //is it currently selected and should we just switch to it?
-                    if (controller != null && controller.Device.TransportSupported(TransportType.TransportUsb))
+                    if (controller != null && controller.Device.TransportSupported(TransportType.USB))
                     {
                         RequestTabSelection(controller.TabModel);
                     }
@@ -1009,7 +1010,7 @@ namespace CalneVio.Shell.ViewModel
 
 			RegisterDeviceViewModelEvents(controller);
 
-			if (device.OsType == DeviceOsType.QNX || device.TransportSupported(TransportType.TransportUsb))
+			if (device.OsType == DeviceOsType.QNX || device.TransportSupported(TransportType.USB))
 			{
 				RequestTabSelection(controller.TabModel);
 			}

@@ -41,7 +41,7 @@ namespace CalneVio.Shell.ViewModel
                         return _warningImage;
                     }
 
-                case NotificationSeverity.Info:
+                case NotificationSeverity.Informational:
                     {
                         return _infoImage;
                     }

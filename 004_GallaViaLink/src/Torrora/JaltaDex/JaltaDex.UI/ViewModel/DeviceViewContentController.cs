@@ -26,6 +26,7 @@ using CalneVio.Services.Device;
 using CalneVio.Services.Device.Events;
 using CalneVio.Services.Device.HandheldAgent;
 using CalneVio.Services.DeviceManager;
+using ApplicationCommands = CalneVio.Common.Commands.ApplicationCommands;
 using CalneVio.Shell.Interfaces;
 using CalneVio.Shell.Model;
 using CalneVio.Shell.Resources;
@@ -351,7 +352,7 @@ namespace CalneVio.Shell.ViewModel
             ApplicationLayoutViewModel applicationContentView = new ApplicationLayoutViewModel();
             _deviceViews.Add(DeviceViewType.ApplicationContentView, applicationContentView);
 
-            var resolver = Microsoft.Practices.Unity.UnityContainerExtensions.Resolve<IEventAggregator>(App.Resolver);
+            var resolver = global::Unity.UnityContainerExtensions.Resolve<IEventAggregator>(App.Resolver);
             var ce = resolver.GetEvent<Common.Events.ConfigurationEvent>();
             ce.Subscribe(
                 arg =>
@@ -437,7 +438,7 @@ namespace CalneVio.Shell.ViewModel
         private void InitializeForDevice(IDeviceConnectionManager connectionManager, int deviceOrdinal)
         {
 
-            var resolver = Microsoft.Practices.Unity.UnityContainerExtensions.Resolve<IEventAggregator>(App.Resolver);
+            var resolver = global::Unity.UnityContainerExtensions.Resolve<IEventAggregator>(App.Resolver);
 
             DeviceWorkScheduler = _device.WorkScheduler;
             WorkViewModel = new DeviceWorkItemViewModel(this);

@@ -273,7 +273,7 @@ namespace CalneVio.Shell.ViewModel.DeviceSwitchWizard
 
         void HandleDeviceUpdate(IDevice device)
         {
-            if (device.TransportSupported(TransportType.Usb))
+            if (device.TransportSupported(TransportType.USB))
             {
                 if (!ConnectedDevices.Any(item => item.Device == device))
                 {

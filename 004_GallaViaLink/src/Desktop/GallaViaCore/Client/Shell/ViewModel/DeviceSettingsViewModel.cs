@@ -240,7 +240,7 @@ namespace CalneVio.Shell.ViewModel
         {
             ForgetDeviceCommand = new CommandBase(p =>
             {
-                Commands.ApplicationCommands.ApplicationForgetDevice.Execute(_device);
+                CalneVio.Common.Commands.ApplicationCommands.ApplicationForgetDevice.Execute(_device);
             });
 
             CreatLogCommand = new CommandBase(p =>

@@ -12,6 +12,7 @@ using Torrora.Common.Utilities.Events;
 using log4net;
 using CalneVio.Shell;
 using CalneVio.Shell.Views;
+using ApplicationCommands = CalneVio.Common.Commands.ApplicationCommands;
 
 namespace CalneVio.Services.GalraTro
 {
