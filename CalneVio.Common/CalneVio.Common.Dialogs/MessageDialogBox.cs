@@ -22,6 +22,14 @@ namespace CalneVio.Common.Dialogs
         }
 
         /// <summary>
+        /// Shows the message with the buttons; returns the result of the button pressed, or null.
+        /// </summary>
+        public static object ShowMessage(string title, string header, string message, MessageBoxImage image, DialogButton[] buttons)
+        {
+            return ShowContent(title, header, null, image, buttons, double.NaN, message);
+        }
+
+        /// <summary>
         /// Shows the content (a view model, shown through its view) with the buttons; returns the result of the button pressed, or null.
         /// </summary>
         public static object ShowContent(string title, string description, object content, MessageBoxImage image, DialogButton[] buttons, double width, string explanation)

@@ -58,6 +58,9 @@ namespace CalneVio.Services.Device
         /// <summary>Writes the device's logs to the file; false when it failed or was cancelled.</summary>
         bool GetLogs(string fileName, IDeviceDownloadLogsEventHandler handler);
 
+        /// <summary>Writes the friendly name to the device.</summary>
+        bool SaveDeviceName(System.Threading.CancellationToken token);
+
         IHandheldAgentService GetHandheldAgentService(CancellationToken token, HandheldAgentLoadType loadType);
 
         void EnableMutualAuthentication(bool enable);

@@ -6,6 +6,9 @@ namespace Torrora.Common.Utilities.Notification
     {
         public NotificationId Id { get; set; }
         public string Title { get; set; }
+
+        /// <summary>Run by the notification's action button, when it has one.</summary>
+        public System.Action ActionButtonAction { get; set; }
         public string Message { get; set; }
         public NotificationSeverity Severity { get; set; }
         public object Target { get; set; }

@@ -359,6 +359,28 @@ namespace CalneVio.Services.DeviceManager
             return FriendlyName + " (" + sPIN + ")";
         }
 
+        /// <summary>The device as the native layer knows it; here the simulated device itself.</summary>
+        public Device InternalDevice
+        {
+            get { return this; }
+        }
+
+        /// <summary>The device's unique id in the native layer.</summary>
+        public string Uid
+        {
+            get { return sPIN; }
+        }
+
+        public bool SaveDeviceName(CancellationToken token)
+        {
+            if (token.IsCancellationRequested)
+            {
+                return false;
+            }
+            SaveName();
+            return true;
+        }
+
         private void SaveName()
         {
             File.WriteAllText(Path.Combine(DeviceFolder, "Name.txt"), _friendlyName ?? "");
