@@ -36,6 +36,7 @@ namespace CalneVio.Shell
             Container.RegisterType<IDeviceManager, DeviceManager>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IGalraTroService, GalraTroService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IRemoteFileAccessConfiguration, RemoteAccessConfiguration>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<IComponentUpgradeService, ComponentUpgradeService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<MainWindow>(new ContainerControlledLifetimeManager());
         }
 

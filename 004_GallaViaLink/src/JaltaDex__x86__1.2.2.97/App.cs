@@ -69,8 +69,6 @@ namespace CalneVio.Shell
 
         public static IUnityContainer Resolver { get; private set; }
 
-        public static bool IsExiting { get; private set; }
-
         public static string ProductVariantName
         {
             get
@@ -387,6 +385,7 @@ namespace CalneVio.Shell
                 
                 _bootStrapper = new Bootstrapper();
                 Resolver = _bootStrapper.Container;
+                DesktopApplication.Resolver = Resolver;
 
                 InitializePlatformServices(executingAssembly);
                 PerformBackgroundInitializationTask();
@@ -511,7 +510,7 @@ namespace CalneVio.Shell
 
         private void MainWindowClosed(object sender, EventArgs e)
         {
-            IsExiting = true;
+            DesktopApplication.IsExiting = true;
             ApplicationCommands.ApplicationExiting.Execute(null);
             ApplicationCommands.ApplicationDispose.Execute(null);
 

@@ -90,7 +90,7 @@ namespace CalneVio.Shell.ViewModel
 
             try
             {
-                var bbidSvc = App.Resolver.Resolve<IGalraTroService>();
+                var bbidSvc = DesktopApplication.Resolver.Resolve<IGalraTroService>();
 
                 _bbidService = bbidSvc as GalraTroService;
                 CurrentPrincipal = _bbidService.CurrentPrincipal;
@@ -103,7 +103,7 @@ namespace CalneVio.Shell.ViewModel
 
                 if (isFirstLaunch == false)
                 {
-                    var config = App.Resolver.Resolve<ConfigurationService>().ConfigurationManager;
+                    var config = DesktopApplication.Resolver.Resolve<ConfigurationService>().ConfigurationManager;
                     var section = config.LoadOrCreateConfigurationSection(config.UserConfiguration, "ApplicationOptions");
 
                     ConfigurationSetting previousBBIDPrincipalEcoIdHash =
@@ -171,7 +171,7 @@ namespace CalneVio.Shell.ViewModel
 
         private void SaveLastPrincipalSetting()
         {
-            var config = App.Resolver.Resolve<ConfigurationService>().ConfigurationManager;
+            var config = DesktopApplication.Resolver.Resolve<ConfigurationService>().ConfigurationManager;
             var section = config.LoadOrCreateConfigurationSection(config.UserConfiguration, "ApplicationOptions");
 
             ConfigurationSetting previousBBIDPrincipalEcoIdHash =
@@ -212,7 +212,7 @@ namespace CalneVio.Shell.ViewModel
             }
 
             // Close the login prompt once the login wizard has finished.
-            var mainWindowVM = App.Resolver.Resolve<MainWindowViewModel>();
+            var mainWindowVM = DesktopApplication.Resolver.Resolve<MainWindowViewModel>();
             GalraTroLoginWizardViewModel loginContentViewModel = new GalraTroLoginWizardViewModel();
             loginContentViewModel.OnFinished += (sender, args) =>
             {

@@ -69,7 +69,7 @@ namespace CalneVio.Shell.ViewModel
       internal DesktopSummaryViewModel()
       {
          // Configuration Settings
-         ConfigManager = App.Resolver.Resolve<ConfigurationService>().ConfigurationManager;
+         ConfigManager = DesktopApplication.Resolver.Resolve<ConfigurationService>().ConfigurationManager;
 
          ChangeDesktopNameCommand = new CommandBase(_ =>
          {

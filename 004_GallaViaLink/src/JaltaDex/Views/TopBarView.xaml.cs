@@ -5,31 +5,11 @@ using System.Windows.Controls;
 
 namespace CalneVio.Shell.Views
 {
-    [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-    public class TopBarView : UserControl, System.Windows.Markup.IComponentConnector
+    public partial class TopBarView : UserControl
     {
-        private bool _contentLoaded;
         public TopBarView()
         {
             InitializeComponent();
-        }
-
-        [DebuggerNonUserCode]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-            {
-                return;
-            }
-            _contentLoaded = true;
-            var resourceLocater = new System.Uri("/JaltaDex;component/views/topbarview.xaml", System.UriKind.Relative);
-            System.Windows.Application.LoadComponent(this, resourceLocater);
-        }
-
-        [DebuggerNonUserCode, EditorBrowsable(EditorBrowsableState.Never)]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
-        {
-            _contentLoaded = true;
         }
     }
 }

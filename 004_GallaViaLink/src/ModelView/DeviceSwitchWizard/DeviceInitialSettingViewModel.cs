@@ -207,7 +207,7 @@ namespace CalneVio.Shell.ViewModel.DeviceSwitchWizard
       /// </summary>
       public DeviceInitialSettingViewModel(IDevice device)
       {
-         _bbidService = App.Resolver.Resolve<IGalraTroService>() as CalneVio.Services.GalraTro.GalraTroService;
+         _bbidService = DesktopApplication.Resolver.Resolve<IGalraTroService>() as CalneVio.Services.GalraTro.GalraTroService;
          this.Device = device;
 
          this.IsNewDevice = false;

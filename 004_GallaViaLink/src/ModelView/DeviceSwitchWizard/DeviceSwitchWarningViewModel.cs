@@ -109,7 +109,7 @@ namespace CalneVio.Shell.ViewModel.DeviceSwitchWizard
             System.Diagnostics.Process.Start("http://downloads.example/desktop");
          });
 
-         var eventAggregator = App.Resolver.Resolve<Microsoft.Practices.Prism.Events.IEventAggregator>();
+         var eventAggregator = DesktopApplication.Resolver.Resolve<Microsoft.Practices.Prism.Events.IEventAggregator>();
          eventAggregator.GetEvent<DeviceAttributesChangedEvent>().Subscribe(DeviceAttributeChangedEventHandler, Microsoft.Practices.Prism.Events.ThreadOption.UIThread);
       }
 

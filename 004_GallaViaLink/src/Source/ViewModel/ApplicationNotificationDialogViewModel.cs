@@ -81,7 +81,7 @@ namespace CalneVio.Shell.ViewModel
         ///</summary>
         public void ShowDialog()
         {            
-            _view.Owner = App.Resolver.Resolve<MainWindow>();
+            _view.Owner = DesktopApplication.Resolver.Resolve<MainWindow>();
             _view.ShowDialog();
         }
 

@@ -30,7 +30,7 @@ namespace CalneVio.Shell.ViewModel
             galraTroPeerDeviceListNavContent.ShouldSkipForward = true; // because we can't do anything until we know, and that will be set explicitly
             galraTroPeerDeviceListNavContent.ShouldSkipBackward = true;
 
-            var bbidservice = App.Resolver.Resolve<IGalraTroService>();
+            var bbidservice = DesktopApplication.Resolver.Resolve<IGalraTroService>();
 
             #region galraTroLoginNavContent behavior
             galraTroLoginNavContent.CanCancel = true;

@@ -41,7 +41,7 @@ namespace CalneVio.Shell.ViewModel
         /// </summary>
         public GalraTroPeerDeviceListViewModel()
         {
-            m_configManager = App.Resolver.Resolve<ConfigurationService>().ConfigurationManager;
+            m_configManager = DesktopApplication.Resolver.Resolve<ConfigurationService>().ConfigurationManager;
             RemoteAccessSettings = new RemoteAccessSettingViewModel() { ShowDescriptiveText = false };
             RemoteAccessSettings.PropertyChanged += (sender, e) => {
                 if (e.PropertyName == "State")

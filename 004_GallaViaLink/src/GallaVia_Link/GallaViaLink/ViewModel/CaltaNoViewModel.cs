@@ -59,7 +59,7 @@ namespace CalneVio.Shell.ViewModel
 			{
 				get
 				{
-					return _autoConnectionEnabled && !App.IsExiting;
+					return _autoConnectionEnabled && !DesktopApplication.IsExiting;
 				}
 				set
 				{
@@ -274,7 +274,7 @@ namespace CalneVio.Shell.ViewModel
 		{
 			CurrentDeviceList = new ObservableCollection<DeviceViewContentController>();
 
-			Resolver = App.Resolver;
+			Resolver = DesktopApplication.Resolver;
 
 			_unknownDeviceList = new List<IDevice>();
 			_selectedDeviceLocker = new object();
@@ -433,7 +433,7 @@ namespace CalneVio.Shell.ViewModel
 		/// </summary>
 		private void InitializeConnectionTip()
 		{
-			GalraTroService bbidService = App.Resolver.Resolve<IGalraTroService>() as GalraTroService;
+			GalraTroService bbidService = DesktopApplication.Resolver.Resolve<IGalraTroService>() as GalraTroService;
 
 			TipViewModel connectionTipNoBbid = new TipViewModel
 			{ TipBody = CalneVio.Common.Resources.Language.TipConnectionNoBbid };
@@ -879,7 +879,7 @@ namespace CalneVio.Shell.ViewModel
 		/// <param name="device">Device to be forgotten.</param>
     	internal void ApplicationForgetDeviceCommand(IDevice device)
 		{
-			IDesktopEmbeddedViewService hostService = App.Resolver.Resolve<IDesktopEmbeddedViewService>();
+			IDesktopEmbeddedViewService hostService = DesktopApplication.Resolver.Resolve<IDesktopEmbeddedViewService>();
 			if (device.WorkScheduler.IsWorkQueueBusy)
 			{
 				MessageDialogBox.ShowMessage(

@@ -227,7 +227,7 @@ namespace CalneVio.Shell.ViewModel
         return;
       }
 
-      GalraTroService service = App.Resolver.Resolve<IGalraTroService>() as GalraTroService;
+      GalraTroService service = DesktopApplication.Resolver.Resolve<IGalraTroService>() as GalraTroService;
       if (service.IsPeerDevice(_device.sPIN))
       {
         LogService.Logger.InfoFormat("New device wizard not completed. Device paired via BBID, retaining device.");
@@ -573,7 +573,7 @@ namespace CalneVio.Shell.ViewModel
                 {
                   if (result.HasValue && result.Value == UpdateMessageBoxResult.UpdateButton)
                   {
-                    DeviceViewContentController deviceViewController = App.Resolver.Resolve<CalneVio.Shell.ViewModel.CaltaNoViewModel>().GetDeviceViewModel(null);
+                    DeviceViewContentController deviceViewController = DesktopApplication.Resolver.Resolve<CalneVio.Shell.ViewModel.CaltaNoViewModel>().GetDeviceViewModel(null);
                     if (deviceViewController.DesktopAutoUpdate.UpdateAvailable)
                     {
                       // The install method will handle the EULA flow if needed.

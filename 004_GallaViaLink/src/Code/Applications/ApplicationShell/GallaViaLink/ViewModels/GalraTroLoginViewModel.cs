@@ -49,7 +49,7 @@ namespace CalneVio.Shell.ViewModel
             State = LoginState.Connecting;
             try
             {
-                var bbidServiceObject = App.Resolver.Resolve<IGalraTroService>();
+                var bbidServiceObject = DesktopApplication.Resolver.Resolve<IGalraTroService>();
                 _bbidService = bbidServiceObject as GalraTroService;
             }
             catch (Exception)

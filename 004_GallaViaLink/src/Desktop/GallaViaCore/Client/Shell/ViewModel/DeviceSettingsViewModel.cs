@@ -336,7 +336,7 @@ namespace CalneVio.Shell.ViewModel
                 return;
             }
 
-            INotifier notifier = App.Resolver.Resolve<INotifier>();
+            INotifier notifier = DesktopApplication.Resolver.Resolve<INotifier>();
             CancellationTokenSource eventTokenSource = new CancellationTokenSource();
             IWorkItem workItem = CurrentDevice.WorkFactory.CreateDeviceOperationWorkItem(
                                                             this,
@@ -531,7 +531,7 @@ namespace CalneVio.Shell.ViewModel
 
             LogService.Logger.InfoFormat("Get the device logs, save to ({0}).", logFileName);
 
-            var notificationService = App.Resolver.Resolve<Common.Notifications.INotificationsService>();
+            var notificationService = DesktopApplication.Resolver.Resolve<Common.Notifications.INotificationsService>();
             var progress = new ProgressViewModel
                 {
                     CancelEnabled = true,
@@ -550,7 +550,7 @@ namespace CalneVio.Shell.ViewModel
                                                                 WorkType.Execute,
                                                                 (device, token, result) =>
                 {
-                    INotifier notifier = App.Resolver.Resolve<INotifier>();
+                    INotifier notifier = DesktopApplication.Resolver.Resolve<INotifier>();
                     if (result != DeviceAcquireResult.Success)
                     {
                         notifier.Notify(new NotificationMessage
@@ -757,7 +757,7 @@ namespace CalneVio.Shell.ViewModel
             ApplicationContentActivated += DeviceStatusManagement_OnApplicationContentActivated;
             ApplicationContentDeactivated += DeviceStatusManagement_OnApplicationContentDeactivated;
 
-            var eventAggregator = App.Resolver.Resolve<IEventAggregator>();
+            var eventAggregator = DesktopApplication.Resolver.Resolve<IEventAggregator>();
             eventAggregator.GetEvent<DeviceAttributesChangedEvent>().Subscribe(DeviceAttributeChangedEventHandler, ThreadOption.UIThread);
 
             ((System.ComponentModel.INotifyPropertyChanged)CurrentDevice).PropertyChanged += OnDevicePropertyChanged;

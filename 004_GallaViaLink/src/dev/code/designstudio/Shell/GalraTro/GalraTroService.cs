@@ -753,7 +753,7 @@ namespace CalneVio.Services.GalraTro
 
         public void HandleHwndRequest(out int hwnd)
         {
-            hwnd = App.Resolver.Resolve<MainWindow>().HWnd.ToInt32();
+            hwnd = DesktopApplication.Resolver.Resolve<MainWindow>().HWnd.ToInt32();
         }
 
         public void HandleBbidLoginEvent(string bbidEcoidHash)
