@@ -505,7 +505,7 @@ namespace CalneVio.Shell.Services
             try
             {
                 IPeerManager peerManager =
-                    Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("2B3BD77C-65E8-4EB3-9A1C-948E7C80A01D"))) as
+                    new Interop.PeerManagerLib.PeerManager() as
                     IPeerManager;
                 IWorkstationService remoteAccessService = peerManager["torrora::remote_access"];
                 if (null == remoteAccessService)

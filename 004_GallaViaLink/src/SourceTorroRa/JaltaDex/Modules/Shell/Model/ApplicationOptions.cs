@@ -389,7 +389,7 @@ namespace CalneVio.Shell.Model
             try
             {
                 Type PeerManagerType = Type.GetTypeFromCLSID(new Guid("2B3BD77C-65E8-4EB3-9A1C-948E7C80A01D"));
-                IPeerManager manager = (PeerManager)(Activator.CreateInstance(PeerManagerType));
+                IPeerManager manager = new PeerManager();
                 manager.SetWorkstationFriendlyName(newDesktopName);
             }
             catch (Exception ex)

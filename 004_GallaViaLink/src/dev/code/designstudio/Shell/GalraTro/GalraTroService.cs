@@ -79,7 +79,7 @@ namespace CalneVio.Services.GalraTro
             // create the BBIDManager COM object
             try
             {
-                _bbidManager = Activator.CreateInstance(Type.GetTypeFromCLSID(Guid.Parse("4A7B0739-7726-42C6-847D-D3E2AF93458A"))) as Interop.PeerManagerLib.IBBIDManager3;
+                _bbidManager = new Interop.PeerManagerLib.BBIDManager() as Interop.PeerManagerLib.IBBIDManager3;
             }
             catch(Exception ex)
             {
@@ -90,7 +90,7 @@ namespace CalneVio.Services.GalraTro
             // create the PeerManager COM object
             try
             {
-                _peerManager = Activator.CreateInstance(Type.GetTypeFromCLSID(Guid.Parse("2B3BD77C-65E8-4EB3-9A1C-948E7C80A01D")))
+                _peerManager = new Interop.PeerManagerLib.PeerManager()
                     as Interop.PeerManagerLib.IPeerManager;
             }
             catch (Exception ex)
