@@ -81,7 +81,7 @@ namespace CalneVio.Shell
                     // Only set the variant if this is not a dev machine.
                     if (version.Major != 0 && version.MinorRevision != 0)
                     {
-                        using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\Research In Motion\Common\Installations"))
+                        using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\ZalroLia\Common\Installations"))
                         {
                             if (key != null)
                             {
@@ -123,7 +123,7 @@ namespace CalneVio.Shell
                     try
                     {
                         int povDate = 0;
-                        RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\Research In Motion\Common\Installations");
+                        RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\ZalroLia\Common\Installations");
                         if (key != null)
                         {
                             RegistryKey subKey = key.OpenSubKey("Desktop 10");
