@@ -402,6 +402,7 @@ namespace CalneVio.Shell
                 splashScreen.Close(TimeSpan.Zero);
 
                 mainWindow.Closed += MainWindowClosed;
+                ListenForWakeUp(mainWindow);
 
                 var args = Environment.GetCommandLineArgs();
                 if (args.Length > 1 && args[1] == "/minimize")
@@ -506,6 +507,30 @@ namespace CalneVio.Shell
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Shows the main window whenever another start of the program signals the wake-up event.
+        /// </summary>
+        private void ListenForWakeUp(Window mainWindow)
+        {
+            var wakeUp = new EventWaitHandle(false, EventResetMode.AutoReset, Current.ToString());
+            var thread = new Thread(() =>
+            {
+                while (wakeUp.WaitOne())
+                {
+                    mainWindow.Dispatcher.BeginInvoke((Action)(() =>
+                    {
+                        mainWindow.Show();
+                        if (mainWindow.WindowState == WindowState.Minimized)
+                        {
+                            mainWindow.WindowState = WindowState.Normal;
+                        }
+                        mainWindow.Activate();
+                    }));
+                }
+            }) { IsBackground = true, Name = "Wake-up" };
+            thread.Start();
         }
 
         private void MainWindowClosed(object sender, EventArgs e)
