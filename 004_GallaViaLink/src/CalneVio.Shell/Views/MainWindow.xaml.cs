@@ -3,12 +3,17 @@ namespace CalneVio.Shell.Views
     using System;
     using System.Windows;
     using System.Windows.Interop;
+    using Microsoft.Practices.Prism.Events;
     using Microsoft.Practices.Unity;
+    using CalneVio.Common;
+    using CalneVio.Common.Commands;
     using CalneVio.Common.ViewModel;
+    using CalneVio.Services.WindowState;
     using CalneVio.Shell.ViewModel;
 
     /// <summary>
-    /// The desktop's main window: shows the main view model's content where it was last left.
+    /// The desktop's main window: shows the main view model's content where it was last left,
+    /// goes to the tray helper when minimized to the tray, and tells the helper its state.
     /// </summary>
     public partial class MainWindow : Window
     {
@@ -40,9 +45,41 @@ namespace CalneVio.Shell.Views
                 _windowSettings.State = WindowState;
                 _windowSettings.Save();
             };
+
+            IWindowStateService windowStateService = unityContainer.Resolve<IWindowStateService>();
+            InternalCommands.MinimizeToTrayCommand.RegisterCommand(new CommandBase(p =>
+            {
+                Hide();
+                windowStateService.NotifyWindowStateChange(DesktopWindowState.Minimized);
+            }));
+            unityContainer.Resolve<IEventAggregator>().GetEvent<WindowStateChangeRequested>().Subscribe(OnWindowStateChangeRequested, ThreadOption.UIThread);
+            IsVisibleChanged += (s, e) =>
+            {
+                if (IsVisible)
+                {
+                    windowStateService.NotifyWindowStateChange(DesktopWindowState.Main);
+                }
+            };
+            Closed += (s, e) => windowStateService.NotifyWindowStateChange(DesktopWindowState.Closed);
         }
 
         public IUnityContainer UnityContainer { get; private set; }
+
+        /// <summary>The tray helper asks to show the window or to close the program.</summary>
+        private void OnWindowStateChangeRequested(DesktopWindowState windowState)
+        {
+            if (windowState == DesktopWindowState.Closed)
+            {
+                Close();
+                return;
+            }
+            Show();
+            if (WindowState == WindowState.Minimized)
+            {
+                WindowState = WindowState.Normal;
+            }
+            Activate();
+        }
 
         public IntPtr HWnd
         {
