@@ -460,7 +460,7 @@ namespace CalneVio.Shell.ViewModel
             Process.Start(new ProcessStartInfo { FileName = "explorer.exe", Arguments = folderPath });
         }
 
-        static ManualResetEvent logEvent = new ManualResetEvent(false);
+        ManualResetEvent logEvent = new ManualResetEvent(true);
 
         private bool CreateLog
         {

@@ -383,7 +383,7 @@ namespace CalneVio.Shell.Model
         private void OnDesktopNameChanged(string oldDesktopName, string newDesktopName)
         {
             //notify that the configuration has changed
-            _configEvent.Publish(new ConfigurationActionEventArgs(ConfigurationAction.Save));
+            _configEvent.Publish(new ConfigurationActionEventArgs(ConfigurationAction.Set));
 
             //set the TORRORA DMT friendly name
             try
