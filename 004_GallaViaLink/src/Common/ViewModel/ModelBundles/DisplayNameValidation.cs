@@ -292,7 +292,7 @@ namespace CalneVio.Shell.Model
 
             // Backup when the result is an empty string (for example, when the device name consists of only invalid characters
             // e.g., %%%)
-            if (string.IsNullOrWhiteSpace(correctedName))
+            if (string.IsNullOrWhiteSpace(correctedName) || BlacklistedDeviceNames.Contains(correctedName.ToLower()))
             {
                 return backup;
             }
