@@ -231,6 +231,8 @@ namespace CalneVio.Shell.Model
                 DownloadInfo = UpdateTempFiles.GetUpdateInfo();
             });
             InitializeCommands();
+            // A check asked by the program (at start, from settings) goes to the updater.
+            CalneVio.Common.Commands.ApplicationCommands.CheckForUpdatesCommand.RegisterCommand(new CommandBase(p => UpdateTempFiles.BBLinkCheckUpdate()));
         }
 
         private void DownloadDesktopUpdate(UpdateDwonloadInfo updateInfo)
