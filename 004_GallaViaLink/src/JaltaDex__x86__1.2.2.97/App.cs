@@ -536,8 +536,11 @@ namespace CalneVio.Shell
         private void MainWindowClosed(object sender, EventArgs e)
         {
             DesktopApplication.IsExiting = true;
+            var exiting = new ViewModel.DesktopExitingViewModel();
+            new DesktopDialogWindow(exiting).Show();
             ApplicationCommands.ApplicationExiting.Execute(null);
             ApplicationCommands.ApplicationDispose.Execute(null);
+            exiting.CloseView();
 
             if (_uiLagMonitor != null)
             {

@@ -9,6 +9,7 @@ namespace CalneVio.Shell.Views
     using CalneVio.Common.Commands;
     using CalneVio.Common.ViewModel;
     using CalneVio.Services.WindowState;
+    using CalneVio.Shell.Dialogs;
     using CalneVio.Shell.ViewModel;
 
     /// <summary>
@@ -41,6 +42,15 @@ namespace CalneVio.Shell.Views
 
             Closing += (s, e) =>
             {
+                var query = new InternalCommands.QueryApplicationExitData();
+                InternalCommands.QueryApplicationExit.Execute(query);
+                if (!query.CanExit)
+                {
+                    // Something that must finish first (a shutdown blocker) keeps the program open.
+                    e.Cancel = true;
+                    unityContainer.Resolve<IDesktopEmbeddedViewService>().RaiseGlobalDesktopEmbeddedView(new DesktopCannotExitViewModel(query.Reason, () => { }));
+                    return;
+                }
                 _windowSettings.Position = RestoreBounds;
                 _windowSettings.State = WindowState;
                 _windowSettings.Save();

@@ -674,6 +674,10 @@ namespace CalneVio.Shell.ViewModel
 		/// </summary>
 		private void OnQueryApplicationExit(InternalCommands.QueryApplicationExitData e)
 		{
+			if (ScopedShutdownBlocker.IsShutdownBlocked)
+			{
+				e.Reason = String.Join(Environment.NewLine, ScopedShutdownBlocker.Reasons);
+			}
 		}
 
 		private void SetupRefreshAtMidnightTimer()
