@@ -413,6 +413,7 @@ namespace CalneVio.Shell.ViewModel
 		    _statusBar.AddDesktop(_desktopViewController);
 
 			CreateLogsCommand = new CalneVio.Common.CommandBase(CreateLogsExecute, CreateLogsCanExecute);
+			ApplicationCommands.ReportBugCommand.RegisterCommand(CreateLogsCommand);
 			InitializeConnectionTip();
 
 			// Regularly scan for devices being hosted on a different PC
