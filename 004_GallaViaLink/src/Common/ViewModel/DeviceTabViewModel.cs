@@ -13,7 +13,6 @@ using System.Windows;
 using CalneVio.Common.ViewModel;
 using CalneVio.Services.Common.Scheduler;
 using CalneVio.Common;
-using CalneVio.Common.Commands;
 using CalneVio.Services;
 using System.Diagnostics.CodeAnalysis;
 using log4net;

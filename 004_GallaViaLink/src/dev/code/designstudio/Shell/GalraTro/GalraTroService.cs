@@ -614,7 +614,7 @@ namespace CalneVio.Services.GalraTro
 
                 foreach (PrincipalPeerDevice device in _principalPeerDevices)
                 {
-                    if (device.Pin != null && devicePin != null && string.Equals(device.Pin.TrimStart('0'), devicePin.TrimStart('0'), StringComparison.OrdinalIgnoreCase))
+                    if (string.Equals(device.Pin?.TrimStart('0'), devicePin?.TrimStart('0'), StringComparison.OrdinalIgnoreCase))
                         return true;
                 }
 
