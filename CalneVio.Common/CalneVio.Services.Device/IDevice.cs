@@ -61,6 +61,12 @@ namespace CalneVio.Services.Device
         /// <summary>Writes the friendly name to the device.</summary>
         bool SaveDeviceName(System.Threading.CancellationToken token);
 
+        /// <summary>Writes the device's data into the backup file; false when the progress callback cancels it.</summary>
+        bool Backup(string backupFile, Func<double, bool> progress);
+
+        /// <summary>Replaces the device's data with the backup file's; false when the progress callback cancels it.</summary>
+        bool Restore(string backupFile, Func<double, bool> progress);
+
         IHandheldAgentService GetHandheldAgentService(CancellationToken token, HandheldAgentLoadType loadType);
 
         void EnableMutualAuthentication(bool enable);

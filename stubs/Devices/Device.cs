@@ -20,7 +20,7 @@ using log4net;
 
 namespace CalneVio.Services.DeviceManager
 {
-    public class Device : IDevice, IDeviceCapabilities, IDeviceCharacteristics, IHandheldAgentService, IDeviceStatus, IDeviceHardware
+    public class Device : IDevice, IDeviceCapabilities, IHandheldAgentService, IDeviceStatus, IDeviceHardware
     {
         private string _friendlyName;
         private bool _attached;
@@ -128,7 +128,7 @@ namespace CalneVio.Services.DeviceManager
 
         public IDeviceCharacteristics Characteristics
         {
-            get { return this; }
+            get { return new DeviceCharacteristics(this); }
         }
 
         public IWorkScheduler WorkScheduler { get; private set; }
@@ -150,9 +150,25 @@ namespace CalneVio.Services.DeviceManager
             get { return _knownDevice; }
         }
 
-        public System.Windows.Media.ImageSource DeviceImage
+        /// <summary>What the characteristics database knows of the device (apart, so that the device's type names no WPF type).</summary>
+        private sealed class DeviceCharacteristics : IDeviceCharacteristics
         {
-            get { return new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/CalneVio.Common;component/Resources/Home.png")); }
+            private readonly Device _device;
+
+            public DeviceCharacteristics(Device device)
+            {
+                _device = device;
+            }
+
+            public bool IsKnownDevice
+            {
+                get { return _device.IsKnownDevice; }
+            }
+
+            public System.Windows.Media.ImageSource DeviceImage
+            {
+                get { return new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/CalneVio.Common;component/Resources/Home.png")); }
+            }
         }
 
         /// <summary>The folder of the device's data (what a backup takes and a restore replaces).</summary>

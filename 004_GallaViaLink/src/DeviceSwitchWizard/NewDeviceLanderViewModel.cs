@@ -45,8 +45,6 @@ namespace CalneVio.Shell.ViewModel.DeviceSwitchWizard
             this.StartWizardCommand = new CommandBase(
                 (p) =>
                 {
-                    this.Finish(false);
-
                     if (!_deviceVm.Device.TransportSupported(TransportType.USB))
                     {
                         return;
@@ -56,6 +54,8 @@ namespace CalneVio.Shell.ViewModel.DeviceSwitchWizard
                     {
                         return;
                     }
+
+                    this.Finish(false);
 
                     //Save the UI settings
                     DeviceInitialSettingContent.SaveSettings();

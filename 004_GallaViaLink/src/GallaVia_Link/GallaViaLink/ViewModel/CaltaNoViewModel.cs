@@ -26,6 +26,7 @@ namespace CalneVio.Shell.ViewModel
 	using CalneVio.Common.Commands;
 	using CalneVio.Common.Constants;
 	using CalneVio.Common.Dialogs;
+	using CalneVio.Common.Models;
 	using CalneVio.Common.Events;
 	using CalneVio.Common.Notifications;
 	using CalneVio.Common.Resources;
@@ -39,6 +40,7 @@ namespace CalneVio.Shell.ViewModel
 	using CalneVio.Shell.Interfaces;
 	using CalneVio.Shell.Model;
 	using CalneVio.Shell.Resources;
+	using CalneVio.Shell.ViewModel.DeviceSwitchWizard;
 	using CalneVio.Shell.Views;
 	using Device = CalneVio.Services.DeviceManager.Device;
 	using DeviceManager = CalneVio.Services.DeviceManager.DeviceManager;
@@ -324,6 +326,13 @@ namespace CalneVio.Shell.ViewModel
 			var queryApplicationExit = new DelegateCommand<InternalCommands.QueryApplicationExitData>(this.OnQueryApplicationExit);
 			InternalCommands.QueryApplicationExit.RegisterCommand(queryApplicationExit);
 
+			ApplicationCommands.EnlistDeviceSwitchingCommand.RegisterCommand(new CalneVio.Common.CommandBase(
+				p => ((DeviceSwitchCoordinatorModel)p).RequestParticipation(new BackupRestoreSwitchMemberModel((DeviceSwitchCoordinatorModel)p, Resolver.Resolve<ConfigurationService>()))));
+			InternalCommands.LaunchRestoreDialog.RegisterCommand(new CalneVio.Common.CommandBase(p => this.LaunchRestoreDialogExecute((uint)p)));
+			InternalCommands.WizardSetSyncStatusCommand.RegisterCommand(new DelegateCommand<InternalCommands.WizardSetSyncStatusData>(this.WizardSetSyncStatusExecute));
+			InternalCommands.SelectedDeviceChangedCommand.RegisterCommand(new CalneVio.Common.CommandBase(
+				p => { if (p is IDevice && SelectedDeviceViewModel.Device != p) this.SetCurrentViewToDevice((IDevice)p); }));
+
 			IEventAggregator eventAggregator = Resolver.Resolve<IEventAggregator>();
 
 			// Listen for the application insatnce initialized event
@@ -554,6 +563,37 @@ namespace CalneVio.Shell.ViewModel
                     RequestTabSelection(desktopVm.TabModel);
                 }
 			}
+		}
+
+		/// <summary>
+		/// Restores a backup file that the user chooses onto the phone.
+		/// </summary>
+		private void LaunchRestoreDialogExecute(uint pin)
+		{
+			DeviceViewContentController controller = this.GetDeviceViewModel(pin);
+			var dialog = new Microsoft.Win32.OpenFileDialog { Filter = CalneVio.Shell.Resources.Language.Restore + " (*.bbb)|*.bbb", InitialDirectory = BackupRestoreSwitchMemberModel.BackupFolder.NativePath };
+			if (controller == null || dialog.ShowDialog() != true)
+			{
+				return;
+			}
+			Task.Factory.StartNew(() => LogService.Logger.InfoFormat("Restore of {0} onto {1}: {2}", dialog.FileName, pin, controller.Device.Restore(dialog.FileName, null)));
+		}
+
+		/// <summary>
+		/// Records the phone's sync and camera auto-import choices in its configuration section.
+		/// </summary>
+		private void WizardSetSyncStatusExecute(InternalCommands.WizardSetSyncStatusData data)
+		{
+			ConfigurationManager configMgr = Resolver.Resolve<ConfigurationManager>();
+			ConfigurationSection deviceSection = configMgr.LoadOrCreateConfigurationSection(configMgr.DeviceConfiguration, data.Device.PIN.ToString());
+			ConfigurationSection wizardSection = configMgr.LoadOrCreateConfigurationSection(deviceSection, "NewDeviceWizard");
+			ConfigurationSetting syncEnabled = configMgr.LoadOrCreateConfigurationSetting(wizardSection, "SyncEnabled", false);
+			ConfigurationSetting autoImportCameraEnabled = configMgr.LoadOrCreateConfigurationSetting(wizardSection, "AutoImportCameraEnabled", false);
+			syncEnabled.SetValue(data.SyncEnabled);
+			syncEnabled.Commit();
+			autoImportCameraEnabled.SetValue(data.AutoImportCameraEnabled);
+			autoImportCameraEnabled.Commit();
+			Resolver.Resolve<ConfigurationService>().SaveConfiguration();
 		}
 
         /// <summary>

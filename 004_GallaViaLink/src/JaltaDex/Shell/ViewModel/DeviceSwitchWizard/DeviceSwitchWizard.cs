@@ -758,7 +758,7 @@ namespace CalneVio.Shell.ViewModel.DeviceSwitchWizard
 
             this.SourceDeviceOptionViewModel.PropertyChanged += (sender, eventArgs) =>
             {
-                if (eventArgs.PropertyName == "IsWaitingForOptionData" || eventArgs.PropertyName == "ShowPreflightWarningDialog")
+                if (eventArgs.PropertyName == "IsWaitingForOptionData" || eventArgs.PropertyName == "IsWaitingForPreflight")
                 {
                     navContent.CanNavigateForward = !this.SourceDeviceOptionViewModel.IsWaitingForOptionData && !this.SourceDeviceOptionViewModel.IsWaitingForPreflight;
                 }

@@ -154,7 +154,7 @@ namespace CalneVio.Shell.ViewModel.DeviceSwitchWizard
                         }
                         IsDeviceOperationInProgress = false;
 
-                        Eventer.Raise(this, OnOperationCompleted);
+                        DispatcherActionBeginInvoke(() => Eventer.Raise(this, OnOperationCompleted));
                     });
 
                     return true;
