@@ -52,6 +52,12 @@ namespace CalneVio.Services.Device
 
         bool TransportSupported(TransportType transport);
 
+        /// <summary>How many tries at the device password are left before the device wipes itself.</summary>
+        uint PasswordAttemptsLeft { get; }
+
+        /// <summary>The device password that the next connection unlocks the device with.</summary>
+        void SetPassword(System.Security.SecureString password);
+
         /// <summary>Connects; the callback gets the device and null, or the reason it failed.</summary>
         void RequestConnection(bool quiet, Action<IDevice, DeviceConnectionException> onComplete);
 

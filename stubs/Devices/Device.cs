@@ -27,6 +27,7 @@ namespace CalneVio.Services.DeviceManager
         private bool _online;
         private DeviceState _state = DeviceState.Disconnected;
         private bool _knownDevice = true;
+        private string _enteredPassword;
 
         public Device(uint pin, string friendlyName, DeviceOsType osType, DeviceFormFactor formFactor)
         {
@@ -39,6 +40,7 @@ namespace CalneVio.Services.DeviceManager
             BundleVersion = "10.0.0.1";
             DefaultTransport = TransportType.USB;
             BatteryLevel = 80;
+            PasswordAttemptsLeft = 10;
             WorkScheduler = new DesktopWorkScheduler(LogManager.GetLogger(typeof(Device)));
             WorkFactory = new WorkFactory(this);
             FriendlyNameChangedCommand = new CommandBase(p => SaveName());
@@ -197,6 +199,15 @@ namespace CalneVio.Services.DeviceManager
                 {
                     failure = new DeviceConnectionException(DeviceConnectionErrorCode.DeviceDisconnected, "The device is not attached");
                 }
+                else if (Password != null && _enteredPassword != Password)
+                {
+                    if (_enteredPassword != null && PasswordAttemptsLeft > 0)
+                    {
+                        PasswordAttemptsLeft--;
+                    }
+                    _enteredPassword = null;
+                    failure = new DeviceConnectionException(DeviceConnectionErrorCode.PasswordRequired, "The device is locked");
+                }
                 else if (ConnectError.HasValue)
                 {
                     failure = new DeviceConnectionException(ConnectError.Value, "The device refused the connection: " + ConnectError.Value);
@@ -214,6 +225,16 @@ namespace CalneVio.Services.DeviceManager
                 }
                 onComplete(this, failure);
             });
+        }
+
+        /// <summary>The password the device is locked with, or null when it has none.</summary>
+        public string Password { get; set; }
+
+        public uint PasswordAttemptsLeft { get; private set; }
+
+        public void SetPassword(System.Security.SecureString password)
+        {
+            _enteredPassword = password == null ? null : new System.Net.NetworkCredential(string.Empty, password).Password;
         }
 
         public bool GetLogs(string fileName, IDeviceDownloadLogsEventHandler handler)
@@ -354,6 +375,7 @@ namespace CalneVio.Services.DeviceManager
             device.DefaultTransport = (TransportType)Enum.Parse(typeof(TransportType), (string)element.Attribute("Transport") ?? "USB");
             string error = (string)element.Attribute("ConnectError");
             device.ConnectError = error == null ? (DeviceConnectionErrorCode?)null : (DeviceConnectionErrorCode)Enum.Parse(typeof(DeviceConnectionErrorCode), error);
+            device.Password = (string)element.Attribute("Password");
             device._knownDevice = !((bool?)element.Attribute("Unknown") ?? false);
             device._attached = (bool?)element.Attribute("Attached") ?? true;
             return device;

@@ -1,7 +1,7 @@
 // Stand-in for the device manager service: the phones are simulated (Device). The phones it attaches at
 // Start are those listed in SimulatedDevices.xml in the application data folder (none when there is none):
 // <Devices><Device PIN="2A3B4C5D" Name="Phone" Model="9900" OsType="Os7_9" FormFactor="Handheld" Platform="7.1.0.100"
-//   AppsVersion="1.0.0.10" Transport="USB" Attached="true" ConnectError="PasswordRequired" /></Devices>
+//   AppsVersion="1.0.0.10" Transport="USB" Attached="true" Password="secret" ConnectError="DeviceNotConfigured" /></Devices>
 using System;
 using System.Collections.Generic;
 using System.IO;

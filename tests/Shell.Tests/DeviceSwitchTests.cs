@@ -90,5 +90,25 @@ namespace CalneVio.Shell.Tests
             Assert.True(cancelled.SourceDeviceOperationModel.PerformOperation().HasErrors);
             Assert.Null(cancelled.BackupFile);
         }
+
+        [Fact]
+        public void TheWizardAcceptsOnlyAnotherPhoneOfTheSameKindThatIsNotAnOldOs()
+        {
+            // The rule is the wizard's own; the wizard is not constructed (its constructor reaches the WPF application).
+            Type type = typeof(BackupRestoreSwitchMemberModel).Assembly.GetType("CalneVio.Shell.ViewModel.DeviceSwitchWizard.DeviceSwitchWizardViewModel", true);
+            object wizard = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(type);
+            Func<IDevice, IDevice, bool> validate = (n, s) => (bool)type.GetMethod("ValidateDeviceSelection").Invoke(wizard, new object[] { n, s });
+            var phone = new Device(0x5100C1, "Phone", DeviceOsType.Os10OrAbove, DeviceFormFactor.GallaViaHandheld);
+            var otherPhone = new Device(0x5100C2, "Phone 2", DeviceOsType.Os10OrAbove, DeviceFormFactor.GallaViaHandheld);
+            var oldPhone = new Device(0x5100C3, "Old", DeviceOsType.Os7_9, DeviceFormFactor.GallaViaHandheld);
+            var tablet = new Device(0x5100C4, "Tablet", DeviceOsType.Os10OrAbove, DeviceFormFactor.Tablet);
+
+            Assert.True(validate(otherPhone, phone));
+            Assert.True(validate(null, phone));
+            Assert.False(validate(phone, phone));
+            Assert.False(validate(tablet, phone));
+            Assert.False(validate(phone, oldPhone));
+            Assert.False(validate(oldPhone, phone));
+        }
     }
 }

@@ -522,6 +522,20 @@ namespace CalneVio.Shell.ViewModel
           {
             LogService.Logger.ErrorFormat("[ConnectToDevice [{0}] {1} Device unlock required.", context, GetDeviceLogState(_device));
           }
+          else if (dce.ErrorCode == DeviceConnectionErrorCode.PasswordRequired)
+          {
+            // Ask for the device password, and connect with it.
+            _deviceViewModel.ToastPassword(true);
+            var passwordPrompt = new CalneVio.Shell.Dialogs.PasswordPromptViewModel(_device, _device.PasswordAttemptsLeft, 0);
+            bool? entered = new DesktopDialogWindow(passwordPrompt).ShowDialog();
+            _deviceViewModel.ToastPassword(false);
+            if (entered == true && _device.IsAttached)
+            {
+              _device.SetPassword(passwordPrompt.SecurePassword);
+              _connectionManager.Enable(true);
+              ConnectToDevice("Password Entered");
+            }
+          }
           else if (dce.ErrorCode == DeviceConnectionErrorCode.DeviceNotConfigured)
           {
             LogService.Logger.ErrorFormat("[ConnectToDevice [{0}] {1} Device setup required.", context, GetDeviceLogState(_device));

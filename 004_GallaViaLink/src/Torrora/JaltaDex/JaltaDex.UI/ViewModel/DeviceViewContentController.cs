@@ -466,6 +466,7 @@ namespace CalneVio.Shell.ViewModel
             SettingsRegionManager = new RegionManager();
             RegionManager.SetRegionManager(deviceSettingsWindow, SettingsRegionManager);
 
+            ForceReloadDevice = new CommandBase(p => RequestBrickedDeviceReconnection());
             var disconnectedDeviceView = new DeviceDisconnectedView();
             var disconVm = new DisconnectedDeviceViewModel(_device,
             new CommandBase(p =>

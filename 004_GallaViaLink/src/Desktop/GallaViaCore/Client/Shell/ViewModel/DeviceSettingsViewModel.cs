@@ -688,6 +688,8 @@ namespace CalneVio.Shell.ViewModel
 
                                                                         OnPropertyChanged("FreeApplicationMemory");
                                                                         OnPropertyChanged("BatteryLevel");
+                                                                        DispatcherActionBeginInvoke(() => CalneVio.Common.Commands.InternalCommands.DeviceMemoryInformationUpdated.Execute(
+                                                                            new MemoryEventArgs(device.PIN, new MemoryArgs(_flashSize, _freeApplicationMemory))));
                                                                     }
                                                                     catch (DeviceConnectionException exception)
                                                                     {
