@@ -195,7 +195,7 @@ namespace CalneVio.Shell.ViewModel
                             BBIDLoginSession = _bbidService.CreateLoginSession();
                         }
                     }
-                    OnPropertyChanged("BBIDLoginSession");
+                    DispatcherActionBeginInvoke(() => OnPropertyChanged("BBIDLoginSession"));
                 }
                 catch (Exception e)
                 {
