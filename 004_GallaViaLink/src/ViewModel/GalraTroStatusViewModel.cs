@@ -129,6 +129,12 @@ namespace CalneVio.Shell.ViewModel
                                 lastPrincipal_email)));
                     }
                 }
+                else
+                {
+                    // The next starts compare the principal with the last one.
+                    firstLaunchRegEntry.SetValue("False");
+                    firstLaunchRegEntry.Save();
+                }
 
                 SaveLastPrincipalSetting();
             }
