@@ -377,7 +377,6 @@ namespace CalneVio.Services.DeviceManager
             device.ConnectError = error == null ? (DeviceConnectionErrorCode?)null : (DeviceConnectionErrorCode)Enum.Parse(typeof(DeviceConnectionErrorCode), error);
             device.Password = (string)element.Attribute("Password");
             device._knownDevice = !((bool?)element.Attribute("Unknown") ?? false);
-            device._attached = (bool?)element.Attribute("Attached") ?? true;
             return device;
         }
 

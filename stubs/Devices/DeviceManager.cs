@@ -1,5 +1,6 @@
-// Stand-in for the device manager service: the phones are simulated (Device). The phones it attaches at
-// Start are those listed in SimulatedDevices.xml in the application data folder (none when there is none):
+// Stand-in for the device manager service: the phones are simulated (Device). The phones of SimulatedDevices.xml
+// in the application data folder (none when there is none) are the known ones; those plugged in (Attached) are
+// attached and announced at Start:
 // <Devices><Device PIN="2A3B4C5D" Name="Phone" Model="9900" OsType="Os7_9" FormFactor="Handheld" Platform="7.1.0.100"
 //   AppsVersion="1.0.0.10" Transport="USB" Attached="true" Password="secret" ConnectError="DeviceNotConfigured" /></Devices>
 using System;
@@ -13,11 +14,12 @@ using Microsoft.Practices.Prism.Events;
 
 namespace CalneVio.Services.DeviceManager
 {
-    public class DeviceManager : IDeviceManager
+    public class DeviceManager : IDeviceManager, IDisposable
     {
         public const string SettingsFileName = "SimulatedDevices.xml";
         private readonly IEventAggregator _eventAggregator;
         private readonly List<Device> _devices = new List<Device>();
+        private readonly List<Device> _pluggedIn = new List<Device>();
         private bool _started;
 
         public DeviceManager(IEventAggregator eventAggregator)
@@ -36,19 +38,24 @@ namespace CalneVio.Services.DeviceManager
             return KnownDevices.Where(filter).ToList();
         }
 
-        /// <summary>Starts watching for devices: the attached ones are announced.</summary>
+        /// <summary>Starts watching for devices: the plugged-in ones are attached and announced.</summary>
         public void Start(IntPtr windowHandle)
         {
             _started = true;
-            foreach (Device device in KnownDevices.Cast<Device>().Where(d => d.IsAttached))
+            foreach (Device device in _pluggedIn)
             {
-                _eventAggregator.GetEvent<DeviceConnectedEvent>().Publish(device);
+                Attach(device);
             }
         }
 
         public void Stop()
         {
             _started = false;
+        }
+
+        public void Dispose()
+        {
+            Stop();
         }
 
         /// <summary>A phone is plugged in: it becomes known and, once started, is announced.</summary>
@@ -104,7 +111,12 @@ namespace CalneVio.Services.DeviceManager
             }
             foreach (XElement element in XDocument.Load(settingsFile).Root.Elements("Device"))
             {
-                _devices.Add(Device.FromSettings(element));
+                Device device = Device.FromSettings(element);
+                _devices.Add(device);
+                if ((bool?)element.Attribute("Attached") ?? true)
+                {
+                    _pluggedIn.Add(device);
+                }
             }
         }
     }

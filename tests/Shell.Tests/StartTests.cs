@@ -1,6 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using CalneVio.Common.Constants;
+using CalneVio.Services.Device;
+using CalneVio.Services.DeviceManager;
+using CalneVio.Services.WindowState;
+using Microsoft.Practices.Prism.Events;
+using Microsoft.Practices.Prism.UnityExtensions;
+using Unity;
 using Xunit;
 
 namespace CalneVio.Shell.Tests
@@ -22,6 +30,53 @@ namespace CalneVio.Shell.Tests
 
             Assert.Equal(new[] { "old.log", "old.log.1" }, names);
             Assert.Empty(new LogFileSource(Path.Combine(folder, "missing"), "*.log*", 30).GetLogFiles(now));
+        }
+
+        [Fact]
+        public void ThePlatformServicesStartOnTheContainerBeforeItRuns()
+        {
+            // As App.OnStartup: the Bootstrapper, its container as the Resolver, then the window state service on it.
+            Type bootstrapperType = typeof(LogFileSource).Assembly.GetType("CalneVio.Shell.Bootstrapper");
+            IUnityContainer resolver = ((UnityBootstrapper)Activator.CreateInstance(bootstrapperType, true)).Container;
+
+            using (var windowState = new WindowStateService(resolver))
+            {
+                DesktopWindowState? requested = null;
+                resolver.Resolve<IEventAggregator>().GetEvent<WindowStateChangeRequested>().Subscribe(state => requested = state);
+                windowState.RequestWindowStateChange(DesktopWindowState.Main);
+                Assert.Equal(DesktopWindowState.Main, requested);
+            }
+        }
+
+        [Fact]
+        public void TheSimulatedPhonesAreAnnouncedOnceEachAfterStart()
+        {
+            string settings = Path.Combine(ConstantFolders.ApplicationData.NativePath, DeviceManager.SettingsFileName);
+            Directory.CreateDirectory(Path.GetDirectoryName(settings));
+            File.WriteAllText(settings, "<Devices><Device PIN=\"5200A1\" Name=\"One\" /><Device PIN=\"5200B1\" Name=\"Two\" Password=\"secret\" /></Devices>");
+            var events = new EventAggregator();
+            var announced = new List<uint>();
+            events.GetEvent<DeviceConnectedEvent>().Subscribe(device => announced.Add(device.PIN));
+            DeviceManager manager;
+            try
+            {
+                manager = new DeviceManager(events);
+            }
+            finally
+            {
+                File.Delete(settings);
+            }
+
+            Assert.Equal(2, manager.KnownDevices.Count());
+            Assert.DoesNotContain(manager.KnownDevices, device => device.IsAttached);
+            Assert.Empty(announced);
+            manager.Start(IntPtr.Zero);
+            Assert.Equal(new uint[] { 0x5200A1, 0x5200B1 }, announced);
+            Assert.All(manager.KnownDevices, device => Assert.True(device.IsAttached));
+
+            ((IDisposable)manager).Dispose();
+            manager.Attach((Device)manager.KnownDevices.First());
+            Assert.Equal(2, announced.Count);
         }
 
         private static void Write(string folder, string name, DateTime lastWrite)

@@ -1,6 +1,7 @@
 namespace CalneVio.Shell
 {
     using System.Windows;
+    using Microsoft.Practices.Prism.Events;
     using Microsoft.Practices.Prism.UnityExtensions;
     using Microsoft.Practices.Unity;
     using CalneVio.Common.Constants;
@@ -23,6 +24,8 @@ namespace CalneVio.Shell
         {
             ConstantFolders.ApplicationData.EnsureExists();
             Container = new UnityContainer();
+            // The platform services that App.OnStartup creates before Run() publish through it.
+            Container.RegisterInstance<IEventAggregator>(new EventAggregator());
         }
 
         protected override IUnityContainer CreateContainer()
