@@ -6,7 +6,7 @@ namespace CalneVio.Common.ViewModel
 {
     /// <summary>
     /// The progress of a piece of work: percentage, texts, and cancellation that reaches the work
-    /// (IsCancelled, the Cancelled event). The cancel command cancels unless its owner replaces it.
+    /// (IsCancelled, the Cancelled event, and the cancel command, which an owner may replace to learn of the cancel).
     /// </summary>
     public class ProgressViewModel : ViewModelBase, INotifyProgress
     {
@@ -97,6 +97,7 @@ namespace CalneVio.Common.ViewModel
             {
                 handler(sender, EventArgs.Empty);
             }
+            _cancelCommand.Execute(sender);
         }
     }
 }

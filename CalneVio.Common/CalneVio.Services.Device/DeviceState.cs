@@ -6,7 +6,6 @@ namespace CalneVio.Services.Device
         Disconnected,
         Connecting,
         HandshakeComplete,
-        PasswordRequired,
-        Connected
+        PasswordRequired
     }
 }

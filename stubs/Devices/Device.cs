@@ -39,6 +39,7 @@ namespace CalneVio.Services.DeviceManager
             PlatformVersion = "10.0.0.1";
             BundleVersion = "10.0.0.1";
             DefaultTransport = TransportType.USB;
+            HardwareID = "0x" + (pin ^ 0x8D000000).ToString("X8", CultureInfo.InvariantCulture);
             BatteryLevel = 80;
             PasswordAttemptsLeft = 10;
             WorkScheduler = new DesktopWorkScheduler(LogManager.GetLogger(typeof(Device)));
@@ -214,8 +215,9 @@ namespace CalneVio.Services.DeviceManager
                 }
                 if (failure == null)
                 {
+                    // Connected: the handshake is complete.
                     _online = true;
-                    State = DeviceState.Connected;
+                    State = DeviceState.HandshakeComplete;
                     Raise("IsOnline");
                     Raise("IsConnected");
                 }
@@ -371,6 +373,7 @@ namespace CalneVio.Services.DeviceManager
                 (DeviceFormFactor)Enum.Parse(typeof(DeviceFormFactor), (string)element.Attribute("FormFactor") ?? "Handheld"));
             device.ModelName = (string)element.Attribute("Model") ?? device.ModelName;
             device.PlatformVersion = (string)element.Attribute("Platform") ?? device.PlatformVersion;
+            device.HardwareID = (string)element.Attribute("HardwareID") ?? device.HardwareID;
             device.GallaViaAppsVersion = (string)element.Attribute("AppsVersion");
             device.DefaultTransport = (TransportType)Enum.Parse(typeof(TransportType), (string)element.Attribute("Transport") ?? "USB");
             string error = (string)element.Attribute("ConnectError");

@@ -1,8 +1,11 @@
 // Stand-in for the device manager service: the phones are simulated (Device). The phones of SimulatedDevices.xml
 // in the application data folder (none when there is none) are the known ones; those plugged in (Attached) are
-// attached and announced at Start:
+// attached and announced at Start. A Legacy phone, which the previous desktop software manages, is announced through
+// the inoperative update (the program adds it from there and shows its lander); the others as connected. A phone
+// that goes on or off line is announced as an attribute change (ConnectionInfoAvailable).
 // <Devices><Device PIN="2A3B4C5D" Name="Phone" Model="9900" OsType="Os7_9" FormFactor="Handheld" Platform="7.1.0.100"
-//   AppsVersion="1.0.0.10" Transport="USB" Attached="true" Password="secret" ConnectError="DeviceNotConfigured" /></Devices>
+//   AppsVersion="1.0.0.10" Transport="USB" Attached="true" Password="secret" ConnectError="DeviceNotConfigured"
+//   HardwareID="0x8D000F03" /></Devices>
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,6 +13,7 @@ using System.Linq;
 using System.Xml.Linq;
 using CalneVio.Common.Constants;
 using CalneVio.Services.Device;
+using CalneVio.Services.Device.Events;
 using Microsoft.Practices.Prism.Events;
 
 namespace CalneVio.Services.DeviceManager
@@ -65,11 +69,15 @@ namespace CalneVio.Services.DeviceManager
             {
                 if (!_devices.Contains(device))
                 {
-                    _devices.Add(device);
+                    Add(device);
                 }
             }
             device.SetAttached(true);
-            if (_started)
+            if (_started && device.OsType == DeviceOsType.Legacy)
+            {
+                _eventAggregator.GetEvent<DeviceInoperativeUpdateEvent>().Publish(device);
+            }
+            else if (_started)
             {
                 _eventAggregator.GetEvent<DeviceConnectedEvent>().Publish(device);
             }
@@ -103,6 +111,33 @@ namespace CalneVio.Services.DeviceManager
             }
         }
 
+        private void Add(Device device)
+        {
+            _devices.Add(device);
+            device.PropertyChanged -= OnDevicePropertyChanged;
+            device.PropertyChanged += OnDevicePropertyChanged;
+        }
+
+        private void OnDevicePropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "IsOnline" && _started)
+            {
+                _eventAggregator.GetEvent<DeviceAttributesChangedEvent>().Publish(new AttributeChange((IDevice)sender, DeviceAttributeChangeItem.ConnectionInfoAvailable));
+            }
+        }
+
+        private class AttributeChange : IDeviceAttributeChangedEventData
+        {
+            public AttributeChange(IDevice device, DeviceAttributeChangeItem changedAttribute)
+            {
+                Device = device;
+                ChangedAttribute = changedAttribute;
+            }
+
+            public IDevice Device { get; private set; }
+            public DeviceAttributeChangeItem ChangedAttribute { get; private set; }
+        }
+
         private void Load(string settingsFile)
         {
             if (!File.Exists(settingsFile))
@@ -112,7 +147,7 @@ namespace CalneVio.Services.DeviceManager
             foreach (XElement element in XDocument.Load(settingsFile).Root.Elements("Device"))
             {
                 Device device = Device.FromSettings(element);
-                _devices.Add(device);
+                Add(device);
                 if ((bool?)element.Attribute("Attached") ?? true)
                 {
                     _pluggedIn.Add(device);

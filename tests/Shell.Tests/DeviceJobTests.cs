@@ -1,7 +1,15 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Threading;
 using CalneVio.Common.ViewModel;
+using CalneVio.Services.Device;
+using CalneVio.Services.Device.Events;
+using CalneVio.Services.DeviceManager;
 using CalneVio.Shell.Model;
 using CalneVio.Shell.ViewModel;
+using Microsoft.Practices.Prism.Events;
+using Torrora.Common.Utilities;
 using Xunit;
 
 namespace CalneVio.Shell.Tests
@@ -33,16 +41,41 @@ namespace CalneVio.Shell.Tests
         }
 
         [Fact]
-        public void CancellingTheLogProgressStopsTheDownload()
+        public void AConnectingPhoneIsAnnouncedOnlineAndHasAHardwareId()
         {
-            var progress = new ProgressViewModel();
+            var events = new EventAggregator();
+            var changes = new List<IDeviceAttributeChangedEventData>();
+            events.GetEvent<DeviceAttributesChangedEvent>().Subscribe(change => changes.Add(change));
+            var manager = new DeviceManager(events);
+            manager.Start(IntPtr.Zero);
+            var phone = new Device(0x5300B1, "Online", DeviceOsType.Os10OrAbove, DeviceFormFactor.Handheld);
+            manager.Attach(phone);
+            changes.Clear();
+
+            var connected = new ManualResetEvent(false);
+            phone.RequestConnection(true, (d, e) => connected.Set());
+
+            Assert.True(connected.WaitOne(5000));
+            Assert.Contains(changes, c => c.Device == phone && c.ChangedAttribute == DeviceAttributeChangeItem.ConnectionInfoAvailable && c.Device.IsOnline);
+            Assert.Equal(CalneVio.Services.Device.DeviceState.HandshakeComplete, phone.State);
+            Assert.False(string.IsNullOrEmpty(phone.HardwareID));
+        }
+
+        [Fact]
+        public void CancellingTheLogProgressFromTheStatusBarStopsTheDownload()
+        {
+            var progress = new ProgressViewModel { CancelEnabled = true };
             var handler = new DeviceDownloadLogsEventHandler(progress, CancellationToken.None);
             Assert.True(handler.DeviceLogsProgress(null));
 
-            progress.CancelCommand.Execute(null);
+            // The status bar's cancel button cancels the work item's progress.
+            ((INotifyProgress)progress).Cancel(null);
 
             Assert.True(handler.IsCancelled);
-            Assert.False(handler.DeviceLogsProgress(null));
+            string logFile = Path.Combine(Path.GetTempPath(), "program-tests", "log-" + Guid.NewGuid().ToString("N") + ".pb");
+            Directory.CreateDirectory(Path.GetDirectoryName(logFile));
+            Assert.False(new Device(0x5300A1, "Logs", DeviceOsType.Os10OrAbove, DeviceFormFactor.Handheld).GetLogs(logFile, handler));
+            Assert.False(File.Exists(logFile));
         }
     }
 }

@@ -71,14 +71,8 @@ namespace Microsoft.Practices.Prism.Events
                 switch (subscription.ThreadOption)
                 {
                     case ThreadOption.UIThread:
-                        if (UIDispatcher.CheckAccess())
-                        {
-                            action(payload);
-                        }
-                        else
-                        {
-                            UIDispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() => action(payload)));
-                        }
+                        // Queued on the UI thread's dispatcher, even when published there.
+                        UIDispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() => action(payload)));
                         break;
                     case ThreadOption.BackgroundThread:
                         ThreadPool.QueueUserWorkItem(state => action(payload));

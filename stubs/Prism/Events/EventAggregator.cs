@@ -5,7 +5,7 @@ using System.Windows.Threading;
 
 namespace Microsoft.Practices.Prism.Events
 {
-    /// <summary>Hands out one instance of each event type; UI-thread subscribers run on the dispatcher of the thread that created it.</summary>
+    /// <summary>Hands out one instance of each event type; UI-thread subscribers are queued on the dispatcher of the thread that created it.</summary>
     public class EventAggregator : IEventAggregator
     {
         private readonly Dictionary<Type, EventBase> _events = new Dictionary<Type, EventBase>();

@@ -19,7 +19,17 @@ namespace Microsoft.Practices.Prism.Modularity
             }
             foreach (string file in Directory.GetFiles(ModulePath, "*.dll"))
             {
-                foreach (Type type in Assembly.LoadFrom(file).GetExportedTypes()
+                Assembly assembly;
+                try
+                {
+                    assembly = Assembly.LoadFrom(file);
+                }
+                catch (BadImageFormatException)
+                {
+                    // Not a .NET assembly (a module's native library): skipped.
+                    continue;
+                }
+                foreach (Type type in assembly.GetExportedTypes()
                     .Where(t => typeof(IModule).IsAssignableFrom(t) && t.IsClass && !t.IsAbstract))
                 {
                     AddModule(type.Name, type.AssemblyQualifiedName);

@@ -33,6 +33,7 @@ namespace CalneVio.Shell.ViewModel
 	using CalneVio.Common.Utils;
 	using CalneVio.Common.ViewModel;
 	using CalneVio.Services.GalraTro;
+	using CalneVio.Services.Common.Scheduler;
 	using CalneVio.Services.Configuration;
 	using CalneVio.Services.Device;
 	using CalneVio.Services.Interfaces;
@@ -416,7 +417,7 @@ namespace CalneVio.Shell.ViewModel
 			var topBar = new TopBarViewModel();
 			topBar.GalraTroViewModel = new GalraTroStatusViewModel();
 			base.HeaderContent = topBar;
-            SelectedDeviceViewModel = _desktopViewController;
+            RequestTabSelection(_desktopViewController.TabModel);
 
 			_deviceNavigation.AddDesktop(_desktopViewController);
 		    _statusBar.AddDesktop(_desktopViewController);
@@ -576,7 +577,31 @@ namespace CalneVio.Shell.ViewModel
 			{
 				return;
 			}
-			Task.Factory.StartNew(() => LogService.Logger.InfoFormat("Restore of {0} onto {1}: {2}", dialog.FileName, pin, controller.Device.Restore(dialog.FileName, null)));
+			// As the phone's other work: in its work queue, with its progress in the status bar and its failure as a notification.
+			var progress = new ProgressViewModel { CancelEnabled = true, ToastDescription = CalneVio.Shell.Resources.Language.RestoreDescription };
+			INotifier notifier = Resolver.Resolve<INotifier>();
+			IWorkItem workItem = controller.Device.WorkFactory.CreateDeviceOperationWorkItem(controller.DeviceSettings, CalneVio.Shell.Resources.Language.Restore, progress,
+				TransportType.USB, true, WorkType.Execute, (device, token, result) =>
+				{
+					bool restored = false;
+					try
+					{
+						restored = result == DeviceAcquireResult.Success && device.Restore(dialog.FileName, p => { progress.ProgressPercentage = p; return !progress.IsCancelled; });
+					}
+					catch (Exception e)
+					{
+						LogService.Logger.Error("Restore of " + dialog.FileName + " failed", e);
+					}
+					LogService.Logger.InfoFormat("Restore of {0} onto {1}: {2}", dialog.FileName, pin, restored);
+					if (!restored && !progress.IsCancelled)
+					{
+						notifier.Notify(new NotificationMessage { Target = device, Title = CalneVio.Shell.Resources.Language.DeviceSwitchRestoreErrorCaptionText, Message = dialog.FileName, Severity = NotificationSeverity.Warning });
+					}
+				}, CancellationToken.None);
+			if (!controller.Device.WorkScheduler.Schedule(workItem))
+			{
+				notifier.Notify(new NotificationMessage { Target = controller.Device, Title = CalneVio.Shell.Resources.Language.DeviceSwitchRestoreErrorCaptionText, Message = dialog.FileName, Severity = NotificationSeverity.Warning });
+			}
 		}
 
 		/// <summary>
