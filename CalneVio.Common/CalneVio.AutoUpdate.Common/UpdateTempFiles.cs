@@ -16,7 +16,9 @@ namespace CalneVio.AutoUpdate.Common
         public static readonly IFolderPath TempFolder = ConstantFolders.ApplicationData.Combine<IFolderPath>("UpdateTemp");
         private const string CheckUpdateFileName = "CheckUpdate.tmp";
         private const string UpdateInfoFileName = "UpdateInfo.xml";
+        public const string NoProgressParameter = "/noprogress";
         private static readonly XmlSerializer Serializer = new XmlSerializer(typeof(UpdateDwonloadInfo));
+        private static string _checkRequest;
 
         private readonly UpdateProcess _process;
         private FileSystemWatcher _watcher;
@@ -58,8 +60,41 @@ namespace CalneVio.AutoUpdate.Common
             FileWatcherAction action = UpdateCheckAction;
             if (action != null && File.Exists(e.FullPath))
             {
+                if (_process != UpdateProcess.BBLink)
+                {
+                    // The updater keeps the check request's parameter for the check it starts (TakeCheckRequest).
+                    string request;
+                    try
+                    {
+                        using (var reader = new StreamReader(new FileStream(e.FullPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete)))
+                        {
+                            request = reader.ReadToEnd();
+                        }
+                    }
+                    catch (IOException)
+                    {
+                        return;
+                    }
+                    if (request.Length == 0)
+                    {
+                        // Still being written: its Changed event follows.
+                        return;
+                    }
+                    // The time of the request, then its parameter.
+                    _checkRequest = request.IndexOf('\n') < 0 ? string.Empty : request.Substring(request.IndexOf('\n') + 1).Trim();
+                }
                 action();
             }
+        }
+
+        /// <summary>
+        /// Takes the check request that the desktop program made: true when it asked to see the check's result,
+        /// false when it asked for a silent check (/noprogress) or when none is pending (the updater's own checks).
+        /// </summary>
+        public static bool TakeCheckRequest()
+        {
+            string request = System.Threading.Interlocked.Exchange(ref _checkRequest, null);
+            return request != null && request != NoProgressParameter;
         }
 
         /// <summary>
@@ -71,12 +106,21 @@ namespace CalneVio.AutoUpdate.Common
         }
 
         /// <summary>
-        /// The desktop program asks the updater for a check.
+        /// The desktop program asks the updater for a silent check (at its start).
         /// </summary>
         public static void BBLinkCheckUpdate()
         {
+            BBLinkCheckUpdate(NoProgressParameter);
+        }
+
+        /// <summary>
+        /// The desktop program asks the updater for a check; with /noprogress the updater stays silent unless it
+        /// finds an update, else it shows the result.
+        /// </summary>
+        public static void BBLinkCheckUpdate(string parameter)
+        {
             TempFolder.EnsureExists();
-            File.WriteAllText(CheckUpdateFile, DateTime.Now.ToString("o"));
+            File.WriteAllText(CheckUpdateFile, DateTime.Now.ToString("o") + Environment.NewLine + parameter);
         }
 
         /// <summary>

@@ -53,9 +53,40 @@ namespace AutoUpdate.Tests
             ManualResetEventSlim done = new ManualResetEventSlim();
             bool failed = true;
             model.DownloadComplete += args => { failed = args.ErrorOccured; done.Set(); };
-            model.DownloadUpdate();
+            // The download's events reach the model in order, as on the updater's UI thread.
+            SynchronizationContext.SetSynchronizationContext(new OrderedContext());
+            try
+            {
+                model.DownloadUpdate();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(null);
+            }
             Assert.True(done.Wait(Timeout));
             Assert.False(failed);
+        }
+
+        private sealed class OrderedContext : SynchronizationContext
+        {
+            private readonly System.Collections.Concurrent.BlockingCollection<Action> _queue = new System.Collections.Concurrent.BlockingCollection<Action>();
+
+            public OrderedContext()
+            {
+                new Thread(() =>
+                {
+                    SetSynchronizationContext(this);
+                    foreach (Action action in _queue.GetConsumingEnumerable())
+                    {
+                        action();
+                    }
+                }) { IsBackground = true }.Start();
+            }
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                _queue.Add(() => d(state));
+            }
         }
 
         [Fact]
@@ -118,6 +149,32 @@ namespace AutoUpdate.Tests
 
             UpdateTempFiles.BBLinkCheckUpdate();
             Assert.True(checkRequested.Wait(Timeout));
+        }
+
+        [Fact]
+        public void OnlyACheckTheDesktopProgramAskedToSeeIsAnswered()
+        {
+            UpdateTempFiles.CleanWatchFiles();
+            UpdateTempFiles updater = new UpdateTempFiles(UpdateProcess.UPGRADE_PROCESS_NONE);
+            var answered = new System.Collections.Concurrent.BlockingCollection<bool>();
+            // As the updater's start: a request cleans the hand-off files, then the check takes it.
+            updater.UpdateCheckAction = () => { UpdateTempFiles.CleanWatchFiles(); answered.Add(UpdateTempFiles.TakeCheckRequest()); };
+            updater.FileWatch();
+            bool shown;
+
+            // The updater's own checks (at its start, daily) are asked by nobody.
+            Assert.False(UpdateTempFiles.TakeCheckRequest());
+            // The desktop program's start asks silently.
+            UpdateTempFiles.BBLinkCheckUpdate(UpdateTempFiles.NoProgressParameter);
+            Assert.True(answered.TryTake(out shown, Timeout));
+            Assert.False(shown);
+            // Check for updates in its settings asks to see the result.
+            UpdateTempFiles.BBLinkCheckUpdate(null);
+            do
+            {
+                Assert.True(answered.TryTake(out shown, Timeout));
+            }
+            while (!shown);
         }
 
         [Fact]

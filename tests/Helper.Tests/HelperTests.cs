@@ -73,6 +73,7 @@ namespace Helper.Tests
             TrayIconService tray = new TrayIconService(container);
             container.RegisterInstance(tray);
             DesktopHelperHiddenWindowViewModel viewModel = new DesktopHelperHiddenWindowViewModel(container);
+            Assert.Equal(tray.Text, viewModel.TrayToolTip);
 
             tray.Icon = "pack://application:,,,/Other.ico";
             tray.Text = "Syncing";

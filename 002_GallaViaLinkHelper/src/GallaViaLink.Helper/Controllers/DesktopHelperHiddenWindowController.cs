@@ -36,6 +36,7 @@ namespace CalneVioHelper.Controllers
             _trayIconService.TextChanged += OnTextChanged;
             _viewModel.DoubleClickCommand = _trayIconService.DoubleClickCommand;
             RefreshTrayIcon();
+            RefreshText();
             RefreshMenuItems();
         }
 

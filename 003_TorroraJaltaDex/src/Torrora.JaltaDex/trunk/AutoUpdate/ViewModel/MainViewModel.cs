@@ -26,6 +26,7 @@ namespace CalneVio.AutoUpdate.ViewModel
         private Window _view;
         private bool _installRequested;
         private bool _cancelled;
+        private bool _showCheckResult;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -42,9 +43,16 @@ namespace CalneVio.AutoUpdate.ViewModel
             _model.ErrorGettingUpdate += (s, e) => UpdateState = UpdateStateEnum.ERROR_GETTING_UPDATE;
             _model.ErrorDownloadingUpdate += (s, e) => UpdateState = UpdateStateEnum.ERROR_DOWNLOADING_UPDATE;
             _model.ErrorDiskFull += (s, e) => UpdateState = UpdateStateEnum.ERROR_DISK_FULL;
-            _model.ErrorAnotherVersionInstalled += (s, e) => UpdateState = UpdateStateEnum.ERROR_ANOTHER_VERSION_INSTALLED;
-            _model.ErrorInstallerRunning += (s, e) => OnUIThread(() => { Installing = false; ShowView(new ErrorInstallerRunningView()); });
-            _model.StartInstall += (s, e) => UpdateState = UpdateStateEnum.UPDATE_DWONLOADED;
+            _model.ErrorAnotherVersionInstalled += (s, e) => OnUIThread(() => { SetInstalling(false); UpdateState = UpdateStateEnum.ERROR_ANOTHER_VERSION_INSTALLED; });
+            _model.ErrorInstallerRunning += (s, e) => OnUIThread(() => { SetInstalling(false); ShowView(new ErrorInstallerRunningView()); });
+            _model.StartInstall += (s, e) =>
+            {
+                // A resumed update: its version and description come from the update being processed.
+                UpdateDwonloadInfo resumed = _model.GetUpdateDwonloadInfo();
+                _updateInfo = new UpdateInfo { Version = resumed.Version, Description = resumed.Description };
+                OnPropertyChanged("UpdateInfo");
+                UpdateState = UpdateStateEnum.UPDATE_DWONLOADED;
+            };
             _model.DownloadProgressChanged += progress => OnUIThread(() => { DownloadProgress = progress; OnPropertyChanged("DownloadProgress"); });
             _model.DownloadComplete += args => OnUIThread(() =>
             {
@@ -60,7 +68,7 @@ namespace CalneVio.AutoUpdate.ViewModel
             _model.InstallProgressChanged += progress => OnUIThread(() => { InstallProgress = progress.Progress; OnPropertyChanged("InstallProgress"); });
             _model.InstallComplete += args => OnUIThread(() =>
             {
-                Installing = false;
+                SetInstalling(false);
                 if (args.ErrorOccured)
                 {
                     ErrorMessage = Language.InstallerErrorHeader;
@@ -104,7 +112,14 @@ namespace CalneVio.AutoUpdate.ViewModel
             {
                 if (Installing)
                 {
-                    _model.CancelInstall();
+                    try
+                    {
+                        _model.CancelInstall();
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        // An MSI install is cancelled; it started no process to end.
+                    }
                 }
                 else if (_updateState == UpdateStateEnum.UPDATE_DOWNLOADING)
                 {
@@ -140,6 +155,18 @@ namespace CalneVio.AutoUpdate.ViewModel
 
         private void SetUpdateState(UpdateStateEnum value)
         {
+            if (value == UpdateStateEnum.UPDATE_CHECKING)
+            {
+                // The updater's own checks (at start, daily) and the desktop's /noprogress requests stay silent unless
+                // they find an update; a request to see the result is answered by the views.
+                bool requested = UpdateTempFiles.TakeCheckRequest();
+                if (_updateState == UpdateStateEnum.UPDATE_DOWNLOADING || Installing)
+                {
+                    Logger.Log.Info("Update check asked while the update is under way; the update goes on.");
+                    return;
+                }
+                _showCheckResult = requested || (_updateState == value && _showCheckResult);
+            }
             if (_updateState == value)
             {
                 return;
@@ -193,10 +220,16 @@ namespace CalneVio.AutoUpdate.ViewModel
                     }
                     break;
                 case UpdateStateEnum.UPDATE_UNAVAILABLE:
-                    ShowView(new NoUpdatesAvailableView());
+                    if (_showCheckResult)
+                    {
+                        ShowView(new NoUpdatesAvailableView());
+                    }
                     break;
                 case UpdateStateEnum.ERROR_GETTING_UPDATE:
-                    ShowView(new ErrorGettingUpdateView());
+                    if (_showCheckResult)
+                    {
+                        ShowView(new ErrorGettingUpdateView());
+                    }
                     break;
                 case UpdateStateEnum.ERROR_DOWNLOADING_UPDATE:
                 case UpdateStateEnum.ERROR_DISK_FULL:
@@ -226,11 +259,17 @@ namespace CalneVio.AutoUpdate.ViewModel
 
         private void Install()
         {
-            Installing = true;
+            SetInstalling(true);
             ErrorMessage = null;
-            OnPropertyChanged("Installing");
             OnPropertyChanged("ErrorMessage");
             ThreadPool.QueueUserWorkItem(state => _model.InstallUpdate());
+        }
+
+        private void SetInstalling(bool installing)
+        {
+            Installing = installing;
+            OnPropertyChanged("Installing");
+            CommandManager.InvalidateRequerySuggested();
         }
 
         // An install deferred with CloseLater() is continued at the next check.

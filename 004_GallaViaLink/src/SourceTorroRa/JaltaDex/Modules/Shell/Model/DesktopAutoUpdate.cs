@@ -231,8 +231,8 @@ namespace CalneVio.Shell.Model
                 DownloadInfo = UpdateTempFiles.GetUpdateInfo();
             });
             InitializeCommands();
-            // A check asked by the program (at start, from settings) goes to the updater.
-            CalneVio.Common.Commands.ApplicationCommands.CheckForUpdatesCommand.RegisterCommand(new CommandBase(p => UpdateTempFiles.BBLinkCheckUpdate()));
+            // A check asked by the program (at start with /noprogress, from settings) goes to the updater with its parameter.
+            CalneVio.Common.Commands.ApplicationCommands.CheckForUpdatesCommand.RegisterCommand(new CommandBase(p => UpdateTempFiles.BBLinkCheckUpdate(p as string)));
         }
 
         private void DownloadDesktopUpdate(UpdateDwonloadInfo updateInfo)
