@@ -92,6 +92,7 @@ namespace Interop.PeerManagerLib
                 principal = new Principal(email, name, "");
                 PeerStore.Principals[principal.EcoIDHash] = principal;
             }
+            PeerStore.Save();
             PeerStore.Notify(c => c.HandleBbidLoginEvent(principal.EcoIDHash));
             return principal;
         }
@@ -104,6 +105,7 @@ namespace Interop.PeerManagerLib
                 removed = PeerStore.Principals.Remove(bbidEcoidHash);
                 PeerStore.EnabledLinks.Remove(bbidEcoidHash);
             }
+            PeerStore.Save();
             if (removed)
             {
                 PeerStore.Notify(c => c.HandleBbidLogoutEvent(bbidEcoidHash, BbidLogoutReason.BbidLogout_Reason_UserRequested));

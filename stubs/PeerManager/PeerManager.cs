@@ -42,10 +42,12 @@ namespace Interop.PeerManagerLib
                     PeerStore.EnabledLinks.Remove(bbidEcoidHash);
                 }
             }
+            PeerStore.Save();
         }
 
         public void RefreshPeerDevices(string bbidEcoidHash, out IPeerDevices peerDevices)
         {
+            PeerStore.LoadPeerDevices();
             BBIDPrincipalPeerDevices(bbidEcoidHash, out peerDevices);
             PeerStore.Notify(c => c.HandlePeerManagerUpdate(PeerManagerEvent.PeerManagerEvent_PeerDeviceUpdate));
         }
@@ -109,6 +111,7 @@ namespace Interop.PeerManagerLib
                     PeerStore.Blacklist.Remove(pin);
                 }
             }
+            PeerStore.Save();
         }
     }
 }

@@ -1,10 +1,20 @@
 // Stand-in for the PeerManager COM server: the state the server keeps, shared by every object of the stand-in
-// in this process (the real server is one process that all its clients share).
+// in this process (the real server is one process that all its clients share). It keeps the signed-in principals,
+// their peer-to-peer links and the blacklist in PeerManagerStore.xml in the application data folder, so that they
+// last across the desktop's restarts. The account server's side, each account's peer devices, is read from
+// SimulatedPeerDevices.xml beside SimulatedDevices.xml (none when there is none), where the services a peer
+// device enables are kept:
+// <Accounts><Account Email="user@example.com" Locked="false">
+//   <PeerDevice PIN="2A3B4C5D" Name="Work phone" Type="Handheld" OsVersion="10.3.2" Services="torrora::remote_access" />
+// </Account></Accounts>
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Xml.Linq;
+using CalneVio.Common.Constants;
 
 namespace Interop.PeerManagerLib
 {
@@ -20,6 +30,27 @@ namespace Interop.PeerManagerLib
         internal static readonly HashSet<string> Blacklist = new HashSet<string>();
         internal static readonly HashSet<string> LockedAccounts = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         internal static int NextId = 1;
+        internal static readonly string StoreFile = Path.Combine(ConstantFolders.ApplicationData.NativePath, "PeerManagerStore.xml");
+        internal static readonly string PeerDevicesFile = Path.Combine(ConstantFolders.ApplicationData.NativePath, "SimulatedPeerDevices.xml");
+
+        static PeerStore()
+        {
+            if (File.Exists(StoreFile))
+            {
+                XElement store = XDocument.Load(StoreFile).Root;
+                foreach (XElement element in store.Elements("Principal"))
+                {
+                    Principal principal = new Principal((string)element.Attribute("Email"), (string)element.Attribute("FirstName"), (string)element.Attribute("LastName"));
+                    Principals[principal.EcoIDHash] = principal;
+                    if ((bool?)element.Attribute("Link") == true)
+                    {
+                        EnabledLinks.Add(principal.EcoIDHash);
+                    }
+                }
+                Blacklist.UnionWith(store.Elements("Blacklisted").Select(e => (string)e.Attribute("PIN")));
+            }
+            LoadPeerDevices();
+        }
 
         /// <summary>The name the computer shows its peers.</summary>
         public static string WorkstationFriendlyName { get; internal set; }
@@ -29,25 +60,40 @@ namespace Interop.PeerManagerLib
             lock (Lock) { return Blacklist.Contains(pin); }
         }
 
-        /// <summary>The account server refuses this account's sign-in as locked.</summary>
-        public static void LockAccount(string emailAddress)
+        /// <summary>Asks the account server for the accounts' peer devices (the devices that signed in with them).</summary>
+        internal static void LoadPeerDevices()
         {
-            lock (Lock) { LockedAccounts.Add(emailAddress); }
+            if (!File.Exists(PeerDevicesFile))
+            {
+                return;
+            }
+            XElement accounts = XDocument.Load(PeerDevicesFile).Root;
+            lock (Lock)
+            {
+                PeerDevicesByPrincipal.Clear();
+                foreach (XElement account in accounts.Elements("Account"))
+                {
+                    string email = (string)account.Attribute("Email");
+                    if ((bool?)account.Attribute("Locked") == true)
+                    {
+                        LockedAccounts.Add(email);
+                    }
+                    PeerDevicesByPrincipal[HashOf(email)] = account.Elements("PeerDevice").Select(d => new PeerDevice(email, (string)d.Attribute("PIN"), (string)d.Attribute("Type"),
+                        (string)d.Attribute("Name"), (string)d.Attribute("OsVersion"), ((string)d.Attribute("Services") ?? "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))).ToList();
+                }
+            }
         }
 
-        /// <summary>A device that signed in with the account: it becomes one of the account's peers.</summary>
-        public static void RegisterPeerDevice(string emailAddress, string pin, string type, string friendlyName, string osVersion)
+        /// <summary>Keeps the principals, their links and the blacklist for the next run.</summary>
+        internal static void Save()
         {
             lock (Lock)
             {
-                string hash = HashOf(emailAddress);
-                List<PeerDevice> devices;
-                if (!PeerDevicesByPrincipal.TryGetValue(hash, out devices))
-                {
-                    PeerDevicesByPrincipal[hash] = devices = new List<PeerDevice>();
-                }
-                devices.RemoveAll(d => d.pin == pin);
-                devices.Add(new PeerDevice(pin, type, friendlyName, osVersion));
+                Directory.CreateDirectory(Path.GetDirectoryName(StoreFile));
+                new XElement("PeerManager",
+                    Principals.Values.Select(p => new XElement("Principal", new XAttribute("Email", p.EmailAddress), new XAttribute("FirstName", p.FirstName ?? ""),
+                        new XAttribute("LastName", p.LastName ?? ""), new XAttribute("Link", EnabledLinks.Contains(p.EcoIDHash)))),
+                    Blacklist.Select(pin => new XElement("Blacklisted", new XAttribute("PIN", pin)))).Save(StoreFile);
             }
         }
 
@@ -58,23 +104,6 @@ namespace Interop.PeerManagerLib
             {
                 WorkstationService service;
                 return Services.TryGetValue(serviceName, out service) ? service.Configuration : null;
-            }
-        }
-
-        /// <summary>Forgets everything: principals, sessions, peers, links, services and the blacklist.</summary>
-        public static void Reset()
-        {
-            lock (Lock)
-            {
-                Principals.Clear();
-                Sessions.Clear();
-                PeerDevicesByPrincipal.Clear();
-                EnabledLinks.Clear();
-                Clients.Clear();
-                Services.Clear();
-                Blacklist.Clear();
-                LockedAccounts.Clear();
-                WorkstationFriendlyName = null;
             }
         }
 
@@ -127,14 +156,17 @@ namespace Interop.PeerManagerLib
 
     internal class PeerDevice : IPeerDevice2
     {
-        private readonly HashSet<string> _enabledServices = new HashSet<string>();
+        private readonly string _account;
+        private readonly HashSet<string> _enabledServices;
 
-        public PeerDevice(string pin, string type, string friendlyName, string osVersion)
+        public PeerDevice(string account, string pin, string type, string friendlyName, string osVersion, IEnumerable<string> enabledServices)
         {
+            _account = account;
             this.pin = pin;
             this.type = type;
             FriendlyName = friendlyName;
             OsVersion = osVersion;
+            _enabledServices = new HashSet<string>(enabledServices);
         }
 
         public string pin { get; private set; }
@@ -154,6 +186,12 @@ namespace Interop.PeerManagerLib
                 {
                     _enabledServices.Remove(serviceUid);
                 }
+                // The account server keeps what the device enables.
+                XDocument accounts = XDocument.Load(PeerStore.PeerDevicesFile);
+                XElement device = accounts.Root.Elements("Account").Where(a => (string)a.Attribute("Email") == _account)
+                    .Elements("PeerDevice").First(d => (string)d.Attribute("PIN") == pin);
+                device.SetAttributeValue("Services", string.Join(" ", _enabledServices));
+                accounts.Save(PeerStore.PeerDevicesFile);
             }
         }
 
