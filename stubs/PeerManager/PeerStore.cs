@@ -2,8 +2,7 @@
 // in this process (the real server is one process that all its clients share). It keeps the signed-in principals,
 // their peer-to-peer links and the blacklist in PeerManagerStore.xml in the application data folder, so that they
 // last across the desktop's restarts. The account server's side, each account's peer devices, is read from
-// SimulatedPeerDevices.xml beside SimulatedDevices.xml (none when there is none), where the services a peer
-// device enables are kept:
+// SimulatedPeerDevices.xml beside SimulatedDevices.xml (none when there is none), with the services each enables:
 // <Accounts><Account Email="user@example.com" Locked="false">
 //   <PeerDevice PIN="2A3B4C5D" Name="Work phone" Type="Handheld" OsVersion="10.3.2" Services="torrora::remote_access" />
 // </Account></Accounts>
@@ -78,7 +77,7 @@ namespace Interop.PeerManagerLib
                     {
                         LockedAccounts.Add(email);
                     }
-                    PeerDevicesByPrincipal[HashOf(email)] = account.Elements("PeerDevice").Select(d => new PeerDevice(email, (string)d.Attribute("PIN"), (string)d.Attribute("Type"),
+                    PeerDevicesByPrincipal[HashOf(email)] = account.Elements("PeerDevice").Select(d => new PeerDevice((string)d.Attribute("PIN"), (string)d.Attribute("Type"),
                         (string)d.Attribute("Name"), (string)d.Attribute("OsVersion"), ((string)d.Attribute("Services") ?? "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))).ToList();
                 }
             }
@@ -156,12 +155,10 @@ namespace Interop.PeerManagerLib
 
     internal class PeerDevice : IPeerDevice2
     {
-        private readonly string _account;
         private readonly HashSet<string> _enabledServices;
 
-        public PeerDevice(string account, string pin, string type, string friendlyName, string osVersion, IEnumerable<string> enabledServices)
+        public PeerDevice(string pin, string type, string friendlyName, string osVersion, IEnumerable<string> enabledServices)
         {
-            _account = account;
             this.pin = pin;
             this.type = type;
             FriendlyName = friendlyName;
@@ -186,12 +183,6 @@ namespace Interop.PeerManagerLib
                 {
                     _enabledServices.Remove(serviceUid);
                 }
-                // The account server keeps what the device enables.
-                XDocument accounts = XDocument.Load(PeerStore.PeerDevicesFile);
-                XElement device = accounts.Root.Elements("Account").Where(a => (string)a.Attribute("Email") == _account)
-                    .Elements("PeerDevice").First(d => (string)d.Attribute("PIN") == pin);
-                device.SetAttributeValue("Services", string.Join(" ", _enabledServices));
-                accounts.Save(PeerStore.PeerDevicesFile);
             }
         }
 

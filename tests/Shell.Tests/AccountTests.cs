@@ -76,10 +76,6 @@ namespace CalneVio.Shell.Tests
             Assert.Equal("Work phone", phone.FriendlyName);
             Assert.Equal("10.3.2", ((IPeerDevice2)phone).OsVersion);
             Assert.True(phone.IsWorkstationServiceEnabled(PeerManager.RemoteAccessService));
-
-            phone.EnableWorkstationService(PeerManager.RemoteAccessService, false);
-            peers.RefreshPeerDevices(bob.EcoIDHash, out devices);
-            Assert.False(devices.Item(0).IsWorkstationServiceEnabled(PeerManager.RemoteAccessService));
             new BBIDManager().LogoutPrincipal(bob.EcoIDHash);
         }
     }
