@@ -81,7 +81,8 @@ namespace CalneVio.AutoUpdate.Common
                         return;
                     }
                     // The time of the request, then its parameter.
-                    _checkRequest = request.IndexOf('\n') < 0 ? string.Empty : request.Substring(request.IndexOf('\n') + 1).Trim();
+                    int newline = request.IndexOf('\n');
+                    _checkRequest = newline < 0 ? string.Empty : request.Substring(newline + 1).Trim();
                 }
                 action();
             }

@@ -580,6 +580,7 @@ namespace CalneVio.Shell.ViewModel
 			// As the phone's other work: in its work queue, with its progress in the status bar and its failure as a notification.
 			var progress = new ProgressViewModel { CancelEnabled = true, ToastDescription = CalneVio.Shell.Resources.Language.RestoreDescription };
 			INotifier notifier = Resolver.Resolve<INotifier>();
+			Action<IDevice> notifyFailure = device => notifier.Notify(new NotificationMessage { Target = device, Title = CalneVio.Shell.Resources.Language.DeviceSwitchRestoreErrorCaptionText, Message = dialog.FileName, Severity = NotificationSeverity.Warning });
 			IWorkItem workItem = controller.Device.WorkFactory.CreateDeviceOperationWorkItem(controller.DeviceSettings, CalneVio.Shell.Resources.Language.Restore, progress,
 				TransportType.USB, true, WorkType.Execute, (device, token, result) =>
 				{
@@ -595,12 +596,12 @@ namespace CalneVio.Shell.ViewModel
 					LogService.Logger.InfoFormat("Restore of {0} onto {1}: {2}", dialog.FileName, pin, restored);
 					if (!restored && !progress.IsCancelled)
 					{
-						notifier.Notify(new NotificationMessage { Target = device, Title = CalneVio.Shell.Resources.Language.DeviceSwitchRestoreErrorCaptionText, Message = dialog.FileName, Severity = NotificationSeverity.Warning });
+						notifyFailure(device);
 					}
 				}, CancellationToken.None);
 			if (!controller.Device.WorkScheduler.Schedule(workItem))
 			{
-				notifier.Notify(new NotificationMessage { Target = controller.Device, Title = CalneVio.Shell.Resources.Language.DeviceSwitchRestoreErrorCaptionText, Message = dialog.FileName, Severity = NotificationSeverity.Warning });
+				notifyFailure(controller.Device);
 			}
 		}
 
