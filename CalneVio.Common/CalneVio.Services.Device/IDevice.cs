@@ -44,7 +44,7 @@ namespace CalneVio.Services.Device
         IWorkScheduler WorkScheduler { get; }
         WorkFactory WorkFactory { get; }
 
-        /// <summary>Saves the friendly name on the device.</summary>
+        /// <summary>A finished edit of the friendly name: hands it on to the device (FriendlyNameUpdateToDevice).</summary>
         ICommand FriendlyNameChangedCommand { get; }
 
         /// <summary>Raised when the friendly name should be written to the device.</summary>

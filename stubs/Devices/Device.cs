@@ -28,6 +28,7 @@ namespace CalneVio.Services.DeviceManager
         private DeviceState _state = DeviceState.Disconnected;
         private bool _knownDevice = true;
         private string _enteredPassword;
+        private readonly object _nameLock = new object();
 
         public Device(uint pin, string friendlyName, DeviceOsType osType, DeviceFormFactor formFactor)
         {
@@ -44,7 +45,7 @@ namespace CalneVio.Services.DeviceManager
             PasswordAttemptsLeft = 10;
             WorkScheduler = new DesktopWorkScheduler(LogManager.GetLogger(typeof(Device)));
             WorkFactory = new WorkFactory(this);
-            FriendlyNameChangedCommand = new CommandBase(p => SaveName());
+            FriendlyNameChangedCommand = new CommandBase(p => UpdateNameToDevice());
             Directory.CreateDirectory(DataFolder);
             string savedName = Path.Combine(DeviceFolder, "Name.txt");
             if (File.Exists(savedName))
@@ -74,11 +75,6 @@ namespace CalneVio.Services.DeviceManager
                 }
                 _friendlyName = value;
                 Raise("FriendlyName");
-                EventHandler handler = FriendlyNameUpdateToDevice;
-                if (handler != null)
-                {
-                    handler(this, EventArgs.Empty);
-                }
             }
         }
 
@@ -417,13 +413,21 @@ namespace CalneVio.Services.DeviceManager
             {
                 return false;
             }
-            SaveName();
+            lock (_nameLock)
+            {
+                File.WriteAllText(Path.Combine(DeviceFolder, "Name.txt"), _friendlyName ?? "");
+            }
             return true;
         }
 
-        private void SaveName()
+        // A finished edit of the name: whoever writes to the phone (its settings) schedules the write.
+        private void UpdateNameToDevice()
         {
-            File.WriteAllText(Path.Combine(DeviceFolder, "Name.txt"), _friendlyName ?? "");
+            EventHandler handler = FriendlyNameUpdateToDevice;
+            if (handler != null)
+            {
+                handler(this, EventArgs.Empty);
+            }
         }
 
         private void Raise(string propertyName)

@@ -7,7 +7,7 @@ namespace Interop.PeerManagerLib
 {
     public class PeerManager : IPeerManager2
     {
-        public const string RemoteAccessService = "torrora::remote_access";
+        private const string RemoteAccessService = "torrora::remote_access";
 
         public int Advise(IPeerManagerClient4 client)
         {

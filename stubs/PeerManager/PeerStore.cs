@@ -17,7 +17,7 @@ using CalneVio.Common.Constants;
 
 namespace Interop.PeerManagerLib
 {
-    public static class PeerStore
+    internal static class PeerStore
     {
         internal static readonly object Lock = new object();
         internal static readonly Dictionary<string, Principal> Principals = new Dictionary<string, Principal>();
@@ -52,12 +52,7 @@ namespace Interop.PeerManagerLib
         }
 
         /// <summary>The name the computer shows its peers.</summary>
-        public static string WorkstationFriendlyName { get; internal set; }
-
-        public static bool IsBlacklisted(string pin)
-        {
-            lock (Lock) { return Blacklist.Contains(pin); }
-        }
+        internal static string WorkstationFriendlyName;
 
         /// <summary>Asks the account server for the accounts' peer devices (the devices that signed in with them).</summary>
         internal static void LoadPeerDevices()
@@ -93,16 +88,6 @@ namespace Interop.PeerManagerLib
                     Principals.Values.Select(p => new XElement("Principal", new XAttribute("Email", p.EmailAddress), new XAttribute("FirstName", p.FirstName ?? ""),
                         new XAttribute("LastName", p.LastName ?? ""), new XAttribute("Link", EnabledLinks.Contains(p.EcoIDHash)))),
                     Blacklist.Select(pin => new XElement("Blacklisted", new XAttribute("PIN", pin)))).Save(StoreFile);
-            }
-        }
-
-        /// <summary>The configuration last applied to a workstation service, or null.</summary>
-        public static string AppliedConfiguration(string serviceName)
-        {
-            lock (Lock)
-            {
-                WorkstationService service;
-                return Services.TryGetValue(serviceName, out service) ? service.Configuration : null;
             }
         }
 

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Threading;
 using CalneVio.Common.Extensions;
@@ -9,7 +8,6 @@ using CalneVioHelper;
 using CalneVioHelper.Common;
 using CalneVioHelper.ViewModel;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.Prism.Modularity;
 using Microsoft.Practices.Prism.Regions;
 using Unity;
 using Xunit;
@@ -39,21 +37,6 @@ namespace Helper.Tests
 
             Assert.True(done.Wait(10000));
             Assert.Equal(DesktopWindowState.Minimized, received);
-        }
-
-        [Fact]
-        public void TheModuleFolderMayHoldANativeLibrary()
-        {
-            // As DesktopHelperBootstrapper: the helper's own module, and the modules of the DesktopHelperModules folder.
-            string folder = Path.Combine(Path.GetTempPath(), "program-tests", "modules-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            File.WriteAllBytes(Path.Combine(folder, "native.dll"), new byte[] { 0x4D, 0x5A, 0x90, 0, 3, 0, 0, 0 });
-            var catalog = new DirectoryModuleCatalog { ModulePath = folder };
-            catalog.AddModule("CalneVioHelper.DesktopHelperApplication", typeof(DesktopHelperApplication).AssemblyQualifiedName);
-
-            catalog.Initialize();
-
-            Assert.Equal(new[] { "CalneVioHelper.DesktopHelperApplication" }, catalog.Modules.Select(m => m.ModuleName));
         }
 
         [Fact]

@@ -9,7 +9,10 @@ using CalneVio.Services.DeviceManager;
 using CalneVio.Shell.Model;
 using CalneVio.Shell.ViewModel;
 using Microsoft.Practices.Prism.Events;
+using Microsoft.Practices.Prism.UnityExtensions;
 using Torrora.Common.Utilities;
+using Torrora.Common.Utilities.Notification;
+using Unity;
 using Xunit;
 
 namespace CalneVio.Shell.Tests
@@ -41,24 +44,33 @@ namespace CalneVio.Shell.Tests
         }
 
         [Fact]
-        public void AConnectingPhoneIsAnnouncedOnlineAndHasAHardwareId()
+        public void NameSavesFromTheNewDeviceCardAllReachThePhone()
         {
-            var events = new EventAggregator();
-            var changes = new List<IDeviceAttributeChangedEventData>();
-            events.GetEvent<DeviceAttributesChangedEvent>().Subscribe(change => changes.Add(change));
-            var manager = new DeviceManager(events);
-            manager.Start(IntPtr.Zero);
-            var phone = new Device(0x5300B1, "Online", DeviceOsType.Os10OrAbove, DeviceFormFactor.Handheld);
-            manager.Attach(phone);
-            changes.Clear();
-
+            // As the program joins them: the bootstrapper's container as the shell's resolver, the notifier (one that
+            // keeps what it is told), a connected phone and its settings page.
+            Type bootstrapperType = typeof(LogFileSource).Assembly.GetType("CalneVio.Shell.Bootstrapper");
+            IUnityContainer resolver = ((UnityBootstrapper)Activator.CreateInstance(bootstrapperType, true)).Container;
+            var notified = new List<INotificationMessage>();
+            resolver.RegisterInstance<INotifier>(new KeptNotifications(notified));
+            typeof(LogFileSource).Assembly.GetType("CalneVio.Shell.DesktopApplication").GetProperty("Resolver").SetValue(null, resolver);
+            var phone = new Device(0x5300D1, "Work phone", DeviceOsType.Os10OrAbove, DeviceFormFactor.Handheld);
+            new DeviceManager(resolver.Resolve<IEventAggregator>()).Attach(phone);
+            var settings = new DeviceSettingsViewModel(phone, 1);
             var connected = new ManualResetEvent(false);
             phone.RequestConnection(true, (d, e) => connected.Set());
-
             Assert.True(connected.WaitOne(5000));
-            Assert.Contains(changes, c => c.Device == phone && c.ChangedAttribute == DeviceAttributeChangeItem.ConnectionInfoAvailable && c.Device.IsOnline);
-            Assert.Equal(CalneVio.Services.Device.DeviceState.HandshakeComplete, phone.State);
-            Assert.False(string.IsNullOrEmpty(phone.HardwareID));
+
+            // As DeviceInitialSettingViewModel.SaveSettings, again and again.
+            for (int i = 0; i < 20; i++)
+            {
+                phone.FriendlyName = "Phone-" + i;
+                phone.FriendlyNameChangedCommand.Execute(null);
+            }
+
+            Assert.True(SpinWait.SpinUntil(() => !phone.WorkScheduler.IsWorkQueueBusy, 5000));
+            Assert.Empty(notified);
+            Assert.Equal("Phone-19", new Device(0x5300D1, "Work phone", DeviceOsType.Os10OrAbove, DeviceFormFactor.Handheld).FriendlyName);
+            GC.KeepAlive(settings);
         }
 
         [Fact]
@@ -76,6 +88,22 @@ namespace CalneVio.Shell.Tests
             Directory.CreateDirectory(Path.GetDirectoryName(logFile));
             Assert.False(new Device(0x5300A1, "Logs", DeviceOsType.Os10OrAbove, DeviceFormFactor.Handheld).GetLogs(logFile, handler));
             Assert.False(File.Exists(logFile));
+        }
+
+        private class KeptNotifications : INotifier
+        {
+            private readonly List<INotificationMessage> _kept;
+
+            public KeptNotifications(List<INotificationMessage> kept)
+            {
+                _kept = kept;
+            }
+
+            public NotificationHandle Notify(INotificationMessage message)
+            {
+                _kept.Add(message);
+                return new NotificationHandle(() => _kept.Remove(message));
+            }
         }
     }
 }

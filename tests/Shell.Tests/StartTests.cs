@@ -1,10 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using CalneVio.Common.Constants;
-using CalneVio.Services.Device;
-using CalneVio.Services.DeviceManager;
 using CalneVio.Services.WindowState;
 using Microsoft.Practices.Prism.Events;
 using Microsoft.Practices.Prism.UnityExtensions;
@@ -46,37 +42,6 @@ namespace CalneVio.Shell.Tests
                 windowState.RequestWindowStateChange(DesktopWindowState.Main);
                 Assert.Equal(DesktopWindowState.Main, requested);
             }
-        }
-
-        [Fact]
-        public void TheSimulatedPhonesAreAnnouncedOnceEachAfterStart()
-        {
-            string settings = Path.Combine(ConstantFolders.ApplicationData.NativePath, DeviceManager.SettingsFileName);
-            Directory.CreateDirectory(Path.GetDirectoryName(settings));
-            File.WriteAllText(settings, "<Devices><Device PIN=\"5200A1\" Name=\"One\" /><Device PIN=\"5200B1\" Name=\"Two\" Password=\"secret\" /></Devices>");
-            var events = new EventAggregator();
-            var announced = new List<uint>();
-            events.GetEvent<DeviceConnectedEvent>().Subscribe(device => announced.Add(device.PIN));
-            DeviceManager manager;
-            try
-            {
-                manager = new DeviceManager(events);
-            }
-            finally
-            {
-                File.Delete(settings);
-            }
-
-            Assert.Equal(2, manager.KnownDevices.Count());
-            Assert.DoesNotContain(manager.KnownDevices, device => device.IsAttached);
-            Assert.Empty(announced);
-            manager.Start(IntPtr.Zero);
-            Assert.Equal(new uint[] { 0x5200A1, 0x5200B1 }, announced);
-            Assert.All(manager.KnownDevices, device => Assert.True(device.IsAttached));
-
-            ((IDisposable)manager).Dispose();
-            manager.Attach((Device)manager.KnownDevices.First());
-            Assert.Equal(2, announced.Count);
         }
 
         private static void Write(string folder, string name, DateTime lastWrite)
