@@ -47,10 +47,9 @@ namespace CalneVio.Services.DeviceManager
             WorkFactory = new WorkFactory(this);
             FriendlyNameChangedCommand = new CommandBase(p => UpdateNameToDevice());
             Directory.CreateDirectory(DataFolder);
-            string savedName = Path.Combine(DeviceFolder, "Name.txt");
-            if (File.Exists(savedName))
+            if (File.Exists(NameFile))
             {
-                _friendlyName = File.ReadAllText(savedName);
+                _friendlyName = File.ReadAllText(NameFile);
             }
         }
 
@@ -179,6 +178,12 @@ namespace CalneVio.Services.DeviceManager
         private string DeviceFolder
         {
             get { return Path.Combine(ConstantFolders.ApplicationData.NativePath, "SimulatedDevices", sPIN); }
+        }
+
+        /// <summary>The name the phone keeps.</summary>
+        private string NameFile
+        {
+            get { return Path.Combine(DeviceFolder, "Name.txt"); }
         }
 
         public bool TransportSupported(TransportType transport)
@@ -415,7 +420,7 @@ namespace CalneVio.Services.DeviceManager
             }
             lock (_nameLock)
             {
-                File.WriteAllText(Path.Combine(DeviceFolder, "Name.txt"), _friendlyName ?? "");
+                File.WriteAllText(NameFile, _friendlyName ?? "");
             }
             return true;
         }

@@ -4,7 +4,6 @@ using System.IO;
 using System.Threading;
 using CalneVio.Common.ViewModel;
 using CalneVio.Services.Device;
-using CalneVio.Services.Device.Events;
 using CalneVio.Services.DeviceManager;
 using CalneVio.Shell.Model;
 using CalneVio.Shell.ViewModel;
