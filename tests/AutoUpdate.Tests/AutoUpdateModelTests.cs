@@ -7,6 +7,7 @@ using Microsoft.Win32;
 using CalneVio.AutoUpdate;
 using CalneVio.AutoUpdate.Common;
 using CalneVio.AutoUpdate.Model;
+using CalneVio.Common.Constants;
 using Torrora.Common.Filesystem;
 using Xunit;
 
@@ -35,15 +36,15 @@ namespace AutoUpdate.Tests
             }
         }
 
-        // Checks for updates and returns the event the check ended with.
-        private static string Check(AutoUpdateModel model)
+        // Checks for updates (or starts as given) and returns the event the check ended with.
+        private static string Check(AutoUpdateModel model, Action start = null)
         {
             string result = null;
             ManualResetEventSlim done = new ManualResetEventSlim();
             model.UpdateAvailable += info => { result = "available " + info.Version + (info.Skipped ? " skipped" : ""); done.Set(); };
             model.UpdateNotAvailable += (s, e) => { result = "none"; done.Set(); };
             model.ErrorGettingUpdate += (s, e) => { result = "error"; done.Set(); };
-            model.CheckForUpdates();
+            (start ?? model.CheckForUpdates)();
             Assert.True(done.Wait(Timeout));
             return result;
         }
@@ -93,6 +94,12 @@ namespace AutoUpdate.Tests
         public void CheckFindsANewerUpdate()
         {
             Assert.Equal("available 1.3.0.0", Check(new AutoUpdateModel()));
+            // A key that holds no version (the progress flag alone created it) checks as the first version.
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(Key))
+            {
+                key.DeleteValue("Version");
+            }
+            Assert.Equal("available 1.3.0.0", Check(new AutoUpdateModel()));
         }
 
         [Fact]
@@ -108,6 +115,8 @@ namespace AutoUpdate.Tests
             Installed("1.2.2.97", _server.Address + "/missing.xml");
             Assert.Equal("error", Check(new AutoUpdateModel()));
             Installed("1.2.2.97", "http://127.0.0.1:1/update.xml");
+            Assert.Equal("error", Check(new AutoUpdateModel()));
+            Installed("1.2.2.97", "not an address");
             Assert.Equal("error", Check(new AutoUpdateModel()));
         }
 
@@ -185,8 +194,14 @@ namespace AutoUpdate.Tests
             int lastPercentage = 0;
             long total = 0;
             model.DownloadProgressChanged += progress => { lastPercentage = Math.Max(lastPercentage, progress.Percentage); total = progress.BytesTotal; };
+            int completions = 0;
+            model.DownloadComplete += args => completions++;
 
             Download(model);
+            // Stalled and reinstated with no download under way, the finished download does not complete again.
+            model.StallInstall();
+            model.ReInstateInstall();
+            Assert.Equal(1, completions);
 
             UpdateDwonloadInfo info = model.GetUpdateDwonloadInfo();
             Assert.Equal(_server.Files["/files/setup.msi"].Length + _server.Files["/files/fix.msp"].Length, total);
@@ -214,6 +229,52 @@ namespace AutoUpdate.Tests
             Assert.True(done.Wait(Timeout));
             Assert.False(failed);
             Assert.Equal(100, progress);
+        }
+
+        [Fact]
+        public void APausedInstallWaitsIdleAndCancelEndsIt()
+        {
+            AutoUpdateModel model = new AutoUpdateModel();
+            Check(model);
+            Download(model);
+            bool? failed = null;
+            ManualResetEventSlim paused = new ManualResetEventSlim(), done = new ManualResetEventSlim();
+            model.InstallProgressChanged += p => { if (!paused.IsSet) { model.PauseInstaller(); paused.Set(); } };
+            model.InstallComplete += args => { failed = args.ErrorOccured; done.Set(); };
+
+            new Thread(model.InstallUpdate) { IsBackground = true }.Start();
+            Assert.True(paused.Wait(Timeout));
+            TimeSpan cpu = System.Diagnostics.Process.GetCurrentProcess().TotalProcessorTime;
+            Thread.Sleep(1000);
+            Assert.True(System.Diagnostics.Process.GetCurrentProcess().TotalProcessorTime - cpu < TimeSpan.FromMilliseconds(500));
+            // An MSI install started no process for the cancel to end.
+            model.CancelInstall();
+
+            Assert.True(done.Wait(Timeout));
+            Assert.True(failed);
+        }
+
+        [Fact]
+        public void APendingInstallWhoseUpdateIsNotThereIsCheckedAnew()
+        {
+            AutoUpdateModel model = new AutoUpdateModel();
+            Check(model);
+            string files = UpdateDownload.UpdateFolderPath(model.GetUpdateDwonloadInfo());
+            if (Directory.Exists(files))
+            {
+                Directory.Delete(files, true);
+            }
+            // A key that the progress flag alone created holds no version.
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(Key))
+            {
+                key.DeleteValue("Version");
+            }
+
+            // The update's files are not downloaded.
+            Assert.Equal("available 1.3.0.0", Check(model, () => model.ContinuePendingInstall(UpdateDownloadType.None)));
+            // Its update XML no longer parses.
+            File.WriteAllText(ConstantFolders.ApplicationData.Combine<IFilePath>("Update.xml").OriginalPath, "not an update XML");
+            Assert.Equal("available 1.3.0.0", Check(model, () => model.ContinuePendingInstall(UpdateDownloadType.None)));
         }
 
         [Fact]

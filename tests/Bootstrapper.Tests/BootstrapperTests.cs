@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Web.Script.Serialization;
 using Burn;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using Microsoft.Win32;
@@ -129,10 +130,12 @@ namespace Bootstrapper.Tests
                 string report = new StreamReader(context.Request.InputStream).ReadToEnd();
                 context.Response.Close();
 
-                Assert.Contains("\"LinkInstallerAction\":\"update\"", report);
-                Assert.Contains("\"LinkInstallerPreviousVersion\":\"1.1.0.0\"", report);
-                Assert.Contains("\"LinkInstallerRetCode \":\"Ok\"", report);
-                Assert.Contains("\"BlendInstallerAction \":\"newInstall\"", report);
+                // The report is JSON that the server can parse, its keys without stray spaces.
+                Dictionary<string, string> fields = new JavaScriptSerializer().Deserialize<Dictionary<string, Dictionary<string, string>>>(report)["BlendInstallerReport"];
+                Assert.Equal("update", fields["LinkInstallerAction"]);
+                Assert.Equal("1.1.0.0", fields["LinkInstallerPreviousVersion"]);
+                Assert.Equal("Ok", fields["LinkInstallerRetCode"]);
+                Assert.Equal("newInstall", fields["BlendInstallerAction"]);
                 Assert.Contains(Directory.GetFiles(Path.GetTempPath(), "galbenixreporting_*.log"), f => File.ReadAllText(f).Contains("LinkInstallerAction"));
             }
             finally

@@ -53,6 +53,7 @@ namespace CalneVio.AutoUpdate.Model
             {
                 key = key.CreateSubKey(@"Software\ZalroLia\GallaVia 10 Desktop\DesktopAutoUpdate");
                 string lastTimeCheckedString = key.GetValue(LastTimeCheckedRegValue).ToString();
+                key.Close();
 
                 DateTime lastTimeChecked;
                 if (DateTime.TryParse(lastTimeCheckedString, out lastTimeChecked))
@@ -104,6 +105,7 @@ namespace CalneVio.AutoUpdate.Model
             {
                 key = key.CreateSubKey(@"Software\ZalroLia\GallaVia 10 Desktop\DesktopAutoUpdate");
                 key.SetValue(LastTimeCheckedRegValue, DateTime.Now.ToString());
+                key.Close();
                 
             }
             catch (Exception ex)
@@ -147,6 +149,7 @@ namespace CalneVio.AutoUpdate.Model
 			if (key != null)
 			{
 				enabled = Convert.ToBoolean(key.GetValue("AutoDownload", "True"));
+				key.Close();
 			}
 
 			return enabled;

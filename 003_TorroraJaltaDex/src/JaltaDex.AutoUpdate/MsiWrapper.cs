@@ -97,8 +97,8 @@ namespace CalneVio.AutoUpdate.Model
 		private int _ticksPerMessage;
 		private bool _enableActionData;
 		private bool _forwardProgress;
-		private bool _cancelled;
-		private bool _wait;
+		private volatile bool _cancelled;
+		private volatile bool _wait;
 		private InstallProgress _progress;
 		private InstallUiHandlerRecord _progressHandler;
 		private Regex _messageFormat;
@@ -264,10 +264,10 @@ namespace CalneVio.AutoUpdate.Model
 
 		private int MsiUiHandler(IntPtr pvContext, uint iMessageType, UIntPtr hRecord)
 		{
-			do
+			while (_wait)
 			{
+				System.Threading.Thread.Sleep(50);
 			}
-			while (_wait);
 
 			if (_cancelled)
 			{
@@ -362,6 +362,7 @@ namespace CalneVio.AutoUpdate.Model
 									else
 									{
 										this._forwardProgress = false;
+										this._progressTotal = this._totalTicks; // backward progress goes from 100% down
 									}
 									break;
 								case 1:

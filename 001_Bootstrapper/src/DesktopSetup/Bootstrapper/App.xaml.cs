@@ -119,6 +119,7 @@ namespace Bootstrapper
                 if (packageState.InstallerOutOfDate)
                 {
                     Engine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.Standard, "Installer is out of date, aborting install.");
+                    _exitCode = -2147023258; // HRESULT of ERROR_PRODUCT_VERSION: a newer version is installed
                     BootstrapperDispatcher.InvokeShutdown();
                 }
                 else
@@ -152,6 +153,13 @@ namespace Bootstrapper
             // proceed to the compatible state.
             PlanComplete += new EventHandler<PlanCompleteEventArgs>((s, e) =>
                 {
+                    if (e.Status < 0)
+                    {
+                        // the plan failed: nothing is applied, and the failure is the exit code
+                        _exitCode = e.Status;
+                        BootstrapperDispatcher.InvokeShutdown();
+                        return;
+                    }
                     Engine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.Standard, "Running silent apply ");
                     Engine.Apply(IntPtr.Zero);
                 });
@@ -267,6 +275,7 @@ namespace Bootstrapper
                         {
                             languageLCIDStr = primaryLanguageRegValue.ToString();                            
                         }
+                        gallaviaDesktopKey.Close();
                     }
                 }
             }

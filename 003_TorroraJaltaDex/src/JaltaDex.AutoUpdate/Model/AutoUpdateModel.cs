@@ -122,8 +122,9 @@ namespace CalneVio.AutoUpdate.Model {
             bbLinkRegkey = bbLinkRegkey.OpenSubKey("Software\\Example Vendor\\Example Suite\\DesktopAutoUpdate");
           
             if (bbLinkRegkey != null) {
-                _updateXmlRemotePath = bbLinkRegkey.GetValue("UpdateXMLURL").ToString();
-                _version = bbLinkRegkey.GetValue("Version").ToString();
+                _updateXmlRemotePath = bbLinkRegkey.GetValue("UpdateXMLURL", "https://updates.example/Desktop/Download/XML/LinkAutoUpdate.xml").ToString();
+                _version = bbLinkRegkey.GetValue("Version", "1.0.0.1").ToString();
+                bbLinkRegkey.Close();
             } else {
                 _updateXmlRemotePath = "https://updates.example/Desktop/Download/XML/LinkAutoUpdate.xml";
                 _version = "1.0.0.1";
@@ -137,6 +138,10 @@ namespace CalneVio.AutoUpdate.Model {
                 _webClient.DownloadFileAsync(new Uri(_updateXmlRemotePath), _updateXmlLocalPath);
             } catch (Exception ex) {
                 Logger.Log.Error("Error downloading update xml: " + ex.Message);
+                _webClient.DownloadFileCompleted -= OnDownloadedUpdateXml;
+                if (ErrorGettingUpdate != null) {
+                    ErrorGettingUpdate(this, new EventArgs());
+                }
             }
         }
 
@@ -165,6 +170,7 @@ namespace CalneVio.AutoUpdate.Model {
             try {
                 bbLinkRegkey = bbLinkRegkey.CreateSubKey("Software\\Example Vendor\\Example Suite\\DesktopAutoUpdate");
                 bbLinkRegkey.SetValue("UpdateInProgress", val);
+                bbLinkRegkey.Close();
                 Logger.Log.InfoFormat("Set update in progress registry value to {0}", val);
             } catch (Exception) {
                 Logger.Log.Error("Could not change Registry value for update in progress.");
@@ -282,7 +288,8 @@ namespace CalneVio.AutoUpdate.Model {
                 regKey = regKey.OpenSubKey("Software\\Example Vendor\\Example Suite\\DesktopAutoUpdate");
                
                 if (regKey != null) {
-                    _version = regKey.GetValue("Version").ToString();
+                    _version = regKey.GetValue("Version", "1.0.0.1").ToString();
+                    regKey.Close();
                 } else {
                     _version = "1.0.0.1";
                 }
@@ -333,7 +340,8 @@ namespace CalneVio.AutoUpdate.Model {
                 regKey = regKey.OpenSubKey("Software\\Example Vendor\\Example Suite\\DesktopAutoUpdate");
 
                 if (regKey != null) {
-                    _version = regKey.GetValue("Version").ToString();
+                    _version = regKey.GetValue("Version", "1.0.0.1").ToString();
+                    regKey.Close();
                 } else {
                     _version = "1.0.0.1";
                 }
@@ -381,6 +389,8 @@ namespace CalneVio.AutoUpdate.Model {
                     } else {
                         CheckForUpdates();
                     }
+                } else {
+                    CheckForUpdates();
                 }
             } else {
                 CheckForUpdates();
@@ -408,8 +418,10 @@ namespace CalneVio.AutoUpdate.Model {
         /// </summary>
         public void ReInstateInstall() {
             _installationStalled = false;
-            if (!_webClient.IsBusy) {
-                this.OnDownloadedUpdateFile(null, _asyncCompletedCapturedEvent);
+            if (!_webClient.IsBusy && _asyncCompletedCapturedEvent != null) {
+                AsyncCompletedEventArgs captured = _asyncCompletedCapturedEvent;
+                _asyncCompletedCapturedEvent = null;
+                this.OnDownloadedUpdateFile(null, captured);
             }
         }
 
@@ -462,8 +474,12 @@ namespace CalneVio.AutoUpdate.Model {
 
             _msiWrapper.Cancel();
 
-            if (!_installProcess.HasExited) {
-                _installProcess.Kill();
+            try {
+                if (!_installProcess.HasExited) {
+                    _installProcess.Kill();
+                }
+            } catch (InvalidOperationException) {
+                // no EXE was started: an MSI or MSP install is cancelled through the wrapper alone
             }
         }
 
@@ -504,6 +520,7 @@ namespace CalneVio.AutoUpdate.Model {
             try {
                 regKey = regKey.CreateSubKey("Software\\Example Vendor\\Example Suite\\DesktopAutoUpdate\\" + _updateInfo.GUID);
                 regKey.SetValue("SkipUpdate", 1);
+                regKey.Close();
             } catch (Exception) {
                
             }
@@ -598,6 +615,7 @@ namespace CalneVio.AutoUpdate.Model {
                             if ((int)regKey.GetValue("SkipUpdate", 0) == 1) {
                                 _updateInfo.Skipped = true;
                             }
+                            regKey.Close();
                         } catch (Exception) {
 
                         }

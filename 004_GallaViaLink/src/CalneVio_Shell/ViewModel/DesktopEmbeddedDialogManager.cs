@@ -79,14 +79,14 @@ namespace CalneVio.Shell.ViewModel
     /// <param name="args">The event arguments.</param>
     public void OnMonitoredDeviceCollectionChanged( object sender, NotifyCollectionChangedEventArgs args )
     {
-      if( args.Action == NotifyCollectionChangedAction.Add )
+      if( args.Action == NotifyCollectionChangedAction.Add || args.Action == NotifyCollectionChangedAction.Replace )
       {
         foreach( var objViewModel in args.NewItems )
         {
           _dialogCollection.Add( new EmbeddedContentViewModel( objViewModel as DesktopEmbeddedViewModelBase ) );
         }
       }
-      else if( args.Action == NotifyCollectionChangedAction.Remove )
+      if( args.Action == NotifyCollectionChangedAction.Remove || args.Action == NotifyCollectionChangedAction.Replace )
       {
         foreach( var objViewModel in args.OldItems )
         {
@@ -95,6 +95,14 @@ namespace CalneVio.Shell.ViewModel
           {
             _dialogCollection.Remove( ecvm );
           }
+        }
+      }
+      else if( args.Action == NotifyCollectionChangedAction.Reset )
+      {
+        // a cleared collection: the dialogs that no monitored collection holds any more go
+        foreach( var ecvm in _dialogCollection.Where( ecvm1 => !_listCollections.Any( c => c.Contains( ecvm1.Content ) ) ).ToList() )
+        {
+          _dialogCollection.Remove( ecvm );
         }
       }
       UpdateTopmost();

@@ -14,7 +14,7 @@ namespace CalneVio.Shell.Dialogs
 {
     public class RichTextToFlowDocumentConverter : IValueConverter
     {
-        private static Regex _urlRegex = new Regex(@"https?\://[^/]+\.[A-Za-z]{2,4}/?\S*", RegexOptions.Compiled);
+        private static Regex _urlRegex = new Regex(@"https?\://[^/\s]+\.[A-Za-z]{2,4}/?\S*", RegexOptions.Compiled);
 
         /// <summary>
         /// Converts the Markup to a FlowDocument

@@ -132,6 +132,10 @@ namespace Bootstrapper
                 catch
                 {
                 }
+                finally
+                {
+                    ecoIdKey.Close();
+                }
             }
 
             // Start building actual JSON text for report
@@ -140,10 +144,10 @@ namespace Bootstrapper
             jsonReport.Append("\"MachineP2PGUID\":\"");
             jsonReport.Append(ecoId);
             jsonReport.Append("\"\n");
-            jsonReport.Append("\"Timestamp\":\"");
+            jsonReport.Append(",\"Timestamp\":\"");
             jsonReport.Append(DateTime.Today.ToString("MM-dd-yy"));
             jsonReport.Append("\"\n");
-            jsonReport.Append("\"MachineOS\":\"");
+            jsonReport.Append(",\"MachineOS\":\"");
             jsonReport.Append(machineServerOS);
             jsonReport.Append("\"\n");
 
@@ -176,32 +180,36 @@ namespace Bootstrapper
                     catch
                     {
                     }
+                    finally
+                    {
+                        newVersionKey.Close();
+                    }
                 }
 
                 if (newVersion != null)
                 {
-                    jsonReport.Append("\"BlendInstallerNewVersion\":\"");
+                    jsonReport.Append(",\"BlendInstallerNewVersion\":\"");
                     jsonReport.Append(newVersion);
                     jsonReport.Append("\"\n");
                 }
 
                 if (prevVersion != null)
                 {
-                    jsonReport.Append("\"BlendInstallerPreviousVersion\":\"");
+                    jsonReport.Append(",\"BlendInstallerPreviousVersion\":\"");
                     jsonReport.Append(prevVersion);
                     jsonReport.Append("\"\n");
                 }
 
                 if (operation != null)
                 {
-                    jsonReport.Append("\"BlendInstallerAction \":\"");
+                    jsonReport.Append(",\"BlendInstallerAction\":\"");
                     jsonReport.Append(operation);
                     jsonReport.Append("\"\n");
                 }
 
                 if (m_retCodes.ContainsKey("PKG_BLEND"))
                 {
-                    jsonReport.Append("\"BlendInstallerRetCode \":\"");
+                    jsonReport.Append(",\"BlendInstallerRetCode\":\"");
                     jsonReport.Append(m_retCodes["PKG_BLEND"].ToString());
                     jsonReport.Append("\"\n");
                 }
@@ -243,32 +251,36 @@ namespace Bootstrapper
                     {
 
                     }
+                    finally
+                    {
+                        newVersionKey.Close();
+                    }
                 }
 
                 if (newVersion != null)
                 {
-                    jsonReport.Append("\"LinkInstallerNewVersion\":\"");
+                    jsonReport.Append(",\"LinkInstallerNewVersion\":\"");
                     jsonReport.Append(newVersion);
                     jsonReport.Append("\"\n");
                 }
 
                 if (prevVersion != null)
                 {
-                    jsonReport.Append("\"LinkInstallerPreviousVersion\":\"");
+                    jsonReport.Append(",\"LinkInstallerPreviousVersion\":\"");
                     jsonReport.Append(prevVersion);
                     jsonReport.Append("\"\n");
                 }
 
                 if (operation != null)
                 {
-                    jsonReport.Append("\"LinkInstallerAction\":\"");
+                    jsonReport.Append(",\"LinkInstallerAction\":\"");
                     jsonReport.Append(operation);
                     jsonReport.Append("\"\n");
                 }
 
                 if (m_retCodes.ContainsKey("PKG_LINK"))
                 {
-                    jsonReport.Append("\"LinkInstallerRetCode \":\"");
+                    jsonReport.Append(",\"LinkInstallerRetCode\":\"");
                     jsonReport.Append(m_retCodes["PKG_LINK"].ToString());
                     jsonReport.Append("\"\n");
                 }
@@ -310,38 +322,42 @@ namespace Bootstrapper
                     {
 
                     }
+                    finally
+                    {
+                        newVersionKey.Close();
+                    }
                 }
 
                 if (newVersion != null)
                 {
-                    jsonReport.Append("\"DriversInstallerNewVersion\":\"");
+                    jsonReport.Append(",\"DriversInstallerNewVersion\":\"");
                     jsonReport.Append(newVersion);
                     jsonReport.Append("\"\n");
                 }
 
                 if (prevVersion != null)
                 {
-                    jsonReport.Append("\"DriversInstallerPreviousVersion\":\"");
+                    jsonReport.Append(",\"DriversInstallerPreviousVersion\":\"");
                     jsonReport.Append(prevVersion);
                     jsonReport.Append("\"\n");
                 }
 
                 if (operation != null)
                 {
-                    jsonReport.Append("\"DriversInstallerAction\":\"");
+                    jsonReport.Append(",\"DriversInstallerAction\":\"");
                     jsonReport.Append(operation);
                     jsonReport.Append("\"\n");
                 }
 
                 if (m_retCodes.ContainsKey("PKG_DRIVERS32"))        // Note: depends bootstrapper is always 32-bit
                 {
-                    jsonReport.Append("\"DriversInstallerRetCode \":\"");
+                    jsonReport.Append(",\"DriversInstallerRetCode\":\"");
                     jsonReport.Append(m_retCodes["PKG_DRIVERS32"].ToString());
                     jsonReport.Append("\"\n");
                 }
                 else if (m_retCodes.ContainsKey("PKG_DRIVERS"))        // Note: depends bootstrapper is always 32-bit
                 {
-                    jsonReport.Append("\"DriversInstallerRetCode \":\"");
+                    jsonReport.Append(",\"DriversInstallerRetCode\":\"");
                     jsonReport.Append(m_retCodes["PKG_DRIVERS"].ToString());
                     jsonReport.Append("\"\n");
                 }
@@ -384,32 +400,36 @@ namespace Bootstrapper
                     {
 
                     }
+                    finally
+                    {
+                        newVersionKey.Close();
+                    }
                 }
 
                 if (newVersion != null)
                 {
-                    jsonReport.Append("\"P2PInstallerNewVersion\":\"");
+                    jsonReport.Append(",\"P2PInstallerNewVersion\":\"");
                     jsonReport.Append(newVersion);
                     jsonReport.Append("\"\n");
                 }
 
                 if (prevVersion != null)
                 {
-                    jsonReport.Append("\"P2PInstallerPreviousVersion\":\"");
+                    jsonReport.Append(",\"P2PInstallerPreviousVersion\":\"");
                     jsonReport.Append(prevVersion);
                     jsonReport.Append("\"\n");
                 }
 
                 if (operation != null)
                 {
-                    jsonReport.Append("\"P2PInstallerAction \":\"");
+                    jsonReport.Append(",\"P2PInstallerAction\":\"");
                     jsonReport.Append(operation);
                     jsonReport.Append("\"\n");
                 }
 
                 if (m_retCodes.ContainsKey("PKG_COMM"))
                 {
-                    jsonReport.Append("\"P2PInstallerRetCode \":\"");
+                    jsonReport.Append(",\"P2PInstallerRetCode\":\"");
                     jsonReport.Append(m_retCodes["PKG_COMM"].ToString());
                     jsonReport.Append("\"\n");
                 }
@@ -441,6 +461,7 @@ namespace Bootstrapper
                         debug = (int)key.GetValue("debug");
                     }
                     catch { }
+                    finally { key.Close(); }
                 }
 
                 return debug != 0;

@@ -354,7 +354,7 @@ namespace Bootstrapper.Views
 
         void OnExecutePackageComplete(object sender, ExecutePackageCompleteEventArgs e)
         {
-            m_retCodes.Add(e.PackageId, e.Result);
+            m_retCodes[e.PackageId] = e.Result; // the last result of a package that completes again (rollback, retry)
         }
 
         #endregion

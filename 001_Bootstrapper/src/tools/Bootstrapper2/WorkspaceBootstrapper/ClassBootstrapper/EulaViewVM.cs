@@ -71,7 +71,7 @@ namespace Bootstrapper.Views
                     {
                         this.m_loadEulaTask = null;
 
-                        if (ms != null && this.m_selectedEula != null)
+                        if (this.m_selectedEula != null && (ms != null || this.m_selectedEula.FileName != fileName))
                         {
                             if (this.m_selectedEula.FileName == fileName)
                             {

@@ -112,14 +112,7 @@ namespace CalneVio.AutoUpdate.ViewModel
             {
                 if (Installing)
                 {
-                    try
-                    {
-                        _model.CancelInstall();
-                    }
-                    catch (InvalidOperationException)
-                    {
-                        // An MSI install is cancelled; it started no process to end.
-                    }
+                    _model.CancelInstall();
                 }
                 else if (_updateState == UpdateStateEnum.UPDATE_DOWNLOADING)
                 {

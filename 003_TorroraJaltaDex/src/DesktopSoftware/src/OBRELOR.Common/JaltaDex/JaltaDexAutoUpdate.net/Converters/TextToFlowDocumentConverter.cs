@@ -17,7 +17,7 @@ namespace CalneVio.AutoUpdate.Converters
         /// <summary>
         /// This Regex object is used to find URLs in WEBPAGE content string.
         /// </summary>
-        private static Regex _urlRegex = new Regex(@"https?\://[^/]+\.[A-Za-z]{2,4}/?\S*", RegexOptions.Compiled);
+        private static Regex _urlRegex = new Regex(@"https?\://[^/\s]+\.[A-Za-z]{2,4}/?\S*", RegexOptions.Compiled);
 
         /// <summary>
         /// Converts a text into a FlowDocument object.
