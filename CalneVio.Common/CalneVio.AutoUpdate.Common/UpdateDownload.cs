@@ -5,6 +5,7 @@ using System.Net;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using CalneVio.Common.Constants;
+using CalneVio.Services.Native;
 using Torrora.Common.Filesystem;
 
 namespace CalneVio.AutoUpdate.Common
@@ -37,7 +38,7 @@ namespace CalneVio.AutoUpdate.Common
         }
 
         /// <summary>
-        /// True when the file carries an Authenticode signature whose certificate chain is valid.
+        /// True when the file carries an Authenticode signature that matches its contents and whose certificate chain is valid.
         /// </summary>
         public static bool VerifyFileSignature(string path)
         {
@@ -45,7 +46,7 @@ namespace CalneVio.AutoUpdate.Common
             {
                 using (X509Chain chain = new X509Chain())
                 {
-                    return chain.Build(new X509Certificate2(X509Certificate.CreateFromSignedFile(path)));
+                    return chain.Build(new X509Certificate2(X509Certificate.CreateFromSignedFile(path))) && FileVerification.HasValidSignature(path);
                 }
             }
             catch (CryptographicException)

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Security.Claims;
 using System.Security.Principal;
 using Microsoft.Win32;
 
@@ -16,7 +17,9 @@ namespace CalneVio.AutoUpdate.Common
             WindowsIdentity identity = WindowsIdentity.GetCurrent();
             ProcessElevated = new WindowsPrincipal(identity).IsInRole(WindowsBuiltInRole.Administrator);
             SecurityIdentifier administrators = new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null);
-            UserAdmin = ProcessElevated || (identity.Groups != null && identity.Groups.Contains(administrators));
+            // With UAC on, a non-elevated administrator's token holds the Administrators group as deny-only, which Groups leaves out.
+            UserAdmin = ProcessElevated || (identity.Groups != null && identity.Groups.Contains(administrators))
+                || identity.Claims.Any(claim => claim.Type == ClaimTypes.DenyOnlySid && claim.Value == administrators.Value);
             using (RegistryKey policy = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Policies\System"))
             {
                 UacEnabled = !PreVista && policy != null && Convert.ToInt32(policy.GetValue("EnableLUA", 0)) == 1;

@@ -127,6 +127,7 @@ namespace CalneVio.Common.TrayIcon
         private void UpdateIcon()
         {
             string source = IconSource;
+            Icon previous = _notifyIcon.Icon;
             if (string.IsNullOrEmpty(source))
             {
                 _notifyIcon.Icon = null;
@@ -137,6 +138,10 @@ namespace CalneVio.Common.TrayIcon
                 {
                     _notifyIcon.Icon = new Icon(stream);
                 }
+            }
+            if (previous != null)
+            {
+                previous.Dispose();
             }
             _notifyIcon.Visible = Visibility == Visibility.Visible && _notifyIcon.Icon != null;
         }

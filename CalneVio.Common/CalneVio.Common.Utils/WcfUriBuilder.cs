@@ -6,7 +6,8 @@ namespace CalneVio.Common.Utils
 {
     /// <summary>
     /// The addresses and binding of the services the suite's programs host for each other on this machine:
-    /// net.tcp on localhost, one port a service and user.
+    /// net.tcp on localhost, one port a service and user, Windows-authenticated, signed and encrypted; each host admits
+    /// its own user only (SameUserAuthorization).
     /// </summary>
     public static class WcfUriBuilder
     {
@@ -25,7 +26,7 @@ namespace CalneVio.Common.Utils
 
         public static Binding CreateBinding()
         {
-            return new NetTcpBinding(SecurityMode.None) { OpenTimeout = TimeSpan.FromSeconds(5), SendTimeout = TimeSpan.FromSeconds(30) };
+            return new NetTcpBinding(SecurityMode.Transport) { OpenTimeout = TimeSpan.FromSeconds(5), SendTimeout = TimeSpan.FromSeconds(30) };
         }
     }
 }

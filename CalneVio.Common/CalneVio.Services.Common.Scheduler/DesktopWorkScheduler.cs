@@ -75,6 +75,13 @@ namespace CalneVio.Services.Common.Scheduler
                     {
                         _current = null;
                         _thread = null;
+                        // raised before a new worker can start an item
+                        Raise(null);
+                        EventHandler idle = WorkQueueIdleEvent;
+                        if (idle != null)
+                        {
+                            idle(this, EventArgs.Empty);
+                        }
                         break;
                     }
                     item = _current = _queue.Dequeue();
@@ -88,12 +95,6 @@ namespace CalneVio.Services.Common.Scheduler
                 {
                     _log.Error("Work item '" + item.Name + "' failed", e);
                 }
-            }
-            Raise(null);
-            EventHandler idle = WorkQueueIdleEvent;
-            if (idle != null)
-            {
-                idle(this, EventArgs.Empty);
             }
         }
 

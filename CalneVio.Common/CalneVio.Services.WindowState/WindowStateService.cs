@@ -28,6 +28,7 @@ namespace CalneVio.Services.WindowState
             {
                 _serviceHost = new ServiceHost(this, WcfUriBuilder.GenerateUri(WcfConstants.DesktopChannelEndpoint));
                 _serviceHost.AddServiceEndpoint(typeof(IDesktopChannel), WcfUriBuilder.CreateBinding(), string.Empty);
+                _serviceHost.Authorization.ServiceAuthorizationManager = new SameUserAuthorization();
                 _serviceHost.Open();
             }
             catch (CommunicationException e)

@@ -21,7 +21,12 @@ namespace Torrora.Common.Filesystem
 
         public string NativePath
         {
-            get { return Path.GetFullPath(OriginalPath).TrimEnd(Path.DirectorySeparatorChar); }
+            get
+            {
+                string full = Path.GetFullPath(OriginalPath);
+                // a root keeps its separator: "C:" alone is the drive's current folder
+                return full == Path.GetPathRoot(full) ? full : full.TrimEnd(Path.DirectorySeparatorChar);
+            }
         }
 
         public IFolderPath Parent

@@ -32,7 +32,9 @@ namespace Torrora.Common.Utilities
         /// </summary>
         public static string GetFileInfo(InstalledComponents component)
         {
-            string drivers = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System), "drivers");
+            // a 32-bit process on 64-bit Windows sees the native system folder as Sysnative (System32 is redirected)
+            string system = IsWow64Process ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "Sysnative") : Environment.GetFolderPath(Environment.SpecialFolder.System);
+            string drivers = Path.Combine(system, "drivers");
             string common = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles), "ZalroLia");
             string path;
             switch (component)

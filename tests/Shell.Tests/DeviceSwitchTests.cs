@@ -23,6 +23,19 @@ namespace CalneVio.Shell.Tests
             }
         }
 
+        private class Option : DeviceSwitchOptionViewModel
+        {
+            public void Ready()
+            {
+                IsOptionContentReady = true;
+            }
+
+            public override DeviceSelectionWarning DoPreflightCheck(DeviceSwitchPreflightCheckStage stage, IDevice device)
+            {
+                return null;
+            }
+        }
+
         private static readonly DeviceManager Manager = new DeviceManager(new EventAggregator());
 
         private static Device Connect(Device device)
@@ -89,6 +102,26 @@ namespace CalneVio.Shell.Tests
             cancelled.SourceDeviceOperationModel.OperationProgress.Cancel(this);
             Assert.True(cancelled.SourceDeviceOperationModel.PerformOperation().HasErrors);
             Assert.Null(cancelled.BackupFile);
+        }
+
+        [Fact]
+        public void AnOptionPageWaitsOnlyForTheOptionsItShows()
+        {
+            // The wizard's source-device page, an internal class, made as the wizard makes it.
+            Type type = typeof(LogFileSource).Assembly.GetType("CalneVio.Shell.ViewModel.DeviceSwitchWizard.SourceDeviceOptionViewModel", true);
+            object page = Activator.CreateInstance(type, true);
+            var earlier = new Option();
+            var shown = new Option();
+
+            type.GetProperty("Options").SetValue(page, earlier);
+            Assert.True((bool)type.GetProperty("IsWaitingForOptionData").GetValue(page));
+            type.GetProperty("Options").SetValue(page, null);
+            earlier.Ready();
+            type.GetProperty("Options").SetValue(page, shown);
+            earlier.Ready();
+            Assert.True((bool)type.GetProperty("IsWaitingForOptionData").GetValue(page));
+            shown.Ready();
+            Assert.False((bool)type.GetProperty("IsWaitingForOptionData").GetValue(page));
         }
 
         [Fact]

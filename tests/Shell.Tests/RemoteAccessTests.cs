@@ -30,6 +30,10 @@ namespace CalneVio.Shell.Tests
             Assert.Equal(1, changed);
 
             Assert.Contains(new FolderPath(shared), Create().GetSharedFolders(RemoteFileAccessCategory.BBVL));
+            // Comments in the file (a save keeps what it does not write) do not stop the load.
+            string file = typeof(LogFileSource).Assembly.GetType("CalneVio.Shell.Services.RemoteAccessConfiguration", true).GetField("DataFilePath").GetValue(null).ToString();
+            File.WriteAllText(file, File.ReadAllText(file).Replace("<SharedFolders>", "<!-- kept --><SharedFolders><!-- kept -->").Replace("<Folder ", "<!-- kept --><Folder "));
+            Assert.Contains(new FolderPath(shared), Create().GetSharedFolders(RemoteFileAccessCategory.BBVL));
 
             Assert.True(configuration.RemoveSharedFolder(RemoteFileAccessCategory.BBVL, new FolderPath(shared)));
             Assert.True(configuration.ApplyChanges());

@@ -41,6 +41,7 @@ namespace CalneVioHelper
             var serviceUri = WcfUriBuilder.GenerateUri("CalneVioHelper.DesktopHelperApplication");
             _serviceHost = new ServiceHost(this, serviceUri);
             _serviceHost.AddServiceEndpoint(typeof(IDesktopHelperChannel), WcfUriBuilder.CreateBinding(), string.Empty);
+            _serviceHost.Authorization.ServiceAuthorizationManager = new SameUserAuthorization();
             _serviceHost.Open();
         }
 

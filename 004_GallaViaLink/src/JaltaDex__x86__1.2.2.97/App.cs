@@ -130,7 +130,9 @@ namespace CalneVio.Shell
                             if (subKey != null)
                             {
                                 povDate = (int)subKey.GetValue("BundleNumber", 0);
+                                subKey.Close();
                             }
+                            key.Close();
                         }
                         _desktopBundleNumber = povDate;
                     }
@@ -209,6 +211,7 @@ namespace CalneVio.Shell
             var processes = UacHelper.GetProcessesByNameEx(processname);
             if (processes.Length == 0)
                 return false;
+            bool killed = true;
             foreach (var p in processes)
             {
                 try
@@ -217,10 +220,10 @@ namespace CalneVio.Shell
                 }
                 catch (Exception)
                 {
-                    return false;
+                    killed = false; // the others are still ended
                 }
             }
-            return true;
+            return killed;
         }
 
         /// <summary>
@@ -270,6 +273,7 @@ namespace CalneVio.Shell
                         {
                             EventWaitHandle eventWaitHandle = new EventWaitHandle(false, EventResetMode.AutoReset, Current.ToString());
                             eventWaitHandle.Set();
+                            eventWaitHandle.Close();
                             IntPtr mWindow = process.MainWindowHandle;
                             if (ShowWindowAsync(mWindow, SwRestore))
                             {

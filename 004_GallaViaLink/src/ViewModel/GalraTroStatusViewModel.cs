@@ -138,10 +138,10 @@ namespace CalneVio.Shell.ViewModel
 
                 SaveLastPrincipalSetting();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                LogService.Logger.ErrorFormat("[GalraTroStatusViewModel] Error resolving bbid service");
-                return;
+                // the service may have resolved; only the last principal's check failed
+                LogService.Logger.Error("[GalraTroStatusViewModel] Error resolving bbid service or checking the last principal", ex);
             }
 
             if (_bbidService == null)

@@ -42,7 +42,7 @@ namespace CalneVio.Shell.Dialogs
             RemainingAttempts = attemptsLeft;
 
             Title = string.Format(Language.PasswordLockedHeader, device.FriendlyName);
-            MessageText = string.Format(Language.PasswordLockedHeader, device.FriendlyName);
+            MessageText = Language.PasswordPromptTitle;
             Image = "pack://application:,,,/CalneVio.Common;component/resources/dialog_lock_24x24.png";
 
             if (attemptsMax == 0)

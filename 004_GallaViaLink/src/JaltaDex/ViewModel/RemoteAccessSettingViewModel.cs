@@ -329,7 +329,7 @@ namespace CalneVio.Shell.ViewModel
                     }, 
                     "WaitForRefresh");
                 refreshMessageBox.HeaderText = CalneVio.Shell.Resources.Language.WaitForNextRefreshRefreshHeader;
-                int remainingRefreshTime = c_RefreshTimerMinutes - (int)time.TotalMinutes + 1;
+                int remainingRefreshTime = (int)Math.Ceiling(c_RefreshTimerMinutes - time.TotalMinutes);
                 if (remainingRefreshTime > c_RefreshTimerMinutes)
                 {
                     remainingRefreshTime = c_RefreshTimerMinutes;

@@ -123,6 +123,10 @@ namespace CalneVio.Shell.ViewModel
             lock (_deviceVMs)
             {
                 _deviceVMs.Remove(vm);
+                if (_activeWorkNotifications == vm.WorkViewModel)
+                {
+                    this.ActiveWorkNotifications = null;
+                }
                 _needsUpdate = true;
                 vm.WorkViewModel.PropertyChanged -= OnNotificationVMPropertyChanged;
             }

@@ -300,7 +300,7 @@ namespace CalneVio.Shell.Model
             int maxLength = GetMaxLength(DisplayNameValidationType.Device);
             if (correctedName.Length > maxLength)
             {
-                correctedName = correctedName.Substring(0, maxLength);
+                correctedName = correctedName.Substring(0, maxLength).TrimEnd('-');
             }
 
             return correctedName;

@@ -37,6 +37,12 @@ namespace CalneVio.Shell.Views
                     // always stop any active session if we're about to cross some kind of threshold
                     // where the old session will no longer be useful (i.e. losing the view).
                     StopBrowserSession();
+                    if (_viewModel != null)
+                    {
+                        // [This is a bit like a Destructor over again due to WPF Databinding]
+                        _viewModel.StateReset -= OnStateReset;
+                        ((ViewModelBase)_viewModel).PropertyChanged -= OnViewModelPropertyChanged;
+                    }
                     // [This is a bit like a Constructor over again due to WPF Databinding]
                     if (DataContext != null)
                     {
@@ -48,12 +54,6 @@ namespace CalneVio.Shell.Views
                             
                             StartBrowserSession();
                         }
-                    }
-                    else if (_viewModel != null)
-                    {
-                        // [This is a bit like a Destructor over again due to WPF Databinding]
-                        _viewModel.StateReset -= OnStateReset;
-                        ((ViewModelBase)_viewModel).PropertyChanged -= OnViewModelPropertyChanged;
                     }
                 }
             };

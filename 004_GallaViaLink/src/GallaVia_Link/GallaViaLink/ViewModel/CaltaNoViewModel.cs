@@ -687,17 +687,21 @@ namespace CalneVio.Shell.ViewModel
         /// <param name="viewModel">View model to raise the event with.</param>
         public bool RaiseGlobalDesktopEmbeddedView(DesktopEmbeddedViewModelBase viewModel)
         {
-            lock (_globalDialogs)
+            // checked and added together on the UI thread, which owns the list
+            DispatcherActionBeginInvoke(() =>
             {
-                if (!_globalDialogs.Any(x => x.UniqueId.Equals(viewModel.UniqueId)))
+                lock (_globalDialogs)
                 {
-                    DispatcherActionBeginInvoke(() => _globalDialogs.Add(viewModel));
-                    viewModel.OnFinished += delegate(Object sender, EventArgs args)
+                    if (!_globalDialogs.Any(x => x.UniqueId.Equals(viewModel.UniqueId)))
                     {
-                        DispatcherActionBeginInvoke(() => _globalDialogs.Remove(viewModel));
-                    };
+                        _globalDialogs.Add(viewModel);
+                        viewModel.OnFinished += delegate(Object sender, EventArgs args)
+                        {
+                            DispatcherActionBeginInvoke(() => _globalDialogs.Remove(viewModel));
+                        };
+                    }
                 }
-            }
+            });
 
             return true;
         }
@@ -1259,6 +1263,11 @@ namespace CalneVio.Shell.ViewModel
 		private bool _creatingLogs;
 
 		/// <summary>
+		/// Taken while log creation is checked and marked underway.
+		/// </summary>
+		private readonly object _creatingLogsLock = new object();
+
+		/// <summary>
 		/// True while log creation is underway, else false.  Will raise a CommandManager invalidation
 		/// event if the value is changed to a new value.
 		/// </summary>
@@ -1319,15 +1328,17 @@ namespace CalneVio.Shell.ViewModel
 		/// <param name="param">Create Logs command parameter.</param>
 		private void CreateDeviceAndDesktopLogs(object param)
 		{
-			if (CreatingLogs)
+			lock (_creatingLogsLock)
 			{
-				return;
+				if (CreatingLogs)
+				{
+					return;
+				}
+				this.CreatingLogs = true;
 			}
 
 			try
 			{
-				this.CreatingLogs = true;
-
 				string deviceLogFileName = this.CreateAllDeviceLogs();
 
 				string desktopLogZipFileName = IsLogReport() ? DesktopLogZipFileName : null;

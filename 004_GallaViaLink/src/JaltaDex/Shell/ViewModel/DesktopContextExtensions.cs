@@ -10,7 +10,7 @@ namespace CalneVio.Shell.ViewModel
             return (ContextMenu) d.GetValue(DesktopContextMenuProperty);
         }
 
-        public static void SetDesktopContextMenu(DependencyObject d, bool value)
+        public static void SetDesktopContextMenu(DependencyObject d, ContextMenu value)
         {
             d.SetValue(DesktopContextMenuProperty, value);
         }

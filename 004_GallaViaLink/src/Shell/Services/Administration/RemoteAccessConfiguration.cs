@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml;
 using Torrora.Common.Filesystem;
 using CalneVio.Common.Constants;
@@ -63,21 +64,28 @@ namespace CalneVio.Shell.Services
 
         public IEnumerable<IFolderPath> GetSharedFolders(RemoteFileAccessCategory category)
         {
-            List<RemoteSharedFolderProperties> sharedFolderList = GetSharedFolderList(category, false);
-            if (sharedFolderList != null)
+            lock (ConfigLock) // Protect concurent access
             {
-                return sharedFolderList.ConvertAll(
-                    delegate(RemoteSharedFolderProperties folder) 
-                    { 
-                        return folder.FolderPath; 
-                    });
+                List<RemoteSharedFolderProperties> sharedFolderList = GetSharedFolderList(category, false);
+                if (sharedFolderList != null)
+                {
+                    return sharedFolderList.ConvertAll(
+                        delegate(RemoteSharedFolderProperties folder) 
+                        { 
+                            return folder.FolderPath; 
+                        });
+                }
+                return null;
             }
-            return null;
         }
 
         public IEnumerable<RemoteSharedFolderProperties> GetSharedFoldersWithProperties(RemoteFileAccessCategory category)
         {
-            return GetSharedFolderList(category, false);            
+            lock (ConfigLock) // Protect concurent access
+            {
+                List<RemoteSharedFolderProperties> sharedFolderList = GetSharedFolderList(category, false);
+                return sharedFolderList == null ? null : new List<RemoteSharedFolderProperties>(sharedFolderList);
+            }
         }
 
         public bool AddSharedFolder(RemoteFileAccessCategory category, IFolderPath folderPath, bool readWriteAccess, bool hidden)
@@ -200,6 +208,7 @@ namespace CalneVio.Shell.Services
                 {
                     // Notify configuration change to service if save succeeds
                     bool saveResult = SaveConfiguration();
+                    IsDirty = !saveResult;
                     if (saveResult)
                         this.Raise(ConfigurationChanged);
                     return saveResult;
@@ -239,7 +248,7 @@ namespace CalneVio.Shell.Services
                     XmlElement xmlElemRemoteAccess = xmlMasterDoc.DocumentElement; ;
                     if (xmlElemRemoteAccess.Name == XmlTagRootName && xmlElemRemoteAccess.HasChildNodes)
                     {
-                        foreach (XmlElement xmlElemChildNode in xmlElemRemoteAccess.ChildNodes)
+                        foreach (XmlElement xmlElemChildNode in xmlElemRemoteAccess.ChildNodes.OfType<XmlElement>())
                         {
                             if (null != xmlElemChildNode && xmlElemChildNode.Name == XmlTagSharedFolders)
                             {
@@ -330,7 +339,7 @@ namespace CalneVio.Shell.Services
         {
             if (null != xmlElemSharedFolders && xmlElemSharedFolders.HasChildNodes)
             {
-                foreach (XmlElement xmlElemFolderCategory in xmlElemSharedFolders.ChildNodes)
+                foreach (XmlElement xmlElemFolderCategory in xmlElemSharedFolders.ChildNodes.OfType<XmlElement>())
                 {
                     if (null != xmlElemFolderCategory && xmlElemFolderCategory.Name == XmlTagFolderCategory)
                     {
@@ -357,7 +366,7 @@ namespace CalneVio.Shell.Services
                 }
 
                 // Load all the shared folders under the current category
-                foreach (XmlElement xmlElemFolder in xmlElemFolderCategory.ChildNodes)
+                foreach (XmlElement xmlElemFolder in xmlElemFolderCategory.ChildNodes.OfType<XmlElement>())
                 {
                     if (null != xmlElemFolder && xmlElemFolder.Name == XmlTagFolder)
                     {

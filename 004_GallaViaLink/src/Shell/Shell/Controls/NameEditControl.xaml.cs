@@ -137,7 +137,7 @@ namespace CalneVio.Shell.Controls
             // Execute Done Command
             if (this._originalText != this.Text)
             {
-                if (this.Command != null && this.Command.CanExecute(this))
+                if (this.Command != null && this.Command.CanExecute(this.CommandParameter))
                 {
                     this.Command.Execute(this.CommandParameter);
                 }

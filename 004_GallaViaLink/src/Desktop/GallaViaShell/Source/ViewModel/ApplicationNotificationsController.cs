@@ -107,18 +107,22 @@ namespace CalneVio.Shell.ViewModel
             lock (_notificationMessages)
             {
                 notificationSnapshot = new List<INotificationMessage>(_notificationMessages);
-            }
 
-            _activeNotificationDialog = new ApplicationNotificationDialogViewModel(
-                this,
-                notificationSnapshot);
+                // set with the snapshot, so that Notify hands the dialog each later message
+                _activeNotificationDialog = new ApplicationNotificationDialogViewModel(
+                    this,
+                    notificationSnapshot);
+            }
             try
             {
                 _activeNotificationDialog.ShowDialog();
             }
             finally
             {
-                _activeNotificationDialog = null;
+                lock (_notificationMessages)
+                {
+                    _activeNotificationDialog = null;
+                }
             }
         }
 

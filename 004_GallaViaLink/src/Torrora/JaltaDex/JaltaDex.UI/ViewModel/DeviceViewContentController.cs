@@ -750,11 +750,12 @@ namespace CalneVio.Shell.ViewModel
 
         internal void UnblockView()
         {
+            // the session ends whether or not it blocked a view
+            _blockedViewSession = null;
+            OnPropertyChanged("IsBlockedSessionActive");
             if (_deviceViews.ContainsKey(DeviceViewType.BlockedView))
             {
                 _deviceViews.Remove(DeviceViewType.BlockedView);
-                _blockedViewSession = null;
-                OnPropertyChanged("IsBlockedSessionActive");
                 RefreshUI();
             }
         }

@@ -184,7 +184,7 @@ namespace CalneVio.Shell.ViewModel
                         }
                         else
                         {
-                            LogService.Logger.ErrorFormat("CreateLoginSession failed with bbid exception.", be);
+                            LogService.Logger.Error("CreateLoginSession failed with bbid exception.", be);
                             throw;
                         }
                     }
@@ -199,7 +199,7 @@ namespace CalneVio.Shell.ViewModel
                 }
                 catch (Exception e)
                 {
-                    LogService.Logger.ErrorFormat("CreateLoginSession failed", e);
+                    LogService.Logger.Error("CreateLoginSession failed", e);
                     State = LoginState.ErrorInternal;
                 }
 

@@ -141,14 +141,21 @@ namespace CalneVio.Shell.ViewModel.DeviceSwitchWizard
 
                                     // These operations might take a while to complete.  We'll modify the status for entertainment purposes
                                     operation.OperationProgress.PropertyChanged += operationProgressChangedEventHandler;
-                                    var operationResult = operation.PerformOperation();
-                                    OperationResults.Add(operationResult);
-                                    // Unhook progress event
-                                    operation.OperationProgress.PropertyChanged -= operationProgressChangedEventHandler;
+                                    try
+                                    {
+                                        var operationResult = operation.PerformOperation();
+                                        OperationResults.Add(operationResult);
+                                    }
+                                    finally
+                                    {
+                                        // Unhook progress event
+                                        operation.OperationProgress.PropertyChanged -= operationProgressChangedEventHandler;
+                                    }
                                 }
                                 catch (Exception ex)
                                 {
                                     LogService.Logger.Error("Device operation failed.", ex);
+                                    OperationResults.Add(new DeviceSwitchOperationResult().Add(DeviceSwitchOperationResult.ItemType.Error, ex.Message));
                                 }
                             }
                         }

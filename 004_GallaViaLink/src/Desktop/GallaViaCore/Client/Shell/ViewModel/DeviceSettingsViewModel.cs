@@ -780,6 +780,7 @@ namespace CalneVio.Shell.ViewModel
             if (disposing)
             {
                 UnSubscribeFromEvents();
+                _deviceStatusRefreshTimer.Dispose();
             }
 
             base.Dispose(disposing);

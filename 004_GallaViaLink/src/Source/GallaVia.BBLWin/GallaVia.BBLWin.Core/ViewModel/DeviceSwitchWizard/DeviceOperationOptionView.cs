@@ -84,7 +84,7 @@ namespace CalneVio.Shell.ViewModel.DeviceSwitchWizard
                     IsWaitingForOptionData = !_options.IsOptionContentReady;
                     _options.PropertyChanged += (sender, args) =>
                         {
-                            if (args.PropertyName == "IsOptionContentReady")
+                            if (args.PropertyName == "IsOptionContentReady" && sender == _options) // options assigned since are not this one's
                             {
                                 IsWaitingForOptionData = !_options.IsOptionContentReady;
                             }

@@ -238,6 +238,12 @@ namespace CalneVio.Shell.Model
         private void DownloadDesktopUpdate(UpdateDwonloadInfo updateInfo)
         {
             DesktopUpdateState = DesktopState.Downloading;
+            if(updateInfo.FileInfoList == null || updateInfo.FileInfoList.Count == 0)
+            {
+                DesktopUpdateState = DesktopState.DownloadError;
+                ShowAutoUpdateError();
+                return;
+            }
             string localFile = UpdateDownload.UpdateFolderPath(updateInfo) + updateInfo.FileInfoList[0].LocalName;
             if(File.Exists(localFile) && UpdateDownload.VerifyFileSignature(localFile))
             {

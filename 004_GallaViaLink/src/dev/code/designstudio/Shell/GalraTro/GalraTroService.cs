@@ -770,12 +770,12 @@ namespace CalneVio.Services.GalraTro
                     }
 
                     Interop.PeerManagerLib.IBBIDPrincipal principal = _bbidManager.GetPrincipal(bbidEcoidHash);
-                    CurrentPrincipal = new GalraTroPrincipal(principal);
-                    if (CurrentPrincipal == null)
+                    if (principal == null)
                     {
                         LogService.Logger.Error("[HandleBbidLoginEvent] No bbid principal available.");
                         return;
                     }
+                    CurrentPrincipal = new GalraTroPrincipal(principal);
 
                     UpdatePeerDevices(CurrentPrincipal, _peerManager.PeerDevices);
                 }
