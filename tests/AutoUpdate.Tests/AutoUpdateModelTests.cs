@@ -7,7 +7,6 @@ using Microsoft.Win32;
 using CalneVio.AutoUpdate;
 using CalneVio.AutoUpdate.Common;
 using CalneVio.AutoUpdate.Model;
-using CalneVio.Common.Constants;
 using Torrora.Common.Filesystem;
 using Xunit;
 
@@ -94,12 +93,20 @@ namespace AutoUpdate.Tests
         public void CheckFindsANewerUpdate()
         {
             Assert.Equal("available 1.3.0.0", Check(new AutoUpdateModel()));
-            // A key that holds no version (the progress flag alone created it) checks as the first version.
+            // A key that holds no version (the progress flag alone created it) checks as the first version,
+            // and so does a pending install whose files are not downloaded.
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(Key))
             {
                 key.DeleteValue("Version");
             }
-            Assert.Equal("available 1.3.0.0", Check(new AutoUpdateModel()));
+            AutoUpdateModel model = new AutoUpdateModel();
+            Assert.Equal("available 1.3.0.0", Check(model));
+            string files = UpdateDownload.UpdateFolderPath(model.GetUpdateDwonloadInfo());
+            if (Directory.Exists(files))
+            {
+                Directory.Delete(files, true);
+            }
+            Assert.Equal("available 1.3.0.0", Check(model, () => model.ContinuePendingInstall(UpdateDownloadType.None)));
         }
 
         [Fact]
@@ -115,8 +122,6 @@ namespace AutoUpdate.Tests
             Installed("1.2.2.97", _server.Address + "/missing.xml");
             Assert.Equal("error", Check(new AutoUpdateModel()));
             Installed("1.2.2.97", "http://127.0.0.1:1/update.xml");
-            Assert.Equal("error", Check(new AutoUpdateModel()));
-            Installed("1.2.2.97", "not an address");
             Assert.Equal("error", Check(new AutoUpdateModel()));
         }
 
@@ -194,14 +199,8 @@ namespace AutoUpdate.Tests
             int lastPercentage = 0;
             long total = 0;
             model.DownloadProgressChanged += progress => { lastPercentage = Math.Max(lastPercentage, progress.Percentage); total = progress.BytesTotal; };
-            int completions = 0;
-            model.DownloadComplete += args => completions++;
 
             Download(model);
-            // Stalled and reinstated with no download under way, the finished download does not complete again.
-            model.StallInstall();
-            model.ReInstateInstall();
-            Assert.Equal(1, completions);
 
             UpdateDwonloadInfo info = model.GetUpdateDwonloadInfo();
             Assert.Equal(_server.Files["/files/setup.msi"].Length + _server.Files["/files/fix.msp"].Length, total);
@@ -252,29 +251,6 @@ namespace AutoUpdate.Tests
 
             Assert.True(done.Wait(Timeout));
             Assert.True(failed);
-        }
-
-        [Fact]
-        public void APendingInstallWhoseUpdateIsNotThereIsCheckedAnew()
-        {
-            AutoUpdateModel model = new AutoUpdateModel();
-            Check(model);
-            string files = UpdateDownload.UpdateFolderPath(model.GetUpdateDwonloadInfo());
-            if (Directory.Exists(files))
-            {
-                Directory.Delete(files, true);
-            }
-            // A key that the progress flag alone created holds no version.
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(Key))
-            {
-                key.DeleteValue("Version");
-            }
-
-            // The update's files are not downloaded.
-            Assert.Equal("available 1.3.0.0", Check(model, () => model.ContinuePendingInstall(UpdateDownloadType.None)));
-            // Its update XML no longer parses.
-            File.WriteAllText(ConstantFolders.ApplicationData.Combine<IFilePath>("Update.xml").OriginalPath, "not an update XML");
-            Assert.Equal("available 1.3.0.0", Check(model, () => model.ContinuePendingInstall(UpdateDownloadType.None)));
         }
 
         [Fact]

@@ -130,7 +130,7 @@ namespace Bootstrapper.Tests
                 string report = new StreamReader(context.Request.InputStream).ReadToEnd();
                 context.Response.Close();
 
-                // The report is JSON that the server can parse, its keys without stray spaces.
+                // The report is JSON that the server can parse.
                 Dictionary<string, string> fields = new JavaScriptSerializer().Deserialize<Dictionary<string, Dictionary<string, string>>>(report)["BlendInstallerReport"];
                 Assert.Equal("update", fields["LinkInstallerAction"]);
                 Assert.Equal("1.1.0.0", fields["LinkInstallerPreviousVersion"]);
