@@ -24,6 +24,10 @@ namespace CalneVio.AutoUpdate.Model {
     #endregion
     public class AutoUpdateModel {
 
+        // Where the update XML is, and the installed version, when the registry doesn't say.
+        private const string DefaultUpdateXmlUrl = "https://updates.example/Desktop/Download/XML/LinkAutoUpdate.xml";
+        private const string DefaultVersion = "1.0.0.1";
+
         public event UpdateAvailableDelegate UpdateAvailable;
         public event EventHandler UpdateNotAvailable;
         public event EventHandler ErrorGettingUpdate;
@@ -122,12 +126,12 @@ namespace CalneVio.AutoUpdate.Model {
             bbLinkRegkey = bbLinkRegkey.OpenSubKey("Software\\Example Vendor\\Example Suite\\DesktopAutoUpdate");
           
             if (bbLinkRegkey != null) {
-                _updateXmlRemotePath = bbLinkRegkey.GetValue("UpdateXMLURL", "https://updates.example/Desktop/Download/XML/LinkAutoUpdate.xml").ToString();
-                _version = bbLinkRegkey.GetValue("Version", "1.0.0.1").ToString();
+                _updateXmlRemotePath = bbLinkRegkey.GetValue("UpdateXMLURL", DefaultUpdateXmlUrl).ToString();
+                _version = bbLinkRegkey.GetValue("Version", DefaultVersion).ToString();
                 bbLinkRegkey.Close();
             } else {
-                _updateXmlRemotePath = "https://updates.example/Desktop/Download/XML/LinkAutoUpdate.xml";
-                _version = "1.0.0.1";
+                _updateXmlRemotePath = DefaultUpdateXmlUrl;
+                _version = DefaultVersion;
                 Logger.Log.Info("Using default XML remote path and version. ");
             }
             Logger.Log.InfoFormat("The XML remote path is: {0}. The version is: {1}", _updateXmlRemotePath, _version);
@@ -138,10 +142,7 @@ namespace CalneVio.AutoUpdate.Model {
                 _webClient.DownloadFileAsync(new Uri(_updateXmlRemotePath), _updateXmlLocalPath);
             } catch (Exception ex) {
                 Logger.Log.Error("Error downloading update xml: " + ex.Message);
-                _webClient.DownloadFileCompleted -= OnDownloadedUpdateXml;
-                if (ErrorGettingUpdate != null) {
-                    ErrorGettingUpdate(this, new EventArgs());
-                }
+                ShowConnectionError(UpdateDownloadType.Xml);
             }
         }
 
@@ -288,10 +289,10 @@ namespace CalneVio.AutoUpdate.Model {
                 regKey = regKey.OpenSubKey("Software\\Example Vendor\\Example Suite\\DesktopAutoUpdate");
                
                 if (regKey != null) {
-                    _version = regKey.GetValue("Version", "1.0.0.1").ToString();
+                    _version = regKey.GetValue("Version", DefaultVersion).ToString();
                     regKey.Close();
                 } else {
-                    _version = "1.0.0.1";
+                    _version = DefaultVersion;
                 }
 
                 if (_upgradeXMLParser.ParseUpgradeXML(_updateXmlLocalPath, updates, _version, _language, true)) {
@@ -340,10 +341,10 @@ namespace CalneVio.AutoUpdate.Model {
                 regKey = regKey.OpenSubKey("Software\\Example Vendor\\Example Suite\\DesktopAutoUpdate");
 
                 if (regKey != null) {
-                    _version = regKey.GetValue("Version", "1.0.0.1").ToString();
+                    _version = regKey.GetValue("Version", DefaultVersion).ToString();
                     regKey.Close();
                 } else {
-                    _version = "1.0.0.1";
+                    _version = DefaultVersion;
                 }
 
                 // Parse the update XML - we are a private update in progress, but
