@@ -23,9 +23,9 @@ namespace Torrora.Media.Videos.Transcoder
 			Destroy();
 			m_processing = false;
 			m_graphFolderPath = string.Empty;
-			using (RegistryKey bbt = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Research In Motion\GallaViaTranscoder", false))
+			using (RegistryKey transcoderKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Research In Motion\GallaViaTranscoder", false))
 			{
-				m_filterPath = bbt == null ? null : (string)bbt.GetValue("LoadFrom");
+				m_filterPath = transcoderKey == null ? null : (string)transcoderKey.GetValue("LoadFrom");
 			}
 		}
 

@@ -103,23 +103,13 @@ namespace Torrora.Media.Videos.Transcoder
 		private unsafe Guid UnmanagedGUIDToGuid(_GUID* guid)
 		{
 			byte[] guidBytes = new Byte[16];	
-			try
-			{
-				IntPtr guidPtr  = new IntPtr(guid);                                
-				Marshal.Copy(guidPtr, guidBytes, 0, guidBytes.Length);                                								
-				Guid clsid = new Guid(guidBytes);
-				return clsid;					
-			}
-			finally
-			{
-			}
+			Marshal.Copy(new IntPtr(guid), guidBytes, 0, guidBytes.Length);
+			return new Guid(guidBytes);
 		}
 			private string GetGraphFileName()
 			{
-				string graphFileName;
-				string empty = "";
-				graphFileName = empty;
-				if (m_graphFolderPath != empty)		
+				string graphFileName = "";
+				if (m_graphFolderPath != "")		
 				{
 					graphFileName = String.Format("{0}.GRF", Path.GetFileNameWithoutExtension(m_file));
 									

@@ -32,9 +32,9 @@ namespace Torrora.Media.Videos.Transcoder
 			m_resizeMode = VideoResizeMode.RESIZE_MODE_SCALE;
 			m_containerFormat = ContainerFormat.FORMAT_CONTAINER_MP4;
 			m_videoEncoder = VideoEncoder.MPEG4;
-			using (RegistryKey bbt = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Research In Motion\GallaViaTranscoder", false))
+			using (RegistryKey transcoderKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Research In Motion\GallaViaTranscoder", false))
 			{
-				m_filterPath = bbt == null ? null : (string)bbt.GetValue("LoadFrom");
+				m_filterPath = transcoderKey == null ? null : (string)transcoderKey.GetValue("LoadFrom");
 			}
 		}
 

@@ -77,28 +77,24 @@ namespace Torrora.Media.Videos.Transcoder
 		
 		public static EncoderStatus ValidateEncoders()
 		{
-		    using (Microsoft.Win32.RegistryKey bbt = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Research In Motion\GallaViaTranscoder", false))
+		    using (Microsoft.Win32.RegistryKey transcoderKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Research In Motion\GallaViaTranscoder", false))
 		    {
 		        string filterpath = null;
 		 	
-		        if (bbt != null)
-		            filterpath = (string)bbt.GetValue("LoadFrom");
+		        if (transcoderKey != null)
+		            filterpath = (string)transcoderKey.GetValue("LoadFrom");
 		        
 		        EncoderStatus encStatus = new EncoderStatus();      
 		        		
 		        if (filterpath != null)
 		        {
 		        	bool commonFilesAvailable = (File.Exists(String.Concat(filterpath, "mciscaler.ax"))
-													&& File.Exists(String.Concat(filterpath, "mcfrc.ax")))
-		        	                 		? true
-		        	                 		: false;
+													&& File.Exists(String.Concat(filterpath, "mcfrc.ax")));
 		            encStatus.Mpeg4Encoder 		= (File.Exists(String.Concat(filterpath, "mcm4ve.ax"))
-									&& commonFilesAvailable) ? true : false;
+									&& commonFilesAvailable);
 		            encStatus.AacEncoder 		= (File.Exists(String.Concat(filterpath, "mcar.ax"))
-									&& File.Exists(String.Concat(filterpath, "mceaac.ax")))
-	                					? true : false;
-		            encStatus.Mp4Multiplexer = File.Exists(String.Concat(filterpath, "mcmp4mux.ax"))
-	                					? true : false;
+									&& File.Exists(String.Concat(filterpath, "mceaac.ax")));
+		            encStatus.Mp4Multiplexer = File.Exists(String.Concat(filterpath, "mcmp4mux.ax"));
 		        }
 		        return encStatus;
 		    }
@@ -253,16 +249,8 @@ namespace Torrora.Media.Videos.Transcoder
 		private unsafe Guid UnmanagedGUIDToGuid(_GUID* guid)
 		{
 			byte[] guidBytes = new Byte[16];	
-			try
-			{
-				IntPtr guidPtr  = new IntPtr(guid);                                
-				Marshal.Copy(guidPtr, guidBytes, 0, guidBytes.Length);                                								
-				Guid clsid = new Guid(guidBytes);
-				return clsid;					
-			}
-			finally
-			{
-			}
+			Marshal.Copy(new IntPtr(guid), guidBytes, 0, guidBytes.Length);
+			return new Guid(guidBytes);
 		}
 		
 		// IDisposable
