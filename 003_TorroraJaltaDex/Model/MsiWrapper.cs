@@ -328,7 +328,7 @@ namespace CalneVio.AutoUpdate.Model
 					return IDOK;
 
 				case INSTALLMESSAGE_ACTIONDATA:
-					if (this._enableActionData == true && this._totalTicks != 0)
+					if (this._enableActionData && this._totalTicks != 0)
 					{
 						this._progressTotal += this._ticksPerMessage;
 						double pct = 100f * ((double)this._progressTotal / (double)this._totalTicks);
