@@ -81,7 +81,7 @@ namespace CalneVioHelper
             if (state == DesktopWindowState.Closed)
             {
                 var eventArgs = new CancelEventArgs(false);
-                Eventer.Raise<CancelEventArgs, CancelEventArgs>(this, Exiting, eventArgs);
+                Eventer.Raise(this, Exiting, eventArgs);
                 if (!eventArgs.Cancel)
                 {
                     Eventer.Raise(this, ApplicationExit);

@@ -61,16 +61,16 @@ namespace CalneVioHelper
         private void InitializeLoggingService()
         {
             PlatformLogService.Initialize(new FilePath(Path.GetFullPath(_configurationFileName)), ConstantFolders.LogFileLocation, DesktopLogFileName, UsageLogFileName, ExceptionLogFileName);
-            LogExtensions.InfoFormat(LogService.Logger, LogId.Lifetime, "Application Started");
-            LogExtensions.InfoFormat(LogService.Logger, LogId.Environment, "Commandline: {0}", Environment.CommandLine);
-            LogExtensions.InfoFormat(LogService.Logger, LogId.Environment, "CalneVioHelper.exe Version: {0}", Assembly.GetExecutingAssembly().GetName().Version);
-            LogExtensions.InfoFormat(LogService.Logger, LogId.Environment, "OS Version: {0} [{1}] {2}", SystemEnvironment.Instance.OsVersion, Environment.OSVersion.VersionString, Utilities.IsWow64Process ? "[x64]" : string.Empty);
-            LogExtensions.InfoFormat(LogService.Logger, LogId.Environment, "CLR Version: {0}", Environment.Version);
-            LogExtensions.InfoFormat(LogService.Logger, LogId.Environment, "AppLoader Version: {0}", Utilities.GetFileInfo(Utilities.InstalledComponents.Desktop));
-            LogExtensions.InfoFormat(LogService.Logger, LogId.Environment, "Device Manager Version: {0}", Utilities.GetFileInfo(Utilities.InstalledComponents.DeviceManager));
-            LogExtensions.InfoFormat(LogService.Logger, LogId.Environment, "BBDevMgr Version: {0}", Utilities.GetFileInfo(Utilities.InstalledComponents.BBDevMgr));
-            LogExtensions.InfoFormat(LogService.Logger, LogId.Environment, "Serial USB Driver Version: {0}", Utilities.GetFileInfo(Utilities.InstalledComponents.SerialUsb));
-            LogExtensions.InfoFormat(LogService.Logger, LogId.Environment, "USB Driver Version: {0}", Utilities.GetFileInfo(Utilities.InstalledComponents.BBUSB));
+            LogService.Logger.InfoFormat(LogId.Lifetime, "Application Started");
+            LogService.Logger.InfoFormat(LogId.Environment, "Commandline: {0}", Environment.CommandLine);
+            LogService.Logger.InfoFormat(LogId.Environment, "CalneVioHelper.exe Version: {0}", Assembly.GetExecutingAssembly().GetName().Version);
+            LogService.Logger.InfoFormat(LogId.Environment, "OS Version: {0} [{1}] {2}", SystemEnvironment.Instance.OsVersion, Environment.OSVersion.VersionString, Utilities.IsWow64Process ? "[x64]" : string.Empty);
+            LogService.Logger.InfoFormat(LogId.Environment, "CLR Version: {0}", Environment.Version);
+            LogService.Logger.InfoFormat(LogId.Environment, "AppLoader Version: {0}", Utilities.GetFileInfo(Utilities.InstalledComponents.Desktop));
+            LogService.Logger.InfoFormat(LogId.Environment, "Device Manager Version: {0}", Utilities.GetFileInfo(Utilities.InstalledComponents.DeviceManager));
+            LogService.Logger.InfoFormat(LogId.Environment, "BBDevMgr Version: {0}", Utilities.GetFileInfo(Utilities.InstalledComponents.BBDevMgr));
+            LogService.Logger.InfoFormat(LogId.Environment, "Serial USB Driver Version: {0}", Utilities.GetFileInfo(Utilities.InstalledComponents.SerialUsb));
+            LogService.Logger.InfoFormat(LogId.Environment, "USB Driver Version: {0}", Utilities.GetFileInfo(Utilities.InstalledComponents.BBUSB));
         }
 
         [DllImport("kernel32.dll", SetLastError = true)]
