@@ -334,7 +334,7 @@ namespace Bootstrapper.Views
             // No error
             else
             {
-                m_owner.FinishView.RestartRequired = (e.Restart == ApplyRestart.None) ? false : true;
+                m_owner.FinishView.RestartRequired = e.Restart != ApplyRestart.None;
                 m_owner.SetView(m_owner.FinishView);
             }
         }
