@@ -310,17 +310,17 @@ namespace Bootstrapper.Views
             }
 
             // ... and some generic stuff
-            else if ((int)e.Status == -2147023358)  // Install cancelled
+            else if (e.Status == -2147023358)  // Install cancelled
             {
                 m_owner.ErrorView.SetError(Strings.Error_Cancelled, "", e.Status);
                 m_owner.SetView(m_owner.ErrorView);
             }
-            else if ((int)e.Status == -2147023589 || (int)e.Status == -2147024891)
+            else if (e.Status == -2147023589 || e.Status == -2147024891)
             {
                 m_owner.ErrorView.SetError(Strings.Error_InsufficientPrivileges, "", e.Status);
                 m_owner.SetView(m_owner.ErrorView);
             }
-            else if ((int)e.Status == -2147023278)
+            else if (e.Status == -2147023278)
             {
                 m_owner.ErrorView.SetError(Strings.Error_OtherInstallRunning, "", e.Status);
                 m_owner.SetView(m_owner.ErrorView);
