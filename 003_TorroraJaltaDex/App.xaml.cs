@@ -58,7 +58,7 @@ namespace CalneVio.AutoUpdate
             CultureInfo primaryCulture;
 
             //Set primary language's culture from registry
-            int languageID = (int)RegistryManager.GetInstallerPrimaryLanguageID();
+            int languageID = RegistryManager.GetInstallerPrimaryLanguageID();
 
             if (Enum.IsDefined(typeof(InstallerLanguageCodes), languageID))
             {

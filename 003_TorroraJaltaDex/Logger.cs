@@ -30,7 +30,7 @@ namespace CalneVio.AutoUpdate
         {
             try
             {
-                log4net.GlobalContext.Properties["AutoUpdateLogPath"] = ((IFullPath)ConstantFolders.LogFileLocation.Combine<IFilePath>("AutoUpdate.log")).OriginalPath;
+                log4net.GlobalContext.Properties["AutoUpdateLogPath"] = ConstantFolders.LogFileLocation.Combine<IFilePath>("AutoUpdate.log").OriginalPath;
                 XmlConfigurator.Configure(new FileInfo(configFilePath.OriginalPath));
                 ILog log = CreateLogger(DefaultLoggerName);
 

@@ -194,7 +194,7 @@ namespace CalneVio.AutoUpdate.Model
 		// </summary>
 		public uint EnableLogging(string logFilePath)
 		{
-			return MsiEnableLogW(INSTALLLOGMODE_VERBOSE, logFilePath, (uint)0);
+			return MsiEnableLogW(INSTALLLOGMODE_VERBOSE, logFilePath, 0);
 		}
 
 		// <summary>
@@ -202,7 +202,7 @@ namespace CalneVio.AutoUpdate.Model
 		// </summary>
 		public uint DisableLogging()
 		{
-			return MsiEnableLogW((uint)0, null, (uint)0);
+			return MsiEnableLogW(0, null, 0);
 		}
 
 		// <summary>
@@ -302,10 +302,10 @@ namespace CalneVio.AutoUpdate.Model
 
 					string message = "";
 
-					if (MsiFormatRecordW(new UIntPtr(), hRecord, out message) == (uint)ERROR_SUCCESS)
+					if (MsiFormatRecordW(new UIntPtr(), hRecord, out message) == ERROR_SUCCESS)
 					{
 						int result =
-							MessageBoxW(IntPtr.Zero, message, Application.ProductName, (uint)buttons);
+							MessageBoxW(IntPtr.Zero, message, Application.ProductName, buttons);
 
 						Logger.Log.Info("User received message from Windows Installer: " + message);
 						Logger.Log.Info("User responded with: " + result);
@@ -331,7 +331,7 @@ namespace CalneVio.AutoUpdate.Model
 					if (this._enableActionData && this._totalTicks != 0)
 					{
 						this._progressTotal += this._ticksPerMessage;
-						double pct = 100f * ((double)this._progressTotal / (double)this._totalTicks);
+						double pct = 100f * ((double)this._progressTotal / this._totalTicks);
 						this._progress.Progress = (int)pct;
 
 						if (this.InstallProgressChanged != null)
@@ -343,7 +343,7 @@ namespace CalneVio.AutoUpdate.Model
 
 				case INSTALLMESSAGE_PROGRESS:
 					string progressMessage = "";
-					if (MsiFormatRecordW(new UIntPtr(), hRecord, out progressMessage) == (uint)ERROR_SUCCESS)
+					if (MsiFormatRecordW(new UIntPtr(), hRecord, out progressMessage) == ERROR_SUCCESS)
 					{
 						var field = new int[3];
 						if (ParseProgressString(progressMessage, out field))
@@ -397,7 +397,7 @@ namespace CalneVio.AutoUpdate.Model
 											}
 										}
 
-										double pct = 100f * ((double)this._progressTotal / (double)this._totalTicks);
+										double pct = 100f * ((double)this._progressTotal / this._totalTicks);
 										this._progress.Progress = (int)pct;
 									}
 									break;
