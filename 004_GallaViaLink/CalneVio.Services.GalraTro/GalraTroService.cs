@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Threading;
 using CalneVio.Common;
 using Microsoft.Practices.Unity;
-using Microsoft.Practices.Prism.Commands;
 using Torrora.Common.Utilities;
 using Torrora.Common.Utilities.Events;
 using log4net;
@@ -64,11 +63,11 @@ namespace CalneVio.Services.GalraTro
 
             //initialize the workqueue
             _workQueue.Start();
-            ((CompositeCommand)ApplicationCommands.ApplicationExiting).RegisterCommand(new CommandBase(delegate(object args)
+            ApplicationCommands.ApplicationExiting.RegisterCommand(new CommandBase(delegate(object args)
             {
                 _workQueue.SignalToStop();
             }));
-            ((CompositeCommand)ApplicationCommands.ApplicationDispose).RegisterCommand(new CommandBase(delegate(object args)
+            ApplicationCommands.ApplicationDispose.RegisterCommand(new CommandBase(delegate(object args)
             {
                 //If the closing procedure has already started, this has no effect.
                 _workQueue.Stop();

@@ -147,7 +147,7 @@ namespace CalneVio.Shell.ViewModel
          CurrentDevicesList.Add(vm);
          OnPropertyChanged("ShowDeviceConnectTip");
 
-         ((INotifyPropertyChanged)vm.Device).PropertyChanged += OnDevicePropertyChanged;
+         vm.Device.PropertyChanged += OnDevicePropertyChanged;
          vm.TabModel.PropertyChanged += OnDeviceTabPropertyChanged;
 
          // Have to call UpdateDeviceOrder using BeginInvoke because this method can be call from an event handler that is not on the UI thread.
@@ -184,7 +184,7 @@ namespace CalneVio.Shell.ViewModel
 
          if (vm.Device != null)
          {
-            ((INotifyPropertyChanged)vm.Device).PropertyChanged -= OnDevicePropertyChanged;
+            vm.Device.PropertyChanged -= OnDevicePropertyChanged;
             vm.TabModel.PropertyChanged -= OnDeviceTabPropertyChanged;
          }
       }

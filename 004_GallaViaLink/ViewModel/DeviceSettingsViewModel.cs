@@ -762,13 +762,13 @@ namespace CalneVio.Shell.ViewModel
             var eventAggregator = DesktopApplication.Resolver.Resolve<IEventAggregator>();
             eventAggregator.GetEvent<DeviceAttributesChangedEvent>().Subscribe(DeviceAttributeChangedEventHandler, ThreadOption.UIThread);
 
-            ((System.ComponentModel.INotifyPropertyChanged)CurrentDevice).PropertyChanged += OnDevicePropertyChanged;
+            CurrentDevice.PropertyChanged += OnDevicePropertyChanged;
             CurrentDevice.FriendlyNameUpdateToDevice += OnUpdateDeviceNameToDevice;
         }
 
         private void UnSubscribeFromEvents()
         {
-            ((System.ComponentModel.INotifyPropertyChanged)CurrentDevice).PropertyChanged -= OnDevicePropertyChanged;
+            CurrentDevice.PropertyChanged -= OnDevicePropertyChanged;
 
             ApplicationContentActivated -= DeviceStatusManagement_OnApplicationContentActivated;
             ApplicationContentDeactivated -= DeviceStatusManagement_OnApplicationContentDeactivated;

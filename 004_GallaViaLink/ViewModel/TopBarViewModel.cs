@@ -15,7 +15,7 @@ namespace CalneVio.Shell.ViewModel
         {
             SettingsCommand = new CommandBase(p =>
             {
-                DeviceViewContentController desktop = App.Resolver.Resolve<CaltaNoViewModel>().GetDeviceViewModel((IDevice)null);
+                DeviceViewContentController desktop = App.Resolver.Resolve<CaltaNoViewModel>().GetDeviceViewModel(null);
                 if (desktop != null && desktop.DesktopSettings != null)
                 {
                     new DesktopSettingsScreenWindowViewModel(desktop.DesktopSettings, false).RunModal();

@@ -41,13 +41,13 @@ namespace CalneVio.Shell.Views
                     {
                         // [This is a bit like a Destructor over again due to WPF Databinding]
                         _viewModel.StateReset -= OnStateReset;
-                        ((ViewModelBase)_viewModel).PropertyChanged -= OnViewModelPropertyChanged;
+                        _viewModel.PropertyChanged -= OnViewModelPropertyChanged;
                     }
                     // [This is a bit like a Constructor over again due to WPF Databinding]
                     if (DataContext != null)
                     {
                         _viewModel = DataContext as GalraTroLoginViewModel;
-                        ((ViewModelBase)_viewModel).PropertyChanged += OnViewModelPropertyChanged;
+                        _viewModel.PropertyChanged += OnViewModelPropertyChanged;
                         _viewModel.StateReset += OnStateReset;
                         if (_viewModel.BBIDLoginSession != null)
                         {

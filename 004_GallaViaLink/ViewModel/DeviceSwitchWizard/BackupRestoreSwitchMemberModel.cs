@@ -68,7 +68,7 @@ namespace CalneVio.Shell.ViewModel.DeviceSwitchWizard
             ConfigurationManager configMgr = _configurationService.ConfigurationManager;
             var deviceConfig = configMgr.LoadOrCreateConfigurationSection(configMgr.DeviceConfiguration, device.PIN.ToString());
             var brGroup = configMgr.LoadOrCreateConfigurationSection(deviceConfig, "BackupRestore");
-            var lastMigrationBackupFile = configMgr.LoadOrCreateConfigurationSetting<string>(brGroup, "LastMigrationBackupFile", (string)null);
+            var lastMigrationBackupFile = configMgr.LoadOrCreateConfigurationSetting<string>(brGroup, "LastMigrationBackupFile", null);
             lastMigrationBackupFile.SetValue(BackupFile);
             lastMigrationBackupFile.Commit();
             _configurationService.SaveConfiguration();

@@ -504,7 +504,7 @@ namespace CalneVio.Shell.ViewModel.DeviceSwitchWizard
                 this.Dispatcher.BeginInvoke(
                     new Action(delegate()
                     {
-                        HandleConnectionUICompletion(device, dce, null as DeviceSelectionWarning);
+                        HandleConnectionUICompletion(device, dce, null);
                     }));
             }
         }

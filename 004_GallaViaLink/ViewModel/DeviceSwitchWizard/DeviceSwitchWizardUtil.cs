@@ -40,7 +40,7 @@ namespace CalneVio.Shell.ViewModel.DeviceSwitchWizard
             var brGroup = configMgr.LoadOrCreateConfigurationSection(deviceConfig, "BackupRestore");
 
             // Get setting
-            var lastMigrationBackupFile = configMgr.LoadOrCreateConfigurationSetting<string>(brGroup, "LastMigrationBackupFile", (string)null);
+            var lastMigrationBackupFile = configMgr.LoadOrCreateConfigurationSetting<string>(brGroup, "LastMigrationBackupFile", null);
 
             // Read setting
             string lastFile = lastMigrationBackupFile.GetValue<string>(null);
