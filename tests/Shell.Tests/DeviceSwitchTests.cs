@@ -78,7 +78,7 @@ namespace CalneVio.Shell.Tests
             var loaded = new ConfigurationManager();
             Configuration(loaded, folder).LoadConfiguration();
             var section = loaded.LoadOrCreateConfigurationSection(loaded.LoadOrCreateConfigurationSection(loaded.DeviceConfiguration, newPhone.PIN.ToString()), "BackupRestore");
-            Assert.Equal(member.BackupFile, loaded.LoadOrCreateConfigurationSetting<string>(section, "LastMigrationBackupFile", (string)null).GetValue<string>(null));
+            Assert.Equal(member.BackupFile, loaded.LoadOrCreateConfigurationSetting<string>(section, "LastMigrationBackupFile", null).GetValue<string>(null));
         }
 
         [Fact]
