@@ -74,7 +74,7 @@ namespace CalneVio.AutoUpdate
             System.Threading.Thread.CurrentThread.CurrentUICulture = primaryCulture;
 
             //Log initialize
-            Logger.Initialze(new FilePath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConfigurationFileName)));
+            Logger.Initialize(new FilePath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConfigurationFileName)));
 
             //Catch windows forms exception, because some of our dependencies is using winforms.
             System.Windows.Forms.Application.SetUnhandledExceptionMode(UnhandledExceptionMode.ThrowException);

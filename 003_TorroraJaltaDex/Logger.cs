@@ -26,7 +26,7 @@ namespace CalneVio.AutoUpdate
         /// Initializes the Logger
         /// <param name="configFilePath">Path to config file.</param>
         /// </summary>
-        public static void Initialze(IFullPath configFilePath)
+        public static void Initialize(IFullPath configFilePath)
         {
             try
             {
@@ -46,7 +46,7 @@ namespace CalneVio.AutoUpdate
         /// Initializes the Logger
         /// <param name="configFilePath">Path to config file.</param>
         /// </summary>
-        public static void Initialze(IFullPath configFilePath, string logFilePath)
+        public static void Initialize(IFullPath configFilePath, string logFilePath)
         {
             try
             {

@@ -93,7 +93,7 @@ namespace CalneVio.AutoUpdate.Model {
         /// Returns the update download information of the current update being processed
         /// </summary>
         /// <returns>The download information of the current update</returns>
-        public UpdateDwonloadInfo GetUpdateDwonloadInfo() {
+        public UpdateDwonloadInfo GetUpdateDownloadInfo() {
             UpdateDwonloadInfo dwInfo = new UpdateDwonloadInfo();
             dwInfo.GUID = _updateInfo.GUID;
             dwInfo.Description = _updateInfo.FormattedDescription;

@@ -8,15 +8,15 @@ namespace CalneVio.AutoUpdate.Model
         /// <summary>
         /// If error occured during downloading, this arg value should be true.
         /// </summary>
-        public bool ErrorOccured;
+        public bool ErrorOccurred;
 
         /// <summary>
         /// Initializes a new instance of the InstallCompleteArgs structure.
         /// </summary>
-        /// <param name="errorOccured">If error occur during data</param>
-        public InstallCompleteArgs(bool errorOccured)
+        /// <param name="errorOccurred">If error occur during data</param>
+        public InstallCompleteArgs(bool errorOccurred)
         {
-            ErrorOccured = errorOccured;
+            ErrorOccurred = errorOccurred;
         }
     }
 }

@@ -48,7 +48,7 @@ namespace CalneVio.AutoUpdate.ViewModel
             _model.StartInstall += (s, e) =>
             {
                 // A resumed update: its version and description come from the update being processed.
-                UpdateDwonloadInfo resumed = _model.GetUpdateDwonloadInfo();
+                UpdateDwonloadInfo resumed = _model.GetUpdateDownloadInfo();
                 _updateInfo = new UpdateInfo { Version = resumed.Version, Description = resumed.Description };
                 OnPropertyChanged("UpdateInfo");
                 UpdateState = UpdateStateEnum.UPDATE_DWONLOADED;
@@ -56,7 +56,7 @@ namespace CalneVio.AutoUpdate.ViewModel
             _model.DownloadProgressChanged += progress => OnUIThread(() => { DownloadProgress = progress; OnPropertyChanged("DownloadProgress"); });
             _model.DownloadComplete += args => OnUIThread(() =>
             {
-                if (!args.ErrorOccured)
+                if (!args.ErrorOccurred)
                 {
                     UpdateState = UpdateStateEnum.UPDATE_DWONLOADED;
                 }
@@ -69,7 +69,7 @@ namespace CalneVio.AutoUpdate.ViewModel
             _model.InstallComplete += args => OnUIThread(() =>
             {
                 SetInstalling(false);
-                if (args.ErrorOccured)
+                if (args.ErrorOccurred)
                 {
                     ErrorMessage = Language.InstallerErrorHeader;
                     OnPropertyChanged("ErrorMessage");
@@ -240,7 +240,7 @@ namespace CalneVio.AutoUpdate.ViewModel
         // Hands the update over to the desktop program (UpdateTempFiles).
         private bool HandOver(bool downloaded)
         {
-            UpdateDwonloadInfo info = _model.GetUpdateDwonloadInfo();
+            UpdateDwonloadInfo info = _model.GetUpdateDownloadInfo();
             info.Downloaded = downloaded;
             if (!UpdateTempFiles.SetUpdateInfo(info))
             {

@@ -63,7 +63,7 @@ namespace CalneVio.Shell.Model
             }
         }
 
-        public ProgressViewModel DesktopUpdateDwonloadProgress { get; set; }
+        public ProgressViewModel DesktopUpdateDownloadProgress { get; set; }
 
         public bool UpdateReady
         {
@@ -139,7 +139,7 @@ namespace CalneVio.Shell.Model
             MessageDialogBox.ShowMessage(title, title,
                                          description,
                                          MessageBoxImage.Error, MessageBoxButton.OK);
-            DesktopUpdateState = _updateTempFiles.UpdateAvaialbe() ? DesktopState.Aailable : DesktopState.NoAvailable;
+            DesktopUpdateState = _updateTempFiles.UpdateAvailable() ? DesktopState.Aailable : DesktopState.NoAvailable;
         }
 
         private void InitializeCommands()
@@ -202,9 +202,9 @@ namespace CalneVio.Shell.Model
         }, e => !installCommandExecuted);
             DesktopUpdateCancelCommand = new CommandBase(p =>
         {
-            if(DesktopUpdateDwonloadProgress.CancelCommand != null)
+            if(DesktopUpdateDownloadProgress.CancelCommand != null)
             {
-                DesktopUpdateDwonloadProgress.CancelCommand.Execute(null);
+                DesktopUpdateDownloadProgress.CancelCommand.Execute(null);
             }
         });
         }
@@ -214,11 +214,11 @@ namespace CalneVio.Shell.Model
         {
             _desktopUpdateLocker = new object();
             //Desktop Update downloade progress
-            DesktopUpdateDwonloadProgress = new ProgressViewModel();
+            DesktopUpdateDownloadProgress = new ProgressViewModel();
             UpdateTempFiles.BBLinkCheckUpdate();
             _updateTempFiles = new UpdateTempFiles(UpdateProcess.BBLink);
             //check the Desktop Update Status when the system start
-            DesktopUpdateState = _updateTempFiles.UpdateAvaialbe() ? DesktopState.Aailable : DesktopState.NoAvailable;
+            DesktopUpdateState = _updateTempFiles.UpdateAvailable() ? DesktopState.Aailable : DesktopState.NoAvailable;
             if(DesktopUpdateState == DesktopState.Aailable)
             {
                 //handle launch with pending package update anyway.
@@ -254,8 +254,8 @@ namespace CalneVio.Shell.Model
             }
             UpdateDownload download = new UpdateDownload(updateInfo);
             bool cancelled = false;
-            DesktopUpdateDwonloadProgress.ToastDescription = Language.DesktopUpdateDownloadToastDes;
-            DesktopUpdateDwonloadProgress.CancelCommand = new CommandBase(p =>
+            DesktopUpdateDownloadProgress.ToastDescription = Language.DesktopUpdateDownloadToastDes;
+            DesktopUpdateDownloadProgress.CancelCommand = new CommandBase(p =>
             {
                 cancelled = true;
             });
@@ -266,13 +266,13 @@ namespace CalneVio.Shell.Model
                                                             download.CancelDownload();
                                                             return;
                                                         }
-                                                        DesktopUpdateDwonloadProgress.ProgressPercentage = progress.Percentage/100d;
+                                                        DesktopUpdateDownloadProgress.ProgressPercentage = progress.Percentage/100d;
                                                     };
             download.DownloadComplete += args =>
                                              {
-                                                 if(args.ErrorOccured)
+                                                 if(args.ErrorOccurred)
                                                  {
-                                                     UpdateTempFiles.CleanDwonloadFiles();
+                                                     UpdateTempFiles.CleanDownloadFiles();
                                                      DesktopUpdateState = cancelled ? DesktopState.DownloadReady : DesktopState.DownloadError;
                                                      ShowAutoUpdateError();
                                                  }

@@ -24,7 +24,7 @@ namespace CalneVio.Shell.Services
         private const string XmlAttrPath = "path";
         private const string XmlAttrReadWriteAccess = "readWriteAccess";
         private const string XmlAttrHidden = "hidden";
-        private const string XmlValSupportedVerion = "1.0";
+        private const string XmlValSupportedVersion = "1.0";
 
         // "Magic strings" for categories
         private const string CategoryName_DeviceBackup = ".backup";
@@ -298,7 +298,7 @@ namespace CalneVio.Shell.Services
                 }
 
                 // Set the version attribute of the root element
-                xmlElemRemoteAccess.SetAttribute(XmlAttrVersion, XmlValSupportedVerion);
+                xmlElemRemoteAccess.SetAttribute(XmlAttrVersion, XmlValSupportedVersion);
 
                 XmlElement xmlElemSharedFolders = xmlElemRemoteAccess.SelectSingleNode(XmlTagSharedFolders) as XmlElement;
                 if (null == xmlElemSharedFolders)

@@ -232,7 +232,7 @@ namespace CalneVio.Shell.ViewModel
     /// <summary>
     /// Returns true if there is a work item in the status bar
     /// </summary>
-    public bool HasWorkItemRunninInStatusBar
+    public bool HasWorkItemRunningInStatusBar
     {
       get { return _statusBar.ActiveWorkNotifications != null; }
     }
@@ -255,7 +255,7 @@ namespace CalneVio.Shell.ViewModel
     private readonly object _lock_globalUILock = new object();
 
     private readonly ApplicationNotificationsController _applicationNotifications;
-    private readonly DeviceConnectionManager _deviceConnectonManager;
+    private readonly DeviceConnectionManager _deviceConnectionManager;
     private readonly object _selectedDeviceLocker;
     private readonly List<IDevice> _unknownDeviceList;
     private readonly DeviceViewContentController _desktopViewController;
@@ -287,7 +287,7 @@ namespace CalneVio.Shell.ViewModel
 			_dialogService.AddDialogCollection(_globalDialogs);
 			DialogCollection = _dialogService.DialogCollection;
 
-			_deviceConnectonManager = new DeviceConnectionManager();
+			_deviceConnectionManager = new DeviceConnectionManager();
 
 			ApplicationCommands.ApplicationExiting.RegisterCommand(
                 new CalneVio.Common.CommandBase(
@@ -1063,7 +1063,7 @@ namespace CalneVio.Shell.ViewModel
 		private void InternalAddDevice(IDevice device)
 		{
 			// Add device if not present
-			DeviceViewContentController controller = new DeviceViewContentController(this, device, _deviceConnectonManager, CurrentDeviceList.Count);
+			DeviceViewContentController controller = new DeviceViewContentController(this, device, _deviceConnectionManager, CurrentDeviceList.Count);
 			
             CurrentDeviceList.Add(controller);
 
@@ -1149,7 +1149,7 @@ namespace CalneVio.Shell.ViewModel
 				throw new InvalidOperationException("Device Controller in invalid state");
 			}
 
-			_deviceConnectonManager.AutoConnectionEnabled = false;
+			_deviceConnectionManager.AutoConnectionEnabled = false;
 
 			_deviceManagementOverrideToken = new object();
 			return _deviceManagementOverrideToken;
@@ -1164,7 +1164,7 @@ namespace CalneVio.Shell.ViewModel
 				throw new InvalidOperationException("Invalid input");
 			}
 
-			_deviceConnectonManager.AutoConnectionEnabled = true;
+			_deviceConnectionManager.AutoConnectionEnabled = true;
 			_deviceManagementOverrideToken = null;
 		}
 
@@ -1197,7 +1197,7 @@ namespace CalneVio.Shell.ViewModel
 					return null;
 				}
 
-				if (checkAndShowBusyPrompt && this.HasWorkItemRunninInStatusBar)
+				if (checkAndShowBusyPrompt && this.HasWorkItemRunningInStatusBar)
 				{
 					// there is a background operation running, notify the user with a dialog box and return early
 					Application.Current.Dispatcher.BeginInvoke(new Action(

@@ -46,7 +46,7 @@ namespace CalneVio.Shell.ViewModel
       _deviceViewModel = deviceViewModel;
       _device = _deviceViewModel.Device;
       _connectionManager = new InternalDeviceConnectionManager(deviceViewModel, connectionManager);
-      _connectionManager.OnAutoConnectionEnabledUpdate += OnAutoConnectionEnabledChanaged;
+      _connectionManager.OnAutoConnectionEnabledUpdate += OnAutoConnectionEnabledChanged;
       _connectionErrorBlockView = null;
       _lockConnectionError = new object();  // For updating blocking error messages.
 
@@ -56,7 +56,7 @@ namespace CalneVio.Shell.ViewModel
     /// <summary>
     /// Auto connection switch has changed.
     /// </summary>
-    public void OnAutoConnectionEnabledChanaged(object sender, EventArgs args)
+    public void OnAutoConnectionEnabledChanged(object sender, EventArgs args)
     {
       if (! _connectionManager.AutoConnectionEnabled)
       {
@@ -71,7 +71,7 @@ namespace CalneVio.Shell.ViewModel
       }
 
       // Try connecting to the device. 
-      ConnectToDevice("OnAutoConnectionEnabledChanaged");
+      ConnectToDevice("OnAutoConnectionEnabledChanged");
     }
 
     /// <summary>

@@ -40,16 +40,16 @@ namespace CalneVio.Shell.ViewModel
         /// </value>
         public HandleProgressDelegate DeviceLogsProgress
         {
-            get { return DwonloadLogsProgress; }
+            get { return DownloadLogsProgress; }
         }
         #endregion
 
         /// <summary>
-        /// Dwonloads the logs progress.
+        /// Downloads the logs progress.
         /// </summary>
         /// <param name="progress">The progress.</param>
         /// <returns></returns>
-        public bool DwonloadLogsProgress(IProgressInformation progress)
+        public bool DownloadLogsProgress(IProgressInformation progress)
         {
             if (_cancelled || _cancellationToken.IsCancellationRequested)
             {

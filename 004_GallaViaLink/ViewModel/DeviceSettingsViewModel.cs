@@ -539,7 +539,7 @@ namespace CalneVio.Shell.ViewModel
                 };
 
             CancellationTokenSource eventTokenSource = new CancellationTokenSource();
-            DeviceDownloadLogsEventHandler dwonloadLogsEvent = new DeviceDownloadLogsEventHandler(progress, eventTokenSource.Token);
+            DeviceDownloadLogsEventHandler downloadLogsEvent = new DeviceDownloadLogsEventHandler(progress, eventTokenSource.Token);
 
             IWorkItem workItem = CurrentDevice.WorkFactory.CreateDeviceOperationWorkItem(
                                                                 this,
@@ -564,7 +564,7 @@ namespace CalneVio.Shell.ViewModel
                         return;
                     }
 
-                    if (dwonloadLogsEvent.IsCancelled)
+                    if (downloadLogsEvent.IsCancelled)
                     {
                         LogService.Logger.Info("Create device log is cancelled.");
                         notifier.Notify(new NotificationMessage
@@ -578,11 +578,11 @@ namespace CalneVio.Shell.ViewModel
                     }
 
                     LogService.Logger.Info("Start to get the device logs.");
-                    if (CurrentDevice.GetLogs(Path.Combine(ConstantFolders.LogFileLocation.ToString(), logName.ToString()), dwonloadLogsEvent))
+                    if (CurrentDevice.GetLogs(Path.Combine(ConstantFolders.LogFileLocation.ToString(), logName.ToString()), downloadLogsEvent))
                     {
                         LogService.Logger.InfoFormat("Get the device logs successful, location: {0}.", logFileName);
                     }
-                    else if (dwonloadLogsEvent.IsCancelled)
+                    else if (downloadLogsEvent.IsCancelled)
                     {
                         LogService.Logger.Info("Create device log is cancelled.");
                         notifier.Notify(new NotificationMessage

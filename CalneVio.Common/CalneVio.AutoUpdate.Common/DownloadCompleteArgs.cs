@@ -8,11 +8,11 @@ namespace CalneVio.AutoUpdate.Common
         /// <summary>
         /// True when the download failed or was cancelled.
         /// </summary>
-        public bool ErrorOccured;
+        public bool ErrorOccurred;
 
-        public DownloadCompleteArgs(bool errorOccured)
+        public DownloadCompleteArgs(bool errorOccurred)
         {
-            ErrorOccured = errorOccured;
+            ErrorOccurred = errorOccurred;
         }
     }
 }

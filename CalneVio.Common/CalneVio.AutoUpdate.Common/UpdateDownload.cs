@@ -111,11 +111,11 @@ namespace CalneVio.AutoUpdate.Common
             }
         }
 
-        private void RaiseDownloadComplete(bool errorOccured)
+        private void RaiseDownloadComplete(bool errorOccurred)
         {
             if (DownloadComplete != null)
             {
-                DownloadComplete(new DownloadCompleteArgs(errorOccured));
+                DownloadComplete(new DownloadCompleteArgs(errorOccurred));
             }
         }
     }

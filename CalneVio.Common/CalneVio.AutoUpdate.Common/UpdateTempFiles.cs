@@ -101,7 +101,7 @@ namespace CalneVio.AutoUpdate.Common
         /// <summary>
         /// True when the updater has handed over an update.
         /// </summary>
-        public bool UpdateAvaialbe()
+        public bool UpdateAvailable()
         {
             return GetUpdateInfo() != null;
         }
@@ -175,7 +175,7 @@ namespace CalneVio.AutoUpdate.Common
         /// <summary>
         /// Removes the downloaded update files.
         /// </summary>
-        public static void CleanDwonloadFiles()
+        public static void CleanDownloadFiles()
         {
             string updates = ConstantFolders.ApplicationData.Combine<IFolderPath>("Updates").NativePath;
             if (Directory.Exists(updates))

@@ -31,7 +31,7 @@ namespace CalneVio.Services.Native
         }
 
         /// <summary>Starts msiexec on the package with verbose logging; false when it can't start.</summary>
-        public static bool LauchInstaller(string packagePath, string logFilePath)
+        public static bool LaunchInstaller(string packagePath, string logFilePath)
         {
             try
             {

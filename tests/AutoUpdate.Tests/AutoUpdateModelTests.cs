@@ -21,7 +21,7 @@ namespace AutoUpdate.Tests
         public AutoUpdateModelTests(UpdateServer server)
         {
             _server = server;
-            Logger.Initialze(new FilePath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "JaltaDexAutoUpdate.exe.config")));
+            Logger.Initialize(new FilePath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "JaltaDexAutoUpdate.exe.config")));
             Thread.CurrentThread.CurrentCulture = new CultureInfo(1033);
             Installed("1.2.2.97", server.Address + "/update.xml");
         }
@@ -52,7 +52,7 @@ namespace AutoUpdate.Tests
         {
             ManualResetEventSlim done = new ManualResetEventSlim();
             bool failed = true;
-            model.DownloadComplete += args => { failed = args.ErrorOccured; done.Set(); };
+            model.DownloadComplete += args => { failed = args.ErrorOccurred; done.Set(); };
             // The download's events reach the model in order, as on the updater's UI thread.
             SynchronizationContext.SetSynchronizationContext(new OrderedContext());
             try
@@ -101,7 +101,7 @@ namespace AutoUpdate.Tests
             }
             AutoUpdateModel model = new AutoUpdateModel();
             Assert.Equal("available 1.3.0.0", Check(model));
-            string files = UpdateDownload.UpdateFolderPath(model.GetUpdateDwonloadInfo());
+            string files = UpdateDownload.UpdateFolderPath(model.GetUpdateDownloadInfo());
             if (Directory.Exists(files))
             {
                 Directory.Delete(files, true);
@@ -152,10 +152,10 @@ namespace AutoUpdate.Tests
             desktop.FileWatch();
             updater.FileWatch();
 
-            Assert.False(desktop.UpdateAvaialbe());
-            Assert.True(UpdateTempFiles.SetUpdateInfo(model.GetUpdateDwonloadInfo()));
+            Assert.False(desktop.UpdateAvailable());
+            Assert.True(UpdateTempFiles.SetUpdateInfo(model.GetUpdateDownloadInfo()));
             Assert.True(handedOver.Wait(Timeout));
-            Assert.True(desktop.UpdateAvaialbe());
+            Assert.True(desktop.UpdateAvailable());
             UpdateDwonloadInfo info = UpdateTempFiles.GetUpdateInfo();
             Assert.Equal("1.3.0.0", info.Version);
             Assert.Equal(@"{\rtf1 What's new in 1.3}", info.Description);
@@ -202,7 +202,7 @@ namespace AutoUpdate.Tests
 
             Download(model);
 
-            UpdateDwonloadInfo info = model.GetUpdateDwonloadInfo();
+            UpdateDwonloadInfo info = model.GetUpdateDownloadInfo();
             Assert.Equal(_server.Files["/files/setup.msi"].Length + _server.Files["/files/fix.msp"].Length, total);
             Assert.Equal(100, lastPercentage);
             foreach (UpdateFileInfo file in info.FileInfoList)
@@ -221,7 +221,7 @@ namespace AutoUpdate.Tests
             bool? failed = null;
             ManualResetEventSlim done = new ManualResetEventSlim();
             model.InstallProgressChanged += p => progress = Math.Max(progress, p.Progress);
-            model.InstallComplete += args => { failed = args.ErrorOccured; done.Set(); };
+            model.InstallComplete += args => { failed = args.ErrorOccurred; done.Set(); };
 
             model.InstallUpdate();
 
@@ -239,7 +239,7 @@ namespace AutoUpdate.Tests
             bool? failed = null;
             ManualResetEventSlim paused = new ManualResetEventSlim(), done = new ManualResetEventSlim();
             model.InstallProgressChanged += p => { if (!paused.IsSet) { model.PauseInstaller(); paused.Set(); } };
-            model.InstallComplete += args => { failed = args.ErrorOccured; done.Set(); };
+            model.InstallComplete += args => { failed = args.ErrorOccurred; done.Set(); };
 
             new Thread(model.InstallUpdate) { IsBackground = true }.Start();
             Assert.True(paused.Wait(Timeout));
@@ -285,7 +285,7 @@ namespace AutoUpdate.Tests
             }
             finally
             {
-                Registry.CurrentUser.DeleteSubKeyTree(Key + "\\" + model.GetUpdateDwonloadInfo().GUID);
+                Registry.CurrentUser.DeleteSubKeyTree(Key + "\\" + model.GetUpdateDownloadInfo().GUID);
             }
         }
     }

@@ -309,7 +309,7 @@ namespace CalneVio.Shell.ViewModel.ComponentUpgradeWizard
             // It must be writtable folder
             IFilePath temporaryLogFilePath = new FilePath(Path.GetTempPath() + "\\BB_" + _componentName);
 
-            return WindowsInstaller.LauchInstaller(installerFilePath.NativePath, temporaryLogFilePath.NativePath);
+            return WindowsInstaller.LaunchInstaller(installerFilePath.NativePath, temporaryLogFilePath.NativePath);
         }
 
         /// <summary>

@@ -3,7 +3,7 @@ using CalneVio.Shell.Resources;
 
 namespace CalneVio.Shell.ViewModel.DeviceSwitchWizard
 {
-    internal class DestinationDeviceOptionViewModel : DeviceOperationOptionView
+    internal class DestinationDeviceOptionViewModel : DeviceOperationOptionViewModel
     {
         public DestinationDeviceOptionViewModel()
         {

@@ -3,7 +3,7 @@ using CalneVio.Shell.Resources;
 
 namespace CalneVio.Shell.ViewModel.DeviceSwitchWizard
 {
-    internal class SourceDeviceOptionViewModel : DeviceOperationOptionView
+    internal class SourceDeviceOptionViewModel : DeviceOperationOptionViewModel
     {
         public SourceDeviceOptionViewModel()
         {

@@ -4,7 +4,7 @@ using CalneVio.Common.ViewModel;
 
 namespace CalneVio.Shell.ViewModel.DeviceSwitchWizard
 {
-    internal class DeviceOperationOptionView : ApplicationContentViewModel
+    internal class DeviceOperationOptionViewModel : ApplicationContentViewModel
     {
         /// <summary>
         /// Default caption text used when descendants run.  This is the text that appears at the top of the option window.
