@@ -828,17 +828,17 @@ namespace CalneVio.AutoUpdate.Model {
                             } else if (returnVal != MsiWrapper.ERROR_SUCCESS) {
                                 Logger.Log.Info("Installation failed - MSI " + updatePath + " returned " + returnVal);
                                 switch (returnVal) {
-                                    case 1618: // another installation is already in progress
+                                    case MsiWrapper.ERROR_INSTALLER_ALREADY_RUNNING: // another installation is already in progress
                                         if (ErrorInstallerRunning != null) {
                                             ErrorInstallerRunning(this, new EventArgs());
                                         }
                                         break;
-                                    case 1638: // another version of this product is already installed
+                                    case MsiWrapper.ERROR_ANOTHER_VERSION_INSTALLED: // another version of this product is already installed
                                         if (ErrorAnotherVersionInstalled != null) {
                                             ErrorAnotherVersionInstalled(this, new EventArgs());
                                         }
                                         break;
-                                    case 1625: // installation prohibited by system policy
+                                    case MsiWrapper.ERROR_CANNOT_INSTALL_IT_POLICY: // installation prohibited by system policy
                                         Logger.Log.Error("Cannot install because of the security policy");
                                         if (InstallComplete != null) {
                                             InstallComplete(new InstallCompleteArgs(true));
