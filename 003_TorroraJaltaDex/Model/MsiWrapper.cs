@@ -211,8 +211,7 @@ namespace CalneVio.AutoUpdate.Model
 		public uint InstallProduct(string path, string parameters)
 		{
 			this._cancelled = false;
-			var res = MsiInstallProductW(path, parameters);
-			return res;
+			return MsiInstallProductW(path, parameters);
 		}
 
 		// <summary>

@@ -43,8 +43,7 @@ namespace CalneVio.Shell.ViewModel.DeviceSwitchWizard
             var lastMigrationBackupFile = configMgr.LoadOrCreateConfigurationSetting<string>(brGroup, "LastMigrationBackupFile", null);
 
             // Read setting
-            string lastFile = lastMigrationBackupFile.GetValue<string>(null);
-            return lastFile;
+            return lastMigrationBackupFile.GetValue<string>(null);
         }
     }
 }
