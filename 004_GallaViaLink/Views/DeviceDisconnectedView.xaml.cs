@@ -7,7 +7,7 @@ using System.Windows.Controls;
 namespace CalneVio.Shell.Views
 {
     /// <summary>
-    /// Interaction logic for DevicedisconnectedView.xaml
+    /// Interaction logic for DeviceDisconnectedView.xaml
     /// </summary>
     public partial class DeviceDisconnectedView : UserControl
     {
