@@ -9,7 +9,7 @@ namespace CalneVioHelper
     using log4net;
 
     using Microsoft.Practices.Prism;
-    using Microsoft.Practices.Unity;
+    using Unity;
 
     using Torrora.Common.Filesystem;
     using Torrora.Common.Utilities;

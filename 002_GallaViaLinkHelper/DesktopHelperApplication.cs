@@ -5,7 +5,7 @@ namespace CalneVioHelper
 
     using Microsoft.Practices.Prism.Events;
     using Microsoft.Practices.Prism.Regions;
-    using Microsoft.Practices.Unity;
+    using Unity;
 
     using CalneVio.Common;
     using CalneVio.Common.Constants;

@@ -6,7 +6,7 @@ namespace CalneVioHelper
 
     using Microsoft.Practices.Prism.Modularity;
     using Microsoft.Practices.Prism.UnityExtensions;
-    using Microsoft.Practices.Unity;
+    using Unity;
 
     using Torrora.Common.Filesystem;
     using CalneVio.Common.Constants;

@@ -7,7 +7,7 @@ namespace CalneVioHelper
     using System.Windows.Threading;
 
     using Microsoft.Practices.Prism.Events;
-    using Microsoft.Practices.Unity;
+    using Unity;
 
     using Torrora.Common.Filesystem;
     using Torrora.Common.Utilities.Events;

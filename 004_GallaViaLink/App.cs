@@ -34,7 +34,7 @@ using CalneVio.Services.Tasks;
 using CalneVio.Services.WindowState;
 using CalneVio.Shell.Resources;
 using CalneVio.Shell.Views;
-using Microsoft.Practices.Unity;
+using Unity;
 
 using OperatingSystem = Torrora.Common.Utilities.OperatingSystem;
 

@@ -3,7 +3,8 @@ namespace CalneVio.Shell
     using System.Windows;
     using Microsoft.Practices.Prism.Events;
     using Microsoft.Practices.Prism.UnityExtensions;
-    using Microsoft.Practices.Unity;
+    using Unity;
+    using Unity.Lifetime;
     using CalneVio.Common.Constants;
     using CalneVio.Common.Extensions;
     using CalneVio.Common.ViewModel;

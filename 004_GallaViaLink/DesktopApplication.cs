@@ -1,6 +1,6 @@
 namespace CalneVio.Shell
 {
-    using Microsoft.Practices.Unity;
+    using Unity;
 
     /// <summary>
     /// The running desktop program as its parts see it: the container (the one App.Resolver holds) and whether it is exiting.

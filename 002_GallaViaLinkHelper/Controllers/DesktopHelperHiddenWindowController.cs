@@ -3,7 +3,7 @@ namespace CalneVioHelper.Controllers
     using System;
     using System.Windows.Threading;
 
-    using Microsoft.Practices.Unity;
+    using Unity;
 
     using CalneVio.Common;
     using CalneVio.Common.ViewModel;

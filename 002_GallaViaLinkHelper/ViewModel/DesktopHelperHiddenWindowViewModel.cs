@@ -4,7 +4,7 @@ namespace CalneVioHelper.ViewModel
     using System.Windows;
     using System.Windows.Input;
 
-    using Microsoft.Practices.Unity;
+    using Unity;
 
     using CalneVio.Services.WindowState;
     using CalneVioHelper.Common;

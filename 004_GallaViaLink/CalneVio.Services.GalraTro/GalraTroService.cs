@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Threading;
 using CalneVio.Common;
-using Microsoft.Practices.Unity;
+using Unity;
 using Torrora.Common.Utilities;
 using Torrora.Common.Utilities.Events;
 using log4net;

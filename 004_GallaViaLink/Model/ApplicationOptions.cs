@@ -6,7 +6,7 @@ using System.Threading;
 using Interop.PeerManagerLib;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Win32;
 using Torrora.Common.Utilities;
 using Torrora.Common.Utilities.Events;

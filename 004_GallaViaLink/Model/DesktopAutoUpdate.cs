@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Input;
 
 using Microsoft.Practices.Prism.Commands;
-using Microsoft.Practices.Unity;
+using Unity;
 using CalneVio.AutoUpdate.Common;
 using Torrora.Common.Filesystem;
 using CalneVio.Common;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
-using Microsoft.Practices.Unity;
+using Unity;
 using Torrora.Common.Utilities.Notification;
 using CalneVio.Common;
 using CalneVio.Common.ViewModel;

@@ -17,7 +17,8 @@ namespace CalneVio.Shell.ViewModel
 	using Interop.PeerManagerLib;
 	using Microsoft.Practices.Prism.Commands;
 	using Microsoft.Practices.Prism.Events;
-	using Microsoft.Practices.Unity;
+	using Unity;
+	using Unity.Lifetime;
 	using Torrora.Common.Utilities;
 	using Torrora.Common.Utilities.Events;
 	using Torrora.Common.Utilities.Notification;

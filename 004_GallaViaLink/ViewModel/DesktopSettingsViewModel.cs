@@ -4,7 +4,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows;
 using System.Windows.Input;
-using Microsoft.Practices.Unity;
+using Unity;
 using Torrora.Common.Filesystem;
 using Torrora.Common.Utilities;
 using Torrora.Common.Utilities.Events;

@@ -1,6 +1,6 @@
 using System;
 using System.Reflection;
-using Microsoft.Practices.Unity;
+using Unity;
 using Torrora.Common.Utilities;
 using CalneVio.Common;
 using CalneVio.Common.ViewModel;

@@ -4,7 +4,7 @@ using System.Text;
 using System.Windows;
 
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 
 using Torrora.Common.Utilities;
 using Torrora.Common.Utilities.Events;

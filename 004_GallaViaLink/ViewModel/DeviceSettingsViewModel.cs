@@ -11,7 +11,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using Torrora.Common.Utilities.Notification;
 using CalneVio.Common;
 using CalneVio.Common.Constants;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Microsoft.Practices.Unity;
+using Unity;
 using CalneVio.Common;
 using CalneVio.Common.ViewModel;
 using CalneVio.Services.GalraTro;

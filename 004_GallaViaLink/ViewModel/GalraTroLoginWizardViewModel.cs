@@ -1,5 +1,5 @@
 using System;
-using Microsoft.Practices.Unity;
+using Unity;
 using CalneVio.Common;
 using Torrora.Common.Utilities.Events;
 using CalneVio.Common.ViewModel;

@@ -1,6 +1,6 @@
 using System.Linq;
 using Microsoft.Practices.Prism.Commands;
-using Microsoft.Practices.Unity;
+using Unity;
 using CalneVio.Common;
 using CalneVio.Services.Configuration;
 using CalneVio.Services.Device;

@@ -1,4 +1,4 @@
-using Microsoft.Practices.Unity;
+using Unity;
 using CalneVio.Common;
 using CalneVio.Common.Commands;
 using CalneVio.Common.Constants;

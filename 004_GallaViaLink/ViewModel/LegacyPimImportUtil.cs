@@ -1,6 +1,6 @@
 using System;
 using System.Globalization;
-using Microsoft.Practices.Unity;
+using Unity;
 using CalneVio.Services.Configuration;
 using CalneVio.Services.Device;
 

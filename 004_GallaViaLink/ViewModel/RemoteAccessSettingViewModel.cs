@@ -5,7 +5,7 @@ using System.Windows.Input;
 using System.Threading;
 using CalneVio.Common;
 using Torrora.Common.Filesystem;
-using Microsoft.Practices.Unity;
+using Unity;
 using CalneVio.Services.Interfaces;
 using CalneVio.Services.GalraTro;
 using CalneVio.Common.ViewModel;

@@ -1,7 +1,7 @@
 namespace CalneVio.Shell.ViewModel
 {
     using System.Windows.Input;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using CalneVio.Common;
     using CalneVio.Common.ViewModel;
     using CalneVio.Services.Device;

@@ -4,7 +4,7 @@ namespace CalneVio.Shell.ViewModel
 {
   using System.Windows;
   using System.Windows.Interop;
-  using Microsoft.Practices.Unity;
+  using Unity;
   using CalneVio.Shell.Views;
 
   public class WindowSettings

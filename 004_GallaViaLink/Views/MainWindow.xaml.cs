@@ -4,7 +4,7 @@ namespace CalneVio.Shell.Views
     using System.Windows;
     using System.Windows.Interop;
     using Microsoft.Practices.Prism.Events;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using CalneVio.Common;
     using CalneVio.Common.Commands;
     using CalneVio.Common.ViewModel;

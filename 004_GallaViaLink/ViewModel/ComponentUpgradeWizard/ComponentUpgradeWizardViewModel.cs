@@ -1,6 +1,6 @@
 using System;
 
-using Microsoft.Practices.Unity;
+using Unity;
 
 using CalneVio.Common.ViewModel;
 using CalneVio.Shell.Resources;

@@ -3,7 +3,7 @@ namespace CalneVio.Shell.ViewModel.DeviceSwitchWizard
    using System;
    using System.ComponentModel;
    using System.Globalization;
-   using Microsoft.Practices.Unity;
+   using Unity;
    using CalneVio.Common;
    using CalneVio.Common.Commands;
    using CalneVio.Common.ViewModel;

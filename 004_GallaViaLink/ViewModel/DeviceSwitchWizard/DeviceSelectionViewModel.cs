@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using Torrora.Common.Filesystem;
 using CalneVio.Common.Commands;
 using CalneVio.Common.Constants;

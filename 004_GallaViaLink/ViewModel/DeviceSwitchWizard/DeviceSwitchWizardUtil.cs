@@ -1,6 +1,6 @@
 using Torrora.Common.Utilities;
 using CalneVio.Services.Device;
-using Microsoft.Practices.Unity;
+using Unity;
 using CalneVio.Services.Configuration;
 
 namespace CalneVio.Shell.ViewModel.DeviceSwitchWizard

@@ -4,7 +4,7 @@ namespace CalneVio.Shell.ViewModel.DeviceSwitchWizard
     using System;
     using System.Collections.Generic;
     using System.Windows;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using Torrora.Common.Utilities.Events;
     using CalneVio.Common.Dialogs;
     using CalneVio.Common.Commands;

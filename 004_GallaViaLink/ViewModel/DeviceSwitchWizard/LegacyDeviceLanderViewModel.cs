@@ -3,7 +3,7 @@ namespace CalneVio.Shell.ViewModel.DeviceSwitchWizard
    using System;
    using System.Windows;
    using System.Windows.Input;
-   using Microsoft.Practices.Unity;
+   using Unity;
    using Torrora.Common.Utilities;
    using Torrora.Common.Utilities.Events;
    using CalneVio.Common;

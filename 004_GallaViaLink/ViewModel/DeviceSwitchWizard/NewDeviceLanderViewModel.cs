@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
-using Microsoft.Practices.Unity;
+using Unity;
 using Torrora.Common.Utilities.Events;
 using CalneVio.Common;
 using CalneVio.Common.Commands;

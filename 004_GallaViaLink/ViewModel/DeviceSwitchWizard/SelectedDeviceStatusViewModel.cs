@@ -1,7 +1,7 @@
 using CalneVio.Common.ViewModel;
 using CalneVio.Services.Device;
 using CalneVio.Services.Native;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Windows.Controls;
 using CalneVio.Services.Configuration;
 using CalneVio.Services.Tasks;
